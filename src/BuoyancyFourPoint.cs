@@ -1,0 +1,426 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Mirror;
+
+/// <summary>
+/// Drives a Rigidbody from four corner samples of the wave surface. Forces are applied only while
+/// this component stays enabled.
+/// </summary>
+public class BuoyancyFourPoint : MonoBehaviour
+{
+    [Header("Float Point Settings")]
+    [Range(0.1f, 1f)]
+    public float cornerOffset = 0.45f;
+    public bool showFloatPoints = true;
+
+    [Header("Force Settings")]
+    [Range(0.1f, 100f)]
+    public float buoyancyStrength = 2.0f;
+    [Range(0f, 2f)]
+    public float rotationSpeed = 1.0f;
+    [Range(0f, 1f)]
+    public float rotationDamping = 0.1f;
+    [Header("Flip Recovery")]
+    [Range(0f, 5f)]
+    public float flipRecoveryForce = 1.0f;
+
+    [Header("Stabilization")]
+    [Range(0f, 1f)]
+    public float heightDamping = 0.3f;
+    [Range(0f, 1f)]
+    public float uprightForce = 0.2f;
+
+    [Header("Physics")]
+    [Range(0f, 100f)]
+    public float linearDrag = 1f;
+    [Range(0f, 100f)]
+    public float angularDrag = 3f;
+
+    public Vector3[] floatPointsTop = new Vector3[4];
+    public Vector3[] floatPointsBottom = new Vector3[4];
+    private float[] waterHeights = new float[4];
+
+    public WavesGenerator waterSource;
+
+    [Range(-1f, 1f)]
+    public float floatPointHeight = 0f;
+
+    [Range(-1f, 0.5f)]
+    public float flippedThreshold = 0f;
+
+
+    private Vector3 targetNormal = Vector3.up;
+    private Vector3 targetCenter = Vector3.zero;
+    private Rigidbody rigidBody;
+    private Collider cachedCollider;
+
+    private bool isFlipped = false;
+
+    /// <summary>
+    /// A Boat that also has a NetworkIdentity is simulated only on the server. On clients the
+    /// component disables itself. Objects that lack either component run on every peer.
+    /// </summary>
+    void Start()
+    {
+        // Disable this script if it's attached to a networked object but we're not the server
+        NetworkIdentity identity = GetComponent<NetworkIdentity>();
+        Boat boat = GetComponent<Boat>();
+        if(identity != null && boat != null)
+        {
+            if(!identity.isServer)
+            {  enabled = false;  }
+        }
+    }
+    
+    /// <summary>
+    /// OnEnable runs before Start, so on a client the float points and damping are set up once
+    /// before Start disables the component. With no WavesGenerator in the scene it returns early,
+    /// and Update and FixedUpdate then stop at their waterSource check.
+    /// </summary>
+    void OnEnable()
+    {
+        // Find the wave generator in the scene
+        waterSource = FindAnyObjectByType<WavesGenerator>(FindObjectsInactive.Include);
+        if (waterSource == null)
+        {
+            return;
+        }
+
+        // A Rigidbody is required here, since useGravity and the damping values are set on it
+        // below.
+        rigidBody = GetComponent<Rigidbody>();
+        cachedCollider = GetComponent<Collider>();
+        CreateFloatPoints();
+
+        rigidBody.useGravity = true;
+        // Damping is copied only on enable, so inspector changes at run time take effect after the
+        // next disable and enable.
+        rigidBody.linearDamping = linearDrag;
+        rigidBody.angularDamping = angularDrag;
+    }
+
+    /// <summary>
+    /// Builds four corners under the hull and four mirrored above it, in local space so they move
+    /// with the body. The order is -x-z, +x-z, +x+z, -x+z.
+    /// </summary>
+    void CreateFloatPoints()
+    {
+        if (cachedCollider == null) { return; } 
+
+        // Collider.bounds is a world-space axis-aligned box. Zeroing the rotation first makes the
+        // box fit the hull, and the rotation is restored at the end.
+        Quaternion currentRotation = transform.rotation;
+        transform.rotation = Quaternion.identity;
+
+        Bounds bounds = cachedCollider.bounds;
+        Vector3 size = bounds.size;
+        Vector3 center = bounds.center;
+
+
+        // cornerOffset is a fraction of the full width, so 0.5 reaches the box edge. A 4 m wide
+        // hull at 0.45 puts the points 1.8 m either side of the center.
+        float xOffset = size.x * cornerOffset;
+        float zOffset = size.z * cornerOffset;
+
+        // floatPointHeight pulls both rows toward the middle as a fraction of the height. For a 2
+        // m tall box at 0.25, the bottom row sits 0.5 m above min and the top row 0.5 m below max.
+        // Negative values push the rows outside the box.
+        float baseHeight = bounds.min.y + (floatPointHeight * size.y);
+        float topHeight = bounds.max.y - (floatPointHeight * size.y);
+
+        floatPointsBottom[0] = transform.InverseTransformPoint(center + new Vector3(-xOffset, baseHeight - center.y, -zOffset));
+        floatPointsBottom[1] = transform.InverseTransformPoint(center + new Vector3(xOffset, baseHeight - center.y, -zOffset));
+        floatPointsBottom[2] = transform.InverseTransformPoint(center + new Vector3(xOffset, baseHeight - center.y, zOffset));
+        floatPointsBottom[3] = transform.InverseTransformPoint(center + new Vector3(-xOffset, baseHeight - center.y, zOffset));
+
+        floatPointsTop[0] = transform.InverseTransformPoint(center + new Vector3(-xOffset, topHeight - center.y, -zOffset));
+        floatPointsTop[1] = transform.InverseTransformPoint(center + new Vector3(xOffset, topHeight - center.y, -zOffset));
+        floatPointsTop[2] = transform.InverseTransformPoint(center + new Vector3(xOffset, topHeight - center.y, zOffset));
+        floatPointsTop[3] = transform.InverseTransformPoint(center + new Vector3(-xOffset, topHeight - center.y, zOffset));
+
+        transform.rotation = currentRotation;
+    }
+
+    void Update()
+    {
+        // Until physicsReadback exists no heights are sampled, so isFlipped and waterHeights keep
+        // their previous values.
+        if (waterSource == null || waterSource.physicsReadback == null) { return; }
+
+        // Flip detection
+        isFlipped = transform.up.y < flippedThreshold;
+
+        // When upside down the top row is the side in the water, so it is sampled instead.
+        Vector3[] activeFloatPoints = isFlipped ? floatPointsTop : floatPointsBottom;
+
+        // Sample water heights for all four corners
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 worldPos = transform.TransformPoint(activeFloatPoints[i]);
+            waterHeights[i] = waterSource.GetWaterHeight(worldPos);
+        }
+
+        // Calculate target orientation based on sea surface
+        CalculateTargetPlane(activeFloatPoints);
+    }
+
+    /// <summary>
+    /// Heights are sampled in Update while forces run in FixedUpdate, so several physics steps can
+    /// reuse one set of samples.
+    /// </summary>
+    void CalculateTargetPlane(Vector3[] activeFloatPoints)
+    {
+        // Create points at the water surface for all four corners
+        List<Vector3> surfacePoints = new List<Vector3>();
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 worldPos = transform.TransformPoint(activeFloatPoints[i]);
+            // Takes each corner's x and z with the sampled wave height, so the fitted plane
+            // follows the water rather than the hull.
+            surfacePoints.Add(new Vector3(worldPos.x, waterHeights[i], worldPos.z));
+        }
+
+        // Fit a plane through the water surface points
+        Buoyancy.Fit.Plane(surfacePoints, out targetCenter, out targetNormal);
+
+        // If flipped, we want to flip the normal so the boat rights itself
+        if (isFlipped)
+        {
+            targetNormal = -targetNormal;
+        }
+
+        // Ensure the normal is pointing in the correct direction
+        if (targetNormal.y < 0)
+        {
+            targetNormal = -targetNormal;
+        }
+    }
+
+    void FixedUpdate()
+    {
+        if (waterSource == null || waterSource.physicsReadback == null) { return; }
+
+        ApplyBuoyancyForces();
+
+        if (isFlipped && flipRecoveryForce > 0f)
+        {
+            ApplyFlipRecovery();
+        }
+    }
+
+    void ApplyBuoyancyForces()
+    {
+        Vector3[] activeFloatPoints = isFlipped ? floatPointsTop : floatPointsBottom;
+
+        float totalUpForce = 0f;
+        int pointsInWater = 0;
+
+
+        // Apply separate buoyancy at each corner for better stability
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 worldPos = transform.TransformPoint(activeFloatPoints[i]);
+            float heightOffset = waterHeights[i] - worldPos.y;
+
+            // Only extreme offsets are rejected, so corners above the water give a negative force
+            // that pulls the hull down toward the surface.
+            if (heightOffset > -10000f && heightOffset < 10000f)
+            {
+                // The 0.25 splits the force over four corners. A 1000 kg hull 0.5 m deep at
+                // strength 2 gets 250 N per corner, 1000 N in all.
+                float upForce = heightOffset * buoyancyStrength * rigidBody.mass * 0.25f;
+                Vector3 buoyancyForce = Vector3.up * upForce;
+
+                rigidBody.AddForceAtPosition(buoyancyForce, worldPos);
+                totalUpForce += upForce;
+                pointsInWater++;
+            }
+        }
+
+        // Apply center height damping
+        Vector3 centerPos = transform.position;
+        float centerHeightOffset = waterSource.GetWaterHeight(centerPos) - centerPos.y;
+        if (pointsInWater > 0 && centerHeightOffset > -10000f)
+        {
+            Vector3 vel = rigidBody.linearVelocity;
+            // Scales vertical speed on every physics step. At 0.3 and 50 steps per second, 0.7^50
+            // of the speed remains after one second, which is nearly none.
+            vel.y *= (1f - heightDamping);
+            rigidBody.linearVelocity = vel;
+        }
+    }
+
+    void ApplyRotationalForces()
+    {
+        // Calculate the torque needed to align with water surface
+        Quaternion targetRotation = Quaternion.FromToRotation(Vector3.up, targetNormal);
+        Quaternion currentRotation = transform.rotation;
+
+        Quaternion deltaRotation = targetRotation * Quaternion.Inverse(currentRotation);
+        deltaRotation.ToAngleAxis(out float angle, out Vector3 axis);
+
+        // ToAngleAxis returns 0 to 360 degrees. Wrapping the angle picks the shorter way round.
+        if (angle > 180f) angle -= 360f;
+
+        // A delta close to identity can give an undefined axis, which the NaN check skips.
+        if (angle != 0 && !float.IsNaN(axis.x))
+        {
+            // Torque is the angle in radians times speed times mass. For example, 30° at speed 1
+            // on 1000 kg gives about 524.
+            Vector3 torque = axis * angle * Mathf.Deg2Rad * rotationSpeed * rigidBody.mass;
+            // Remove Y-axis torque for yaw-free stabilization
+            torque.y = 0f;
+            rigidBody.AddTorque(torque, ForceMode.Force);
+        }
+
+        // Additional upright correction
+        if (!isFlipped && uprightForce > 0f)
+        {
+            // The cross product has the length of the sine of the tilt and points along the axis
+            // that rolls the hull back. It is zero both when upright and when exactly upside down.
+            Vector3 uprightTorque = Vector3.Cross(transform.up, Vector3.up) * uprightForce * rigidBody.mass;
+            // Remove Y-axis torque for yaw-free stabilization
+            uprightTorque.y = 0f;
+            rigidBody.AddTorque(uprightTorque, ForceMode.Force);
+        }
+
+        // Apply angular damping
+        rigidBody.angularVelocity *= (1f - rotationDamping);
+    }
+
+    /// <summary>
+    /// The torque from the cross product vanishes at exactly 180°, so the off-center lift below
+    /// still rolls the hull out of that position.
+    /// </summary>
+    void ApplyFlipRecovery()
+    {
+        // Strong recovery torque to flip right-side up
+        // Use the boat's up vector and force a strong torque toward world up
+        Vector3 boatUp = transform.up;
+        Vector3 worldUp = Vector3.up;
+
+        // Cross product for axis of rotation
+        Vector3 torqueAxis = Vector3.Cross(boatUp, worldUp);
+
+        // Apply strong torque in the direction that will flip the boat back
+        Vector3 recoveryTorque = torqueAxis * flipRecoveryForce * rigidBody.mass;
+        rigidBody.AddTorque(recoveryTorque, ForceMode.Force);
+
+        // Apply upward lift at the side currently facing up to help right the boat
+        Vector3 sideAxis = transform.right;
+        Vector3 shiftedCenter = rigidBody.worldCenterOfMass;
+        if (cachedCollider != null)
+        {
+            // Lifts at 0.3 of the bounds width along the local right axis from the center of mass,
+            // which produces roll about the forward axis.
+            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, shiftedCenter + sideAxis * cachedCollider.bounds.size.x * 0.3f);
+        }
+        else
+        {
+            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, floatPointsBottom[1]);
+        }
+    }
+
+    void OnDrawGizmos()
+    {
+        if (!showFloatPoints) { return; }
+        // The arrays are public and serialized, so the inspector can resize them. Drawing needs
+        // exactly four entries.
+        if (floatPointsBottom == null || floatPointsBottom.Length != 4) { return; }
+        if (floatPointsTop == null || floatPointsTop.Length != 4) { return; }
+
+        Vector3[] active = (Application.isPlaying && isFlipped) ? floatPointsTop : floatPointsBottom;
+        Vector3[] inactive = (Application.isPlaying && isFlipped) ? floatPointsBottom : floatPointsTop;
+
+        // Draw active points
+        for (int i = 0; i < 4; i++)
+        {
+            if(transform == null) { continue; }
+            Vector3 worldPos = transform.TransformPoint(active[i]);
+
+            Gizmos.color = (Application.isPlaying && isFlipped) ? Color.red : Color.yellow;
+            Gizmos.DrawSphere(worldPos, 0.2f);
+
+            // Draw water surface projection
+            if (Application.isPlaying && waterSource != null && waterSource.physicsReadback != null)
+            {
+                Vector3 waterPos = new Vector3(worldPos.x, waterHeights[i], worldPos.z);
+                Gizmos.color = worldPos.y < waterHeights[i] ? Color.blue : Color.red;
+                Gizmos.DrawLine(worldPos, waterPos);
+                Gizmos.color = Color.cyan;
+                Gizmos.DrawSphere(waterPos, 0.15f);
+            }
+        }
+
+        // Draw inactive points in grey
+        Gizmos.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
+        for (int i = 0; i < 4; i++)
+        {
+            if(transform == null) { continue; }
+            Vector3 worldPos = transform.TransformPoint(inactive[i]);
+            Gizmos.DrawWireSphere(worldPos, 0.15f);
+        }
+
+
+        // Draw target plane orientation
+        if (Application.isPlaying && waterSource != null)
+        {
+            Gizmos.color = isFlipped ? Color.red : Color.green;
+            Vector3 center = transform.position;
+            Gizmos.DrawRay(center, targetNormal * 2f);
+
+            DrawGizmoPlane(center, targetNormal, 3f);
+
+            // Draw flip indicator
+            if (isFlipped)
+            {
+                Gizmos.color = Color.red;
+                Vector3 flipIndicator = Vector3.up * 2f;
+                Gizmos.DrawLine(center + flipIndicator - Vector3.right, center + flipIndicator + Vector3.right);
+                Gizmos.DrawLine(center + flipIndicator - Vector3.forward, center + flipIndicator + Vector3.forward);
+            }
+        }
+
+        // Show center of mass
+        if (rigidBody != null)
+        {
+            Gizmos.color = Color.magenta;
+            Gizmos.DrawSphere(rigidBody.worldCenterOfMass, 0.3f);
+
+            // Show up vector
+            Gizmos.color = (Application.isPlaying && isFlipped) ? Color.red : Color.green;
+            Gizmos.DrawRay(rigidBody.worldCenterOfMass, transform.up * 1.5f);
+        }
+    }
+
+    void DrawGizmoPlane(Vector3 position, Vector3 normal, float size)
+    {
+        Vector3 offset;
+        // The cross product with forward is zero when the normal is forward, so up is used
+        // instead.
+        if (normal.normalized != Vector3.forward)
+            offset = Vector3.Cross(normal, Vector3.forward).normalized * size;
+        else
+            offset = Vector3.Cross(normal, Vector3.up).normalized * size;
+
+        // Turning the offset 90° about the normal gives the other two corners of the square.
+        Quaternion rot = Quaternion.AngleAxis(90f, normal);
+        Vector3 a = position + offset;
+        Vector3 b = position + (rot * offset);
+        Vector3 c = position - offset;
+        Vector3 d = position - (rot * offset);
+
+        Gizmos.DrawLine(a, b);
+        Gizmos.DrawLine(b, c);
+        Gizmos.DrawLine(c, d);
+        Gizmos.DrawLine(d, a);
+    }
+
+    void OnDisable()
+    {
+        if (rigidBody != null)
+        {
+            rigidBody.useGravity = true;
+        }
+    }
+}
