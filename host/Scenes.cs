@@ -1,0 +1,31 @@
+// The scenes the scripts load, each built as the editor would have saved it: the objects, their components
+// and their inspector values.
+using UnityEngine;
+
+public static class Scenes
+{
+    public const string Splash = "Splash";
+    public const string MainMenu = "MainMenu";
+
+    public static void RegisterAll()
+    {
+        Engine.RegisterScene(Splash, BuildSplash);
+        Engine.RegisterScene(MainMenu, BuildMainMenu);
+    }
+
+    // The splash: an animation of about one second; SplashScreen loads the main menu once it stops.
+    static void BuildSplash()
+    {
+        var splash = new GameObject("SplashScreen");
+        var animation = splash.AddComponent<Animation>();
+        var clip = new AnimationClip { name = "Splash", legacy = true, length = 1f };
+        animation.clip = clip;
+        animation.AddClip(clip, clip.name);
+        splash.AddComponent<SplashScreen>();
+    }
+
+    static void BuildMainMenu()
+    {
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+    }
+}
