@@ -3,8 +3,11 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public sealed class Commands
 {
@@ -30,6 +33,29 @@ public sealed class Commands
             case "print":
                 Print();
                 break;
+            case "press":
+                HostInput.Press(arg);
+                Frames(1);
+                break;
+            case "hold":
+                HostInput.Hold(arg);
+                break;
+            case "release":
+                HostInput.Release(arg);
+                break;
+            case "mouse":
+                HostInput.MoveMouse(ParseVector(arg));
+                break;
+            case "scroll":
+                HostInput.Scroll(new Vector2(0f, float.Parse(arg, CultureInfo.InvariantCulture)));
+                break;
+            case "click":
+                Click(arg);
+                break;
+            case "type":
+                var parts = arg.Split(' ', 2);
+                Find<TMP_InputField>(parts[0])?.SimulateTyping(parts.Length > 1 ? parts[1] : "");
+                break;
             case "quit":
                 return false;
             default:
@@ -37,6 +63,34 @@ public sealed class Commands
                 break;
         }
         return !Engine.QuitRequested;
+    }
+
+    static Vector2 ParseVector(string arg)
+    {
+        var xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        return new Vector2(xy[0], xy[1]);
+    }
+
+    // The active component of that type on an active object of that name; says so when there is none.
+    T Find<T>(string name) where T : Component
+    {
+        var found = UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault(c => c.name == name);
+        if (found == null) output.WriteLine($"no {typeof(T).Name} named {name}");
+        return found;
+    }
+
+    // A UI button by its object's name, else an on-screen (IMGUI) button by its caption, drawn next frame.
+    void Click(string name)
+    {
+        var button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name && b.isActiveAndEnabled);
+        if (button != null)
+        {
+            if (button.interactable) button.onClick.Invoke();
+            else output.WriteLine($"{name} is not interactable");
+            return;
+        }
+        GUIHost.Click(name);
+        Frames(1);
     }
 
     static void Frames(int count)
@@ -49,6 +103,10 @@ public sealed class Commands
         output.WriteLine($"scene: {SceneManager.GetActiveScene().name}");
         foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
             PrintTree(root.transform, 1);
+        var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
+        if (texts.Length > 0) output.WriteLine("texts:");
+        foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}");
+        if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown));
     }
 
     void PrintTree(Transform t, int depth)

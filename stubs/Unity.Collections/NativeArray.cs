@@ -23,4 +23,8 @@ namespace Unity.Collections
     }
 }
 
-namespace Unity.Collections.LowLevel.Unsafe { }
+namespace Unity.Collections.LowLevel.Unsafe
+{
+    // A namespace with no types is invisible to other assemblies; this keeps it there.
+    internal static class NamespaceHolder { }
+}

@@ -32,6 +32,8 @@ namespace UnityEngine
         static readonly List<Component> pendingComponents = new List<Component>();
         static float fixedAccumulator;
 
+        /// <summary>Runs at the start of each frame, after the frame count and time advance (input devices update here).</summary>
+        public static event Action BeforeFrame;
         /// <summary>Runs after each frame's scripts, before destruction and scene changes (the networking stand-in syncs here).</summary>
         public static event Action AfterFrame;
         /// <summary>Set by Application.Quit.</summary>
@@ -116,6 +118,7 @@ namespace UnityEngine
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.timeSinceLevelLoad += Time.deltaTime;
+            BeforeFrame?.Invoke();
 
             RunStarts();
             fixedAccumulator += Time.deltaTime;

@@ -151,6 +151,19 @@ namespace UnityEngine
         {
             localPos = src.localPos; localRot = src.localRot; localScl = src.localScl;
         }
+
+        internal RectTransform BecomeRect()
+        {
+            var rect = new RectTransform { gameObject = gameObject };
+            rect.CopyLocal(this);
+            rect.parentTransform = parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = rect;
+            foreach (var c in children) { c.parentTransform = rect; rect.children.Add(c); }
+            children.Clear();
+            gameObject.components[0] = rect;
+            destroyed = true;
+            return rect;
+        }
     }
 
     public enum Space { World, Self }

@@ -1,0 +1,142 @@
+// Stand-in for the sound engine's Studio API: event instances keep their state, nothing is heard.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FMOD.Studio
+{
+    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+
+    // Shared state behind the instance handles. STARTING becomes PLAYING, and STOPPING becomes STOPPED, at the end of the frame.
+    sealed class Playback
+    {
+        static readonly List<Playback> changing = new List<Playback>();
+        static Playback() { Engine.AfterFrame += Advance; }
+
+        public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
+        public bool released;
+        public float volume = 1f, startedAt, stoppedAt;
+        public ATTRIBUTES_3D attributes;
+        public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
+
+        public static float Now => Time.unscaledTime;
+        public bool Valid => !(released && state == PLAYBACK_STATE.STOPPED);
+
+        public void Change(PLAYBACK_STATE to)
+        {
+            state = to;
+            if (to == PLAYBACK_STATE.STOPPED) stoppedAt = Now;
+            else if (!changing.Contains(this)) changing.Add(this);
+        }
+
+        static void Advance()
+        {
+            var due = changing.ToArray();
+            changing.Clear();
+            foreach (var p in due)
+                if (p.state == PLAYBACK_STATE.STARTING) p.state = PLAYBACK_STATE.PLAYING;
+                else if (p.state == PLAYBACK_STATE.STOPPING) p.Change(PLAYBACK_STATE.STOPPED);
+        }
+    }
+
+    public struct EventInstance
+    {
+        Playback p;
+
+        internal static EventInstance Create() => new EventInstance { p = new Playback() };
+
+        public bool isValid() => p != null && p.Valid;
+        public void clearHandle() => p = null;
+
+        RESULT Do(Action<Playback> action)
+        {
+            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+            action(p);
+            return RESULT.OK;
+        }
+
+        public RESULT start() => Do(p => { p.startedAt = Playback.Now; p.Change(PLAYBACK_STATE.STARTING); });
+
+        public RESULT stop(STOP_MODE mode) => Do(p =>
+        {
+            if (p.state == PLAYBACK_STATE.STOPPED) return;
+            p.Change(mode == STOP_MODE.IMMEDIATE ? PLAYBACK_STATE.STOPPED : PLAYBACK_STATE.STOPPING);
+        });
+
+        public RESULT release() => Do(p => p.released = true);
+
+        public RESULT getPlaybackState(out PLAYBACK_STATE state)
+        {
+            state = isValid() ? p.state : default;
+            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        }
+
+        public RESULT setVolume(float volume) => !(volume >= 0f) ? RESULT.ERR_INVALID_PARAM : Do(p => p.volume = volume);
+
+        public RESULT getVolume(out float volume, out float finalvolume)
+        {
+            volume = finalvolume = isValid() ? p.volume : 0f;
+            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        }
+
+        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => Do(p => p.parameters[name] = value);
+
+        public RESULT getParameterByName(string name, out float value)
+        {
+            value = isValid() ? p.parameters.GetValueOrDefault(name) : 0f;
+            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        }
+
+        public RESULT getDescription(out EventDescription description)
+        {
+            description = new EventDescription(isValid());
+            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        }
+
+        // Milliseconds played since start(), frozen once stopped.
+        public RESULT getTimelinePosition(out int position)
+        {
+            var end = isValid() && p.state == PLAYBACK_STATE.STOPPED ? p.stoppedAt : Playback.Now;
+            position = isValid() ? Math.Max(0, (int)((end - p.startedAt) * 1000f)) : 0;
+            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        }
+
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(p => p.attributes = attributes);
+    }
+
+    // Without banks an event has no known length (0); its instances play until stopped.
+    public struct EventDescription
+    {
+        readonly bool valid;
+        internal EventDescription(bool valid) { this.valid = valid; }
+
+        public bool isValid() => valid;
+        RESULT Result => valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+        public RESULT getLength(out int length) { length = 0; return Result; }
+        public RESULT loadSampleData() => Result;
+        public RESULT unloadSampleData() => Result;
+    }
+
+    sealed class Level { public float volume = 1f; }
+
+    public struct VCA
+    {
+        Level level;
+        internal static VCA Create() => new VCA { level = new Level() };
+
+        public RESULT setVolume(float volume)
+        {
+            if (level == null) return RESULT.ERR_INVALID_HANDLE;
+            if (!(volume >= 0f)) return RESULT.ERR_INVALID_PARAM;
+            level.volume = volume;
+            return RESULT.OK;
+        }
+
+        public RESULT getVolume(out float volume)
+        {
+            volume = level?.volume ?? 0f;
+            return level == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+    }
+}
