@@ -99,7 +99,7 @@ public class LobbyRoomPlayer : NetworkRoomPlayer
     public override void OnClientExitRoom()
     {
         // Prevents disabling of lobby UI objects while the room scene is still active.
-        if (Utils.IsSceneActive(LobbyRoomManager.singleton.RoomScene))
+        if (Mirror.Utils.IsSceneActive(LobbyRoomManager.singleton.RoomScene))
             return;
         foreach (Transform child in transform)
         {
@@ -263,7 +263,7 @@ public class LobbyRoomPlayer : NetworkRoomPlayer
             if (!room.showRoomGUI)
                 return;
 
-            if (!Utils.IsSceneActive(room.RoomScene))
+            if (!Mirror.Utils.IsSceneActive(room.RoomScene))
                 return;
 
             DrawPlayerReadyState();

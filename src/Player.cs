@@ -1,0 +1,172 @@
+using Mirror;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// The player. Health and oxygen are synced and changed on the server, by sea creatures and by the Cmd
+/// methods; the local HUD reads them every frame. Under water oxygen runs down, and once it is out health
+/// drains. At no health, or on CmdDie, the player dies: it is hidden and a Barrel with its name takes its
+/// place as the connection's player, until another player uses the barrel and CmdRespawn brings it back.
+/// </summary>
+[RequireComponent(typeof(Rigidbody))]
+public class Player : NetworkBehaviour
+{
+    [Header("Health and oxygen")]
+    [SyncVar] public float hp = 100f;
+    [SyncVar] public int oxygene = 100;
+    [SerializeField] private float maxHp = 100f;
+    [SerializeField] private int maxOxygen = 100;
+    [Tooltip("Seconds under water for each point of oxygen lost.")]
+    [SerializeField] private float oxygenLossInterval = 0.5f;
+    [Tooltip("Health lost each second once oxygen is out.")]
+    [SerializeField] private float drowningDamagePerSecond = 10f;
+    [Tooltip("Height of the head above the player's origin: depth is measured there.")]
+    [SerializeField] private float headHeight = 1.6f;
+
+    [Header("Walking")]
+    [SerializeField] private float walkSpeed = 5f;
+    [SerializeField] private float acceleration = 30f;
+    [Tooltip("Deceleration toward the walking speed, or to a stop when no direction is held.")]
+    [SerializeField] private float braking = 20f;
+    [SerializeField] private float groundCheckDistance = 0.2f;
+
+    [Header("Death")]
+    [SerializeField] private GameObject barrelPrefab;
+
+    /// <summary>Height of the head above the water surface: below 0 is under water.</summary>
+    public float depth { get; private set; }
+    public bool IsGrounded { get; private set; }
+    /// <summary>True while a menu holds the cursor.</summary>
+    [HideInInspector] public bool inMenu;
+    /// <summary>True while holding the tiller.</summary>
+    [HideInInspector] public bool isInteracting;
+
+    private Rigidbody rb;
+    private WavesGenerator waves;
+    private InputAction moveAction;
+    private float brakingSilencedUntil;
+    private bool brakingSilencedUntilGrounded;
+    private float oxygenTimer;
+    private Barrel barrel;
+
+    void Awake()
+    {
+        rb = GetComponent<Rigidbody>();
+    }
+
+    void Start()
+    {
+        waves = FindFirstObjectByType<WavesGenerator>();
+        moveAction = InputSystem.actions.FindAction("Move");
+    }
+
+    void Update()
+    {
+        depth = waves != null ? transform.position.y + headHeight - waves.GetWaterHeight(transform.position) : headHeight;
+        IsGrounded = Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.1f + groundCheckDistance,
+            ~LayerMask.GetMask("Player"), QueryTriggerInteraction.Ignore);
+        if (IsGrounded) brakingSilencedUntilGrounded = false;
+        if (isServer) Breathe();
+    }
+
+    void FixedUpdate()
+    {
+        if (isLocalPlayer && !inMenu && !isInteracting) Walk();
+    }
+
+    // Moves toward the walking velocity the Move action asks for, relative to where the player faces.
+    private void Walk()
+    {
+        Vector2 input = moveAction != null ? Vector2.ClampMagnitude(moveAction.ReadValue<Vector2>(), 1f) : Vector2.zero;
+        Vector3 target = (transform.right * input.x + transform.forward * input.y) * walkSpeed;
+        target.y = 0f;
+        Vector3 velocity = rb.linearVelocity;
+        Vector3 horizontal = new Vector3(velocity.x, 0f, velocity.z);
+        bool slowingDown = horizontal.magnitude > target.magnitude;
+        if (slowingDown && (Time.time < brakingSilencedUntil || brakingSilencedUntilGrounded)) return;
+        float rate = slowingDown ? braking : acceleration;
+        horizontal = Vector3.MoveTowards(horizontal, target, rate * Time.fixedDeltaTime);
+        rb.linearVelocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
+    }
+
+    [Server]
+    private void Breathe()
+    {
+        if (barrel != null) return;
+        if (depth < 0f)
+        {
+            oxygenTimer += Time.deltaTime;
+            for (; oxygenTimer >= oxygenLossInterval; oxygenTimer -= oxygenLossInterval)
+                oxygene = Mathf.Max(0, oxygene - 1);
+            if (oxygene == 0) hp -= drowningDamagePerSecond * Time.deltaTime;
+        }
+        else oxygenTimer = 0f;
+        if (hp <= 0f) Die();
+    }
+
+    /// <summary>Lets momentum carry the player (a dash) without braking, for the given time.</summary>
+    public void SilenceBraking(float seconds)
+    {
+        brakingSilencedUntil = Mathf.Max(brakingSilencedUntil, Time.time + seconds);
+    }
+
+    /// <summary>The swing's momentum carries the player until it lands.</summary>
+    public void OnGrappleReleased()
+    {
+        brakingSilencedUntilGrounded = true;
+    }
+
+    [Command]
+    public void CmdLoseLife(int amount) => hp = Mathf.Max(0f, hp - amount);
+
+    [Command]
+    public void CmdLoseOxygen(int amount) => oxygene = Mathf.Max(0, oxygene - amount);
+
+    [Command]
+    public void CmdGainLife(int amount) => hp = Mathf.Min(maxHp, hp + amount);
+
+    [Command]
+    public void CmdGainOxygen(int amount) => oxygene = Mathf.Min(maxOxygen, oxygene + amount);
+
+    /// <summary>Sent by another player's weapon, hence no authority needed.</summary>
+    [Command(requiresAuthority = false)]
+    public void CmdDealDamage(float damage) => hp -= damage;
+
+    [Command]
+    public void CmdDie() => Die();
+
+    // The barrel is owned by this player's connection and becomes its player, so its name and the
+    // revive reach this player.
+    [Server]
+    private void Die()
+    {
+        if (barrel != null) return;
+        hp = 0f;
+        GameObject barrelObject = Instantiate(barrelPrefab, transform.position, Quaternion.identity);
+        barrel = barrelObject.GetComponent<Barrel>();
+        barrel.player = this;
+        if (connectionToClient != null) NetworkServer.ReplacePlayerForConnection(connectionToClient, barrelObject, ReplacePlayerOptions.KeepAuthority);
+        else NetworkServer.Spawn(barrelObject);
+        RpcSetVisible(false);
+        GameEventsManager.instance?.miscEvents.SomeoneDeath();
+        FindFirstObjectByType<GameOver>()?.PlayerDie(barrel.playerName);
+    }
+
+    /// <summary>Sent from this player's own client when its barrel is used: back where the barrel is.</summary>
+    [Command]
+    public void CmdRespawn()
+    {
+        if (barrel == null) return;
+        hp = maxHp;
+        oxygene = maxOxygen;
+        transform.position = barrel.transform.position + Vector3.up;
+        rb.linearVelocity = Vector3.zero;
+        RpcSetVisible(true);
+        if (connectionToClient != null) NetworkServer.ReplacePlayerForConnection(connectionToClient, gameObject, ReplacePlayerOptions.KeepAuthority);
+        NetworkServer.Destroy(barrel.gameObject);
+        barrel = null;
+    }
+
+    [ClientRpc]
+    private void RpcSetVisible(bool visible) => gameObject.SetActive(visible);
+}
