@@ -238,10 +238,10 @@ public class DayNightCycle : MonoBehaviour {
 		var dist = Mathf.Abs(phase - 0.5f);
 		// 1 at full moon (phase 0.5), 0 once the phase is 0.3 or more away from it; with boost 0.5
 		// the peak multiplier is 1.5.
-		var t = 1f - Mathf.InverseLerp(0f, 0.3f, dist);
-		t = Mathf.SmoothStep(0f, 1f, t);
+		var t3 = 1f - Mathf.InverseLerp(0f, 0.3f, dist);
+		t3 = Mathf.SmoothStep(0f, 1f, t3);
 		// добавляем бонус
-		intensityMultiplier += t * moonFullBoostMultiplier;
+		intensityMultiplier += t3 * moonFullBoostMultiplier;
 
 		// --- 4) Высота луны ---
 		float altitude = Mathf.Clamp01(-moonLight.transform.forward.y);

@@ -132,7 +132,7 @@ public class PlayerBoatFollower : NetworkBehaviour
         fakePlayer.GetComponent<Rigidbody>().angularVelocity = rb.angularVelocity;
 
         // Enable the collision trigger.
-        NetworkisCollisionTrigger = true;
+        isCollisionTrigger = true;
 
         // Enable the colliders on the fake boat.
         Collider[] childColliders = fakeBoat.GetComponentsInChildren<Collider>();
@@ -161,7 +161,7 @@ public class PlayerBoatFollower : NetworkBehaviour
             // Re-enable physics interactions for the player rigidbody.
             rb.isKinematic = false;
 
-            NetworkisCollisionTrigger = false;
+            isCollisionTrigger = false;
 
             // Set the player's linear and angular velocity to match the fake player's.
             rb.linearVelocity = fakePlayer.GetComponent<Rigidbody>().linearVelocity;
