@@ -54,7 +54,15 @@ public sealed class Commands
                 break;
             case "type":
                 var parts = arg.Split(' ', 2);
-                Find<TMP_InputField>(parts[0])?.SimulateTyping(parts.Length > 1 ? parts[1] : "");
+                var field = Find<TMP_InputField>(parts[0]);
+                if (field == null) break;
+                field.text = "";
+                field.SimulateTyping(parts.Length > 1 ? parts[1] : "");
+                break;
+            case "slide":
+                var slide = arg.Split(' ', 2);
+                var slider = Find<Slider>(slide[0]);
+                if (slider != null) slider.value = float.Parse(slide[1], CultureInfo.InvariantCulture);
                 break;
             case "quit":
                 return false;
@@ -101,8 +109,10 @@ public sealed class Commands
     void Print()
     {
         output.WriteLine($"scene: {SceneManager.GetActiveScene().name}");
-        foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
-            PrintTree(root.transform, 1);
+        // The active scene's objects, then those that outlive it.
+        foreach (var root in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.parent == null)
+                     .OrderBy(t => t.gameObject.scene != SceneManager.GetActiveScene()))
+            PrintTree(root, 1);
         var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
         if (texts.Length > 0) output.WriteLine("texts:");
         foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}");

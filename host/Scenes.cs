@@ -6,11 +6,14 @@ public static class Scenes
 {
     public const string Splash = "Splash";
     public const string MainMenu = "MainMenu";
+    public const string Room = "Room";
+    public const string Game = "Game";
 
     public static void RegisterAll()
     {
         Engine.RegisterScene(Splash, BuildSplash);
-        Engine.RegisterScene(MainMenu, BuildMainMenu);
+        Engine.RegisterScene(MainMenu, MainMenuScene.Build);
+        Engine.RegisterScene(Room, RoomScene.Build);
     }
 
     // The splash: an animation of about one second; SplashScreen loads the main menu once it stops.
@@ -22,10 +25,5 @@ public static class Scenes
         animation.clip = clip;
         animation.AddClip(clip, clip.name);
         splash.AddComponent<SplashScreen>();
-    }
-
-    static void BuildMainMenu()
-    {
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
     }
 }

@@ -94,7 +94,7 @@ public class MainMenuManager : MonoBehaviour
 
         // An auth failure during the previous connection attempt is kept on LobbyAuthenticator and
         // shown as soon as the menu loads again.
-        if (LobbyAuthenticator.LastErrorResponse.code != LobbyAuthenticator.AuthCodes.SUCCESS)
+        if (LobbyAuthenticator.LastErrorResponse.code != default)
         {
             SetConnectionError(LobbyAuthenticator.LastErrorResponse);
         }
@@ -192,6 +192,9 @@ public class MainMenuManager : MonoBehaviour
 
         GameObject saveInstance = Instantiate(prefabSave, contentSaves.transform);
         saveInstance.name = $"Save_{saveCounter}";
+        // The slot's name is its save's ship name and file name.
+        SaveManager.Instance.CreateSave(saveInstance.name);
+        SaveManager.Instance.WriteCurrentSaveToFile();
 
         // A LayoutElement is ensured so the content layout gives each save a fixed 200 height and
         // the full width.
@@ -298,6 +301,8 @@ public class MainMenuManager : MonoBehaviour
             return;
         }
         Debug.Log($"Host save : {saveInstance.name}");
+        SaveManager.Instance.ReadSaveFromFile(saveInstance.name);
+        OnHostMenuClicked();
     }
 
     private void AddHoverToAction(GameObject actionInstance)
@@ -446,6 +451,7 @@ public class MainMenuManager : MonoBehaviour
             activeScaleCoroutines.Remove(saveInstance.transform);
         }
 
+        SaveManager.Instance.DeleteSave(saveInstance.name);
         Destroy(saveInstance);
 
         Debug.Log("Save supprimée");

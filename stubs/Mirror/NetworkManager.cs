@@ -114,11 +114,18 @@ namespace Mirror
             mode = NetworkManagerMode.Host;
             SetupServer();
             OnStartHost();
-            GoOnline();
+            // The host's own client joins once the online scene is loaded.
+            hostClientPending = GoOnline();
+            if (!hostClientPending) StartHostClient();
+        }
+
+        void StartHostClient()
+        {
             authenticator?.OnStartClient();
             OnStartClient();
             NetworkClient.ConnectHost();
         }
+        bool hostClientPending;
 
         public void StartClient() => StartClient(new UriBuilder("kcp", networkAddress, (transport as InProcessTransport)?.port ?? 7777).Uri);
         public void StartClient(Uri uri)
@@ -137,10 +144,16 @@ namespace Mirror
             OnStartServer();
         }
 
-        void GoOnline()
+        // True when the online scene is being loaded.
+        bool GoOnline()
         {
-            if (!string.IsNullOrWhiteSpace(onlineScene) && !Utils.IsSceneActive(onlineScene) && onlineScene != offlineScene) ServerChangeScene(onlineScene);
-            else NetworkServer.SpawnObjects();
+            if (!string.IsNullOrWhiteSpace(onlineScene) && !Utils.IsSceneActive(onlineScene) && onlineScene != offlineScene)
+            {
+                ServerChangeScene(onlineScene);
+                return true;
+            }
+            NetworkServer.SpawnObjects();
+            return false;
         }
 
         public void StopHost()
@@ -200,6 +213,9 @@ namespace Mirror
             NetworkServer.isLoadingScene = false;
             NetworkServer.SpawnObjects();
             OnServerSceneChanged(networkSceneName);
+            if (!hostClientPending) return;
+            hostClientPending = false;
+            StartHostClient();
         }
 
         // ---- server side

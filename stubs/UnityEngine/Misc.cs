@@ -60,10 +60,10 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
-        // Settings: PERSISTENT_DATA_PATH (default: a folder under the user's local data) and APP_VERSION (default 1.0).
+        // Settings: PERSISTENT_DATA_PATH (default: a folder under the user's local data; made when missing, as the engine does) and APP_VERSION (default 1.0).
         public static string persistentDataPath
-            => Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")
-               ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "sailing-game");
+            => Directory.CreateDirectory(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")
+               ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "sailing-game")).FullName;
         public static string dataPath => AppContext.BaseDirectory;
         public static string version => Environment.GetEnvironmentVariable("APP_VERSION") ?? "1.0";
 

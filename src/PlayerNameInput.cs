@@ -38,6 +38,7 @@ public class PlayerNameInput : MonoBehaviour
     private void OnTextChanged(string text)
     {
         SaveManager.Settings.playerName = text;
+        SaveManager.Instance.WriteSettingsToFile();
     }
 
     /// <summary>
