@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using TMPro;
+using Mirror;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -64,6 +65,12 @@ public sealed class Commands
                 var slider = Find<Slider>(slide[0]);
                 if (slider != null) slider.value = float.Parse(slide[1], CultureInfo.InvariantCulture);
                 break;
+            case "serve":
+                Serve(arg);
+                break;
+            case "peer":
+                Peer(arg);
+                break;
             case "quit":
                 return false;
             default:
@@ -101,6 +108,29 @@ public sealed class Commands
         Frames(1);
     }
 
+    // Another machine's server, in this process: it advertises the given ship and waits for players.
+    void Serve(string shipName)
+    {
+        SaveManager.Instance.CreateSave(shipName);
+        NetworkManager.singleton.StartServer();
+        NetworkManager.singleton.GetComponent<LobbyDiscovery>().AdvertiseServer();
+        output.WriteLine($"serving {shipName} on port {MainMenuScene.Port}");
+    }
+
+    // Another player joins the server of this process under that name; the answer it reads is printed.
+    void Peer(string playerName)
+    {
+        var peer = RemoteClient.Connect(new UriBuilder("kcp", "localhost", MainMenuScene.Port).Uri);
+        if (peer == null)
+        {
+            output.WriteLine("no server to join");
+            return;
+        }
+        peer.RegisterHandler<LobbyAuthenticator.AuthResponseMessage>(msg => output.WriteLine($"{playerName}: {msg.code} {msg.message}"));
+        peer.Send(new LobbyAuthenticator.AuthRequestMessage { authPlayerUsername = playerName, authGameVersion = Application.version });
+        Frames(1);
+    }
+
     static void Frames(int count)
     {
         for (int i = 0; i < count && !Engine.QuitRequested; i++) Engine.Tick(FrameTime);
@@ -116,7 +146,7 @@ public sealed class Commands
         var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
         if (texts.Length > 0) output.WriteLine("texts:");
         foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}");
-        if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown));
+        if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
     }
 
     void PrintTree(Transform t, int depth)

@@ -92,7 +92,7 @@ public static class MainMenuScene
         // The menu of the moment gets what discovery finds.
         discovery.OnServerFound.AddListener(r => Object.FindFirstObjectByType<MainMenuManager>()?.OnServerDiscovered(r));
         discovery.OnServerRemoved.AddListener(r => Object.FindFirstObjectByType<MainMenuManager>()?.OnServerTimeout(r));
-        go.AddComponent<LobbyDiscoveryDebugHUD>();
+        discovery.OnServerFound.AddListener(go.AddComponent<LobbyDiscoveryDebugHUD>().OnDiscoveredServer);
         var manager = go.AddComponent<LobbyRoomManager>();
         manager.transport = transport;
         manager.authenticator = authenticator;
@@ -103,6 +103,7 @@ public static class MainMenuScene
         manager.GameplayScene = Scenes.Game;
         manager.showRoomGUI = true;
         RoomScene.SetUp(manager);
+        GameScene.SetUp(manager);
     }
 
     // A save slot: its "BackSave" with the texts the menu fills; its delete and host buttons are

@@ -14,6 +14,7 @@ public static class Scenes
         Engine.RegisterScene(Splash, BuildSplash);
         Engine.RegisterScene(MainMenu, MainMenuScene.Build);
         Engine.RegisterScene(Room, RoomScene.Build);
+        Engine.RegisterScene(Game, GameScene.Build);
     }
 
     // The splash: an animation of about one second; SplashScreen loads the main menu once it stops.

@@ -16,6 +16,7 @@ public class LobbyDiscoveryDebugHUD : MonoBehaviour
 
     void Start()
     {
+        networkDiscovery = GetComponent<LobbyDiscovery>();
         playerName = SaveManager.Settings.playerName;
     }
     void OnGUI()

@@ -32,10 +32,11 @@ namespace Mirror.Discovery
             if (transport == null) transport = Transport.active;
         }
 
+        // The server's advertising is its own: in this process the same component may also be a client
+        // that discovers, so it lasts as long as the server runs.
         public void AdvertiseServer()
         {
-            StopDiscovery();
-            advertising.Add(this);
+            if (!advertising.Contains(this)) advertising.Add(this);
         }
 
         public void StartDiscovery()
@@ -47,7 +48,6 @@ namespace Mirror.Discovery
 
         public void StopDiscovery()
         {
-            advertising.Remove(this);
             discovering = false;
             CancelInvoke(nameof(BroadcastDiscoveryRequest));
         }
@@ -59,8 +59,8 @@ namespace Mirror.Discovery
             writer.WriteLong(secretHandshake);
             writer.Write(GetRequest());
             var clientEndpoint = new IPEndPoint(IPAddress.Loopback, serverBroadcastListenPort + 1);
-            foreach (var server in advertising.ToArray())
-                if (server != null && NetworkServer.active) server.ReceiveRequest(writer.ToArray(), clientEndpoint, this);
+            advertising.RemoveAll(server => server == null || !NetworkServer.active);
+            foreach (var server in advertising.ToArray()) server.ReceiveRequest(writer.ToArray(), clientEndpoint, this);
         }
 
         void ReceiveRequest(byte[] data, IPEndPoint from, NetworkDiscoveryBase<Request, Response> client)

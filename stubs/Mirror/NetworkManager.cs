@@ -100,12 +100,24 @@ namespace Mirror
         }
 
         // ---- starting and stopping
+        // A server started here while this process shows the offline scene stands for another machine's:
+        // this process has one world, so the server's online scene loads when its first client joins.
         public void StartServer()
         {
             if (NetworkServer.active) return;
             mode = NetworkManagerMode.ServerOnly;
             SetupServer();
-            GoOnline();
+            serverScenePending = Utils.IsSceneActive(offlineScene) && !string.IsNullOrWhiteSpace(onlineScene);
+            if (serverScenePending) networkSceneName = onlineScene;
+            else GoOnline();
+        }
+        bool serverScenePending;
+
+        internal void OnFirstClient()
+        {
+            if (!serverScenePending) return;
+            serverScenePending = false;
+            ServerChangeScene(networkSceneName);
         }
 
         public void StartHost()
@@ -131,7 +143,7 @@ namespace Mirror
         public void StartClient(Uri uri)
         {
             if (NetworkClient.active) return;
-            mode = NetworkServer.active ? NetworkManagerMode.Host : NetworkManagerMode.ClientOnly;
+            mode = NetworkManagerMode.ClientOnly;
             authenticator?.OnStartClient();
             OnStartClient();
             NetworkClient.Connect(uri);
@@ -184,8 +196,12 @@ namespace Mirror
                 authenticator?.OnStopClient();
                 OnStopClient();
                 NetworkClient.Shutdown();
+                // A client of a server of this process goes back to what it showed before joining.
+                bool wasClientOnly = mode == NetworkManagerMode.ClientOnly;
                 mode = NetworkServer.active ? NetworkManagerMode.ServerOnly : NetworkManagerMode.Offline;
-                if (mode == NetworkManagerMode.Offline) GoOffline();
+                if (!wasClientOnly && NetworkServer.active) return;
+                GoOffline();
+                serverScenePending = NetworkServer.active && NetworkServer.connections.Count == 0;
             }
             finally { stoppingClient = false; }
         }

@@ -116,6 +116,7 @@ namespace Mirror
             var conn = new NetworkConnectionToClient(local ? 0 : nextConnectionId++, client);
             if (local) localConnection = conn;
             connections[conn.connectionId] = conn;
+            NetworkManager.singleton?.OnFirstClient();
             NetworkManager.singleton?.OnServerConnectInternal(conn);
             return conn;
         }
@@ -159,8 +160,9 @@ namespace Mirror
         {
             for (int round = 0; round < 100; round++)
             {
-                bool any = inbox.Count > 0;
-                while (inbox.Count > 0)
+                // Messages wait while the server loads a scene, as the library does.
+                bool any = inbox.Count > 0 && !isLoadingScene;
+                while (inbox.Count > 0 && !isLoadingScene)
                 {
                     var (conn, data) = inbox.Dequeue();
                     if (!conn.disconnected) Handle(conn, data);

@@ -9,11 +9,15 @@ namespace UnityEngine
         static readonly List<string> shown = new List<string>();
         static readonly List<string> clicks = new List<string>();
 
-        static GUIHost() { Engine.BeforeFrame += shown.Clear; }
+        static GUIHost()
+        {
+            Engine.BeforeFrame += shown.Clear;
+            Engine.AfterFrame += clicks.Clear;
+        }
 
         public static IReadOnlyList<string> Shown => shown;
 
-        // The next Button drawn with this caption returns true, once.
+        // The next Button drawn this frame with this caption (or this first line of it) returns true, once.
         public static void Click(string caption) => clicks.Add(caption);
 
         internal static void Show(string text) => shown.Add(text);
@@ -21,7 +25,10 @@ namespace UnityEngine
         internal static bool Button(string caption)
         {
             Show(caption);
-            return clicks.Remove(caption);
+            int i = clicks.FindIndex(c => c == caption || c == caption.Split('\n')[0]);
+            if (i < 0) return false;
+            clicks.RemoveAt(i);
+            return true;
         }
     }
 

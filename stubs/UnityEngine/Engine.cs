@@ -308,16 +308,19 @@ namespace UnityEngine
             switch (obj)
             {
                 case GameObject go:
-                    foreach (Transform child in go.transform) DestroyNow(child.gameObject);
-                    foreach (var c in go.components.ToArray()) Kill(c);
+                    // The whole tree gets its messages while it is still whole, then goes.
+                    var tree = go.InChildren(typeof(Component), true).ToArray();
+                    foreach (var c in tree) Farewell(c);
+                    foreach (var c in tree) Kill(c);
+                    foreach (var c in tree) c.gameObject.destroyed = true;
                     if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
                     else RemoveRoot(go);
-                    go.destroyed = true;
                     break;
                 case Transform t:
                     DestroyNow(t.gameObject);
                     break;
                 case Component c:
+                    Farewell(c);
                     Kill(c);
                     c.gameObject.components.Remove(c);
                     break;
@@ -327,14 +330,16 @@ namespace UnityEngine
             }
         }
 
+        static void Farewell(Component c)
+        {
+            if (c.destroyed || !c.awoken) return;
+            if (c is Behaviour b && b.enabledSelf && c.gameObject.activeInHierarchy) Call(c, "OnDisable");
+            Call(c, "OnDestroy");
+        }
+
         static void Kill(Component c)
         {
             if (c.destroyed) return;
-            if (c.awoken)
-            {
-                if (c is Behaviour b && b.enabledSelf && c.gameObject.activeInHierarchy) Call(c, "OnDisable");
-                Call(c, "OnDestroy");
-            }
             if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             invokes.RemoveAll(i => i.owner == c);
             live.Remove(c);

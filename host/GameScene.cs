@@ -1,0 +1,143 @@
+// The gameplay scene ("Game") and the prefabs the game spawns: the boat with its parts, the game player,
+// the barrel a dead player becomes and the loading screen shown while the boat is rebuilt.
+using System.Collections.Generic;
+using FMODUnity;
+using Mirror;
+using ProximityChat;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class GameScene
+{
+    static GameObject boatPrefab;
+    static List<BuildData> buildDatas;
+
+    // What an inspector gives the room manager for the game: the game player and the loading screen.
+    public static void SetUp(LobbyRoomManager manager)
+    {
+        using (Engine.Assets())
+        {
+            buildDatas = new List<BuildData> { BuildData("Floor", BuildCategory.Grounding, MaterialType.Wood) };
+            boatPrefab = BuildBoatPrefab(buildDatas[0]);
+            manager.playerPrefab = BuildPlayerPrefab(BuildBarrelPrefab());
+            Fields.Set(manager, "loadingScreenPrefab", BuildLoadingScreenPrefab());
+        }
+    }
+
+    public static void Build()
+    {
+        // The event hub wakes first, before its subscribers.
+        new GameObject("GameEventsManager").AddComponent<GameEventsManager>();
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        new GameObject("Ocean").AddComponent<WavesGenerator>();
+        new GameObject("FakeBoat").AddComponent<FakeBoat>();
+
+        var boatManager = Networked("BoatManager").AddComponent<BoatManager>();
+        boatManager.boatPrefab = boatPrefab;
+        Networked("BuildingManager").AddComponent<BuildingManager>().buildDatas = buildDatas;
+
+        // The deep water ahead of the boat: whoever swims in dies.
+        var killZone = new GameObject("KillZone");
+        killZone.transform.position = new Vector3(0f, -45f, 12f);
+        var killVolume = killZone.AddComponent<BoxCollider>();
+        killVolume.isTrigger = true;
+        killVolume.size = new Vector3(40f, 100f, 4f);
+        killZone.AddComponent<PlayerKiller>();
+
+        // The game-over panel, shown on every client once all players are dead.
+        var gameOver = Networked("GameOver").AddComponent<GameOver>();
+        var canvas = Ui.Canvas("GameOverCanvas");
+        var panel = Ui.Panel("GameOverPanel", canvas.transform);
+        Ui.Text("GameOverText", panel.transform, "Game over");
+        Fields.Set(gameOver, "gameOverPanel", panel);
+        Fields.Set(gameOver, "lobbyButton", Ui.Button("BackToLobbyButton", panel.transform, "Back to lobby", gameOver.ReturnToLobby));
+        Ui.Button("QuitGameButton", panel.transform, "Quit", gameOver.QuitGame);
+    }
+
+    static GameObject Networked(string name)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<NetworkIdentity>();
+        return go;
+    }
+
+    static BuildData BuildData(string name, BuildCategory category, MaterialType material)
+    {
+        var data = ScriptableObject.CreateInstance<BuildData>();
+        data.name = data.buildName = name;
+        data.category = category;
+        data.material = material;
+        data.costList = new List<Item>();
+        data.prefab = Part(name, data, true);
+        return data;
+    }
+
+    // A boat part: a one-metre block; the networked one is what the server spawns when it rebuilds the boat.
+    static GameObject Part(string name, BuildData data, bool networked)
+    {
+        var part = new GameObject(name);
+        if (networked) part.AddComponent<NetworkIdentity>();
+        part.AddComponent<BoxCollider>();
+        part.AddComponent<MeshRenderer>();
+        part.AddComponent<BoatBuild>().buildData = data;
+        return part;
+    }
+
+    static GameObject BuildBoatPrefab(BuildData floor)
+    {
+        var boat = new GameObject("Boat");
+        boat.AddComponent<NetworkIdentity>();
+        boat.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 1f);
+        boat.AddComponent<Rigidbody>();
+        var controller = boat.AddComponent<BoatController>();
+        controller.turningCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        controller.speedCurve = AnimationCurve.Linear(0f, 0f, 20f, 1f);
+        boat.AddComponent<BuoyancyFourPoint>();
+        boat.AddComponent<Boat>();
+        // The parts as saved in the boat prefab; the rebuild replaces them with networked copies.
+        for (int i = 0; i < 2; i++)
+            Part("Floor" + i, floor, false).transform.SetParent(boat.transform, false);
+        boat.transform.GetChild(1).localPosition = new Vector3(1f, 0f, 0f);
+        return boat;
+    }
+
+    static GameObject BuildPlayerPrefab(GameObject barrel)
+    {
+        // Standing on the boat's deck.
+        var go = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
+        go.transform.position = new Vector3(0f, 1.5f, 0f);
+        go.AddComponent<NetworkIdentity>();
+        go.AddComponent<NetworkTransform>();
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
+        Fields.Set(go.AddComponent<Player>(), "barrelPrefab", barrel);
+        return go;
+    }
+
+    static GameObject BuildBarrelPrefab()
+    {
+        var go = new GameObject("Barrel");
+        go.AddComponent<NetworkIdentity>();
+        go.AddComponent<VoiceChatController>();
+        var barrel = go.AddComponent<Barrel>();
+        var visual = new GameObject("Visual");
+        visual.transform.SetParent(go.transform, false);
+        var dieFx = new GameObject("DieFx");
+        new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(dieFx.transform, false);
+        var tag = Ui.Canvas("NameTag");
+        tag.transform.SetParent(go.transform, false);
+        Ui.Object("SpeakingIcon", tag.transform).AddComponent<RawImage>();
+        Fields.Set(barrel, "visual", visual);
+        Fields.Set(barrel, "dieFx", dieFx);
+        Fields.Set(barrel, "nameTagText", Ui.Text("Name", tag.transform));
+        return go;
+    }
+
+    static GameObject BuildLoadingScreenPrefab()
+    {
+        var canvas = Ui.Canvas("LoadingScreen");
+        Ui.Text("LoadingText", canvas.transform, "Loading...");
+        return canvas.gameObject;
+    }
+}
