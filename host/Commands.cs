@@ -65,6 +65,9 @@ public sealed class Commands
                 var slider = Find<Slider>(slide[0]);
                 if (slider != null) slider.value = float.Parse(slide[1], CultureInfo.InvariantCulture);
                 break;
+            case "aim":
+                Aim(arg);
+                break;
             case "serve":
                 Serve(arg);
                 break;
@@ -108,6 +111,22 @@ public sealed class Commands
         Frames(1);
     }
 
+    // Turns the local player toward the named object and points the camera at it.
+    void Aim(string name)
+    {
+        var target = GameObject.Find(name);
+        var player = NetworkClient.localPlayer;
+        if (target == null || player == null || Camera.main == null)
+        {
+            output.WriteLine(target == null ? $"no {name} to aim at" : "no player or camera to aim with");
+            return;
+        }
+        var flat = target.transform.position - player.transform.position;
+        flat.y = 0f;
+        if (flat != Vector3.zero) player.transform.rotation = Quaternion.LookRotation(flat);
+        Camera.main.transform.LookAt(target.transform.position);
+    }
+
     // Another machine's server, in this process: it advertises the given ship and waits for players.
     void Serve(string shipName)
     {
@@ -146,6 +165,8 @@ public sealed class Commands
         var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
         if (texts.Length > 0) output.WriteLine("texts:");
         foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}");
+        var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
+        if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
     }
 

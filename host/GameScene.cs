@@ -20,7 +20,8 @@ public static class GameScene
         {
             buildDatas = new List<BuildData> { BuildData("Floor", BuildCategory.Grounding, MaterialType.Wood) };
             boatPrefab = BuildBoatPrefab(buildDatas[0]);
-            manager.playerPrefab = BuildPlayerPrefab(BuildBarrelPrefab());
+            manager.playerPrefab = PlayerPrefab.Build(BuildBarrelPrefab());
+            WorldItems.AddToPlayer(manager.playerPrefab);
             Fields.Set(manager, "loadingScreenPrefab", BuildLoadingScreenPrefab());
         }
     }
@@ -32,6 +33,8 @@ public static class GameScene
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         new GameObject("Ocean").AddComponent<WavesGenerator>();
         new GameObject("FakeBoat").AddComponent<FakeBoat>();
+        PlayerPrefab.BuildScene();
+        WorldItems.BuildScene();
 
         var boatManager = Networked("BoatManager").AddComponent<BoatManager>();
         boatManager.boatPrefab = boatPrefab;
@@ -100,19 +103,6 @@ public static class GameScene
             Part("Floor" + i, floor, false).transform.SetParent(boat.transform, false);
         boat.transform.GetChild(1).localPosition = new Vector3(1f, 0f, 0f);
         return boat;
-    }
-
-    static GameObject BuildPlayerPrefab(GameObject barrel)
-    {
-        // Standing on the boat's deck.
-        var go = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
-        go.transform.position = new Vector3(0f, 1.5f, 0f);
-        go.AddComponent<NetworkIdentity>();
-        go.AddComponent<NetworkTransform>();
-        go.AddComponent<CapsuleCollider>();
-        go.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
-        Fields.Set(go.AddComponent<Player>(), "barrelPrefab", barrel);
-        return go;
     }
 
     static GameObject BuildBarrelPrefab()
