@@ -74,6 +74,12 @@ public sealed class Commands
             case "peer":
                 Peer(arg);
                 break;
+            case "ready":
+                // A remote player's client says it is ready, as its room GUI would.
+                var slot = LobbyRoomManager.singleton?.roomSlots.Find(p => ((LobbyRoomPlayer)p).PlayerName == arg);
+                if (slot != null) slot.CmdChangeReadyState(true);
+                else output.WriteLine($"no player {arg} in the room");
+                break;
             case "quit":
                 return false;
             default:

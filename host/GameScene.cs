@@ -30,7 +30,6 @@ public static class GameScene
     {
         // The event hub wakes first, before its subscribers.
         new GameObject("GameEventsManager").AddComponent<GameEventsManager>();
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         new GameObject("Ocean").AddComponent<WavesGenerator>();
         new GameObject("FakeBoat").AddComponent<FakeBoat>();
         PlayerPrefab.BuildScene();
@@ -40,12 +39,13 @@ public static class GameScene
         boatManager.boatPrefab = boatPrefab;
         Networked("BuildingManager").AddComponent<BuildingManager>().buildDatas = buildDatas;
 
-        // The deep water ahead of the boat: whoever swims in dies.
+        // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's
+        // feet stay above it, and so does a player revived a metre above its barrel.
         var killZone = new GameObject("KillZone");
-        killZone.transform.position = new Vector3(0f, -45f, 12f);
+        killZone.transform.position = new Vector3(0f, -52.5f, 30f);
         var killVolume = killZone.AddComponent<BoxCollider>();
         killVolume.isTrigger = true;
-        killVolume.size = new Vector3(40f, 100f, 4f);
+        killVolume.size = new Vector3(40f, 100f, 40f);
         killZone.AddComponent<PlayerKiller>();
 
         // The game-over panel, shown on every client once all players are dead.
@@ -111,12 +111,14 @@ public static class GameScene
         go.AddComponent<NetworkIdentity>();
         go.AddComponent<VoiceChatController>();
         var barrel = go.AddComponent<Barrel>();
+        go.AddComponent<SphereCollider>().center = new Vector3(0f, 0.5f, 0f);
         var visual = new GameObject("Visual");
         visual.transform.SetParent(go.transform, false);
         var dieFx = new GameObject("DieFx");
         new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(dieFx.transform, false);
         var tag = Ui.Canvas("NameTag");
         tag.transform.SetParent(go.transform, false);
+        tag.gameObject.AddComponent<Billboard>();
         Ui.Object("SpeakingIcon", tag.transform).AddComponent<RawImage>();
         Fields.Set(barrel, "visual", visual);
         Fields.Set(barrel, "dieFx", dieFx);

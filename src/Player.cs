@@ -42,6 +42,7 @@ public class Player : NetworkBehaviour
     [HideInInspector] public bool isInteracting;
 
     private Rigidbody rb;
+    private PlayerBoatFollower boatFollower;
     private WavesGenerator waves;
     private InputAction moveAction;
     private float brakingSilencedUntil;
@@ -52,6 +53,7 @@ public class Player : NetworkBehaviour
     void Awake()
     {
         rb = GetComponent<Rigidbody>();
+        boatFollower = GetComponent<PlayerBoatFollower>();
     }
 
     void Start()
@@ -60,8 +62,17 @@ public class Player : NetworkBehaviour
         moveAction = InputSystem.actions.FindAction("Move");
     }
 
+    public override void OnStartLocalPlayer()
+    {
+        // The first-person view holds the cursor; menus free it.
+        Cursor.lockState = CursorLockMode.Locked;
+        Cursor.visible = false;
+    }
+
     void Update()
     {
+        // Aboard, the fake player walks the boat's still copy and this player stands at the same place on the boat.
+        if (Aboard(out Rigidbody fake)) transform.position = boatFollower.PositionToBoat(fake.position, true);
         depth = waves != null ? transform.position.y + headHeight - waves.GetWaterHeight(transform.position) : headHeight;
         IsGrounded = Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.1f + groundCheckDistance,
             ~LayerMask.GetMask("Player"), QueryTriggerInteraction.Ignore);
@@ -78,15 +89,23 @@ public class Player : NetworkBehaviour
     private void Walk()
     {
         Vector2 input = moveAction != null ? Vector2.ClampMagnitude(moveAction.ReadValue<Vector2>(), 1f) : Vector2.zero;
-        Vector3 target = (transform.right * input.x + transform.forward * input.y) * walkSpeed;
+        Rigidbody body = Aboard(out Rigidbody fake) ? fake : rb;
+        Quaternion facing = fake != null ? boatFollower.RotationToBoat(transform.rotation, false) : transform.rotation;
+        Vector3 target = facing * new Vector3(input.x, 0f, input.y) * walkSpeed;
         target.y = 0f;
-        Vector3 velocity = rb.linearVelocity;
+        Vector3 velocity = body.linearVelocity;
         Vector3 horizontal = new Vector3(velocity.x, 0f, velocity.z);
         bool slowingDown = horizontal.magnitude > target.magnitude;
         if (slowingDown && (Time.time < brakingSilencedUntil || brakingSilencedUntilGrounded)) return;
         float rate = slowingDown ? braking : acceleration;
         horizontal = Vector3.MoveTowards(horizontal, target, rate * Time.fixedDeltaTime);
-        rb.linearVelocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
+        body.linearVelocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
+    }
+
+    private bool Aboard(out Rigidbody fake)
+    {
+        fake = boatFollower != null && boatFollower.IsOnBoat && boatFollower.fakePlayer != null ? boatFollower.fakePlayer.GetComponent<Rigidbody>() : null;
+        return fake != null;
     }
 
     [Server]

@@ -93,8 +93,8 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
-        /// <summary>Not part of Unity's API: makes an asset loadable under a path, as a file under a Resources folder would be.</summary>
-        public static void Register(string path, Object asset) => registered[path] = asset;
+        /// <summary>Not part of Unity's API: makes an asset loadable under a path, as a file under a Resources folder would be; the asset it replaces is unloaded.</summary>
+        public static void Register(string path, Object asset) { if (registered.TryGetValue(path, out var old) && !ReferenceEquals(old, asset)) old.destroyed = true; registered[path] = asset; }
 
         // Registered assets first, then the shipped data: Resources/<path>.json next to the program,
         // read into a ScriptableObject of the asked type (or given as a TextAsset).
@@ -108,7 +108,10 @@ namespace UnityEngine
             var json = File.ReadAllText(file);
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                var so = ScriptableObject.CreateInstance(type);
+                // A file may name its script, as the engine's asset files do ("m_Script"): a subclass of the asked type.
+                var script = Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"]?.ToString();
+                var scripted = script == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).FirstOrDefault(t => t != null);
+                var so = ScriptableObject.CreateInstance(scripted != null && type.IsAssignableFrom(scripted) ? scripted : type);
                 so.name = Path.GetFileName(path);
                 JsonUtility.FromJsonOverwrite(json, so);
                 registered[path] = so;
@@ -144,7 +147,19 @@ namespace UnityEngine
             ContractResolver = new FieldsOnly(),
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Converters = { new AssetByPath() },
         };
+
+        // Not Unity's: where a field holds an asset, the JSON may give its Resources path, loaded as Resources.Load does.
+        sealed class AssetByPath : JsonConverter
+        {
+            public override bool CanWrite => false;
+            public override bool CanConvert(Type t) => typeof(ScriptableObject).IsAssignableFrom(t);
+            public override object ReadJson(JsonReader r, Type t, object existing, JsonSerializer s)
+                => r.TokenType == JsonToken.String ? Resources.Load((string)r.Value, t) : r.TokenType == JsonToken.Null ? null
+                   : throw new JsonSerializationException($"An asset of type {t.Name} is given by its Resources path.");
+            public override void WriteJson(JsonWriter w, object value, JsonSerializer s) => throw new NotSupportedException();
+        }
 
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);

@@ -148,7 +148,7 @@ namespace UnityEngine
                     return arr;
             }
             var t = v.GetType();
-            if (t.IsValueType) return v;
+            if (t.IsValueType && (shallow || !t.IsSerializable || t.IsPrimitive || t.IsEnum || t.Assembly == typeof(object).Assembly || t.Assembly == typeof(Object).Assembly)) return v;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(t);
