@@ -34,6 +34,8 @@ public static class GameScene
         new GameObject("FakeBoat").AddComponent<FakeBoat>();
         PlayerPrefab.BuildScene();
         WorldItems.BuildScene();
+        QuestScene.BuildScene();
+        QuestBoardScene.BuildScene();
 
         var boatManager = Networked("BoatManager").AddComponent<BoatManager>();
         boatManager.boatPrefab = boatPrefab;

@@ -167,8 +167,7 @@ public class QuestManager : NetworkBehaviour
 
             foreach (string q in questFinish)
             {
-                // Compared with the ids of prerequisites, while FinishQuest records names, so this
-                // only matches when a quest's id equals its asset name.
+                // FinishQuest records finished quests by id.
                 if (prerequisiteQuestInfo.id == q)
                 {
                     meetsRequirements = true;
@@ -249,8 +248,8 @@ public class QuestManager : NetworkBehaviour
         bool findElement = false;
         foreach (string q in questFinish)
         {
-            // Guards against recording the same finished name twice.
-            if (q == questInfo.name)
+            // Guards against recording the same finished id twice.
+            if (q == questInfo.id)
             {
                 findElement = true;
             }
@@ -259,7 +258,7 @@ public class QuestManager : NetworkBehaviour
         if (!findElement)
         {
             // Recorded even when the quest is not among currentQuests.
-            questFinish.Add(questInfo.name);
+            questFinish.Add(questInfo.id);
         }
 
         foreach (Quest q in currentQuests)
