@@ -2,6 +2,7 @@ using UnityEngine;
 using TMPro;
 using System.Collections.Generic;
 using System.Collections;
+using Mirror;
 
 /// <summary>
 /// Gère le tableau en 3D : placement des quêtes, inspection au bago
@@ -144,7 +145,9 @@ public class QuestBoardManager : MonoBehaviour
     // ─── Raycast sur le tableau ───────────────────────────────────────────────
     void HandleBoardRaycast()
     {
-        // Aims from the centre of the screen, so the player selects a note by looking at it.
+        // Aims from the centre of the screen, so the player selects a note by looking at it; the
+        // camera is the local player's, spawned after this scene wakes.
+        if ((playerCamera = Camera.main) == null) return;
         Ray ray = playerCamera.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f));
         RaycastHit hit;
 
@@ -182,7 +185,9 @@ public class QuestBoardManager : MonoBehaviour
         if (blurCanvasGroup != null)
             StartCoroutine(FadeCanvasGroup(blurCanvasGroup, 0f, 0.85f, 0.3f));
 
-        // The cursor is freed so the player can drag and rotate the note with the mouse.
+        // The cursor is freed so the player can drag and rotate the note with the mouse; the player is
+        // the local one, spawned after this scene.
+        if (playerScript == null && NetworkClient.localPlayer != null) playerScript = NetworkClient.localPlayer.GetComponent<Player>();
         if (playerScript != null) playerScript.inMenu = true;
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;

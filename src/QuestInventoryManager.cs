@@ -68,8 +68,9 @@ public class QuestInventoryManager : MonoBehaviour
         inventoryOpen = !inventoryOpen;
         if (inventoryPanel != null) inventoryPanel.SetActive(inventoryOpen);
 
-        // Opening frees the cursor and flags the player as in a menu; closing locks and hides the
-        // cursor again.
+        // Opening frees the cursor and flags the player (the local one, spawned after this scene) as
+        // in a menu; closing locks and hides the cursor again.
+        if (playerScript == null && NetworkClient.localPlayer != null) playerScript = NetworkClient.localPlayer.GetComponent<Player>();
         if (inventoryOpen)
         {
             RefreshInventoryUI();

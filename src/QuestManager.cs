@@ -138,8 +138,8 @@ public class QuestManager : NetworkBehaviour
         if (questInfo != null)
         {
             quest = new Quest(questInfo);
-            // reset the index of the dialogue help not needed in the new quest if there is quest chain
-            questInfo.questStepPrefabs[questInfo.getCurrentQuestStepIndexInQuest()].GetComponent<QuestStep>().indexDialogueQuestHelp = -1;
+            // reset the help dialogue index of the step the new quest starts at (the asset's index may be stale)
+            questInfo.questStepPrefabs[quest.currentQuestStepIndex].GetComponent<QuestStep>().indexDialogueQuestHelp = -1;
             if (quest.state == QuestState.REQUIREMENTS_NOT_MET && CheckRequirementsMet(quest))
             {
                 ChangeQuestState(quest, QuestState.CAN_START);

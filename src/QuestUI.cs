@@ -208,7 +208,7 @@ public class QuestUI : NetworkBehaviour
 
         foreach(Item _item in questCurrentInfo.otherReward)
         {
-            completeRewardDesc += "\n" + _item.count + " " + _item.data;
+            completeRewardDesc += "\n" + _item.count + " " + _item.data.displayName;
         }
         if(completeRewardDesc == "")
         {

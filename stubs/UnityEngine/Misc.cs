@@ -113,8 +113,8 @@ namespace UnityEngine
                 var scripted = script == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).FirstOrDefault(t => t != null);
                 var so = ScriptableObject.CreateInstance(scripted != null && type.IsAssignableFrom(scripted) ? scripted : type);
                 so.name = Path.GetFileName(path);
+                registered[path] = so; // before it is read, so assets that name each other by path resolve
                 JsonUtility.FromJsonOverwrite(json, so);
-                registered[path] = so;
                 return so;
             }
             return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(json) { name = Path.GetFileName(path) } : null;
@@ -154,7 +154,7 @@ namespace UnityEngine
         sealed class AssetByPath : JsonConverter
         {
             public override bool CanWrite => false;
-            public override bool CanConvert(Type t) => typeof(ScriptableObject).IsAssignableFrom(t);
+            public override bool CanConvert(Type t) => typeof(Object).IsAssignableFrom(t);
             public override object ReadJson(JsonReader r, Type t, object existing, JsonSerializer s)
                 => r.TokenType == JsonToken.String ? Resources.Load((string)r.Value, t) : r.TokenType == JsonToken.Null ? null
                    : throw new JsonSerializationException($"An asset of type {t.Name} is given by its Resources path.");
