@@ -10,16 +10,12 @@ using UnityEngine.UI;
 
 public static class GameScene
 {
-    static GameObject boatPrefab;
-    static List<BuildData> buildDatas;
-
     // What an inspector gives the room manager for the game: the game player and the loading screen.
     public static void SetUp(LobbyRoomManager manager)
     {
         using (Engine.Assets())
         {
-            buildDatas = new List<BuildData> { BuildData("Floor", BuildCategory.Grounding, MaterialType.Wood) };
-            boatPrefab = BuildBoatPrefab(buildDatas[0]);
+            BoatPrefab.SetUp();
             manager.playerPrefab = PlayerPrefab.Build(BuildBarrelPrefab());
             WorldItems.AddToPlayer(manager.playerPrefab);
             Fields.Set(manager, "loadingScreenPrefab", BuildLoadingScreenPrefab());
@@ -31,15 +27,12 @@ public static class GameScene
         // The event hub wakes first, before its subscribers.
         new GameObject("GameEventsManager").AddComponent<GameEventsManager>();
         new GameObject("Ocean").AddComponent<WavesGenerator>();
-        new GameObject("FakeBoat").AddComponent<FakeBoat>();
         PlayerPrefab.BuildScene();
         WorldItems.BuildScene();
         QuestScene.BuildScene();
         QuestBoardScene.BuildScene();
-
-        var boatManager = Networked("BoatManager").AddComponent<BoatManager>();
-        boatManager.boatPrefab = boatPrefab;
-        Networked("BuildingManager").AddComponent<BuildingManager>().buildDatas = buildDatas;
+        BoatPrefab.BuildScene();
+        BuildMenu.BuildScene();
 
         // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's
         // feet stay above it, and so does a player revived a metre above its barrel.
@@ -60,51 +53,11 @@ public static class GameScene
         Ui.Button("QuitGameButton", panel.transform, "Quit", gameOver.QuitGame);
     }
 
-    static GameObject Networked(string name)
+    public static GameObject Networked(string name)
     {
         var go = new GameObject(name);
         go.AddComponent<NetworkIdentity>();
         return go;
-    }
-
-    static BuildData BuildData(string name, BuildCategory category, MaterialType material)
-    {
-        var data = ScriptableObject.CreateInstance<BuildData>();
-        data.name = data.buildName = name;
-        data.category = category;
-        data.material = material;
-        data.costList = new List<Item>();
-        data.prefab = Part(name, data, true);
-        return data;
-    }
-
-    // A boat part: a one-metre block; the networked one is what the server spawns when it rebuilds the boat.
-    static GameObject Part(string name, BuildData data, bool networked)
-    {
-        var part = new GameObject(name);
-        if (networked) part.AddComponent<NetworkIdentity>();
-        part.AddComponent<BoxCollider>();
-        part.AddComponent<MeshRenderer>();
-        part.AddComponent<BoatBuild>().buildData = data;
-        return part;
-    }
-
-    static GameObject BuildBoatPrefab(BuildData floor)
-    {
-        var boat = new GameObject("Boat");
-        boat.AddComponent<NetworkIdentity>();
-        boat.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 1f);
-        boat.AddComponent<Rigidbody>();
-        var controller = boat.AddComponent<BoatController>();
-        controller.turningCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        controller.speedCurve = AnimationCurve.Linear(0f, 0f, 20f, 1f);
-        boat.AddComponent<BuoyancyFourPoint>();
-        boat.AddComponent<Boat>();
-        // The parts as saved in the boat prefab; the rebuild replaces them with networked copies.
-        for (int i = 0; i < 2; i++)
-            Part("Floor" + i, floor, false).transform.SetParent(boat.transform, false);
-        boat.transform.GetChild(1).localPosition = new Vector3(1f, 0f, 0f);
-        return boat;
     }
 
     static GameObject BuildBarrelPrefab()
