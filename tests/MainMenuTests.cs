@@ -40,13 +40,13 @@ public class MainMenuTests
         Game.Do("click HostButton", "click NewSaveButton", "click NewSaveButton", "frames 1");
         Assert.Equal(new[] { "Save_1", "Save_2" }, SaveManager.Instance.GetSaveNames().OrderBy(n => n));
 
-        Game.Do("click Delete_1", "frames 1");
-        Assert.Null(Game.Find("Save_1"));
-        Assert.Equal(new[] { "Save_2" }, SaveManager.Instance.GetSaveNames().ToArray());
-        Assert.Null(SaveManager.Instance.ReadSaveFromFile("Save_1"));
+        Game.Do("click Delete_2", "frames 1");
+        Assert.Null(Game.Find("Save_2"));
+        Assert.Equal(new[] { "Save_1" }, SaveManager.Instance.GetSaveNames().ToArray());
+        Assert.Null(SaveManager.Instance.ReadSaveFromFile("Save_2"));
 
-        Game.Do("click Host_2", "frames 3");
-        Assert.Equal("Save_2", SaveManager.CurrentSave.shipName);
+        Game.Do("click Host_1", "frames 3");
+        Assert.Equal("Save_1", SaveManager.CurrentSave.shipName);
         Assert.Equal(Scenes.Room, SceneManager.GetActiveScene().name);
         Assert.True(NetworkServer.active && NetworkClient.isConnected);
     }

@@ -33,7 +33,7 @@ namespace TMPro
 
         string current = "";
         OnChangeEvent changed = new OnChangeEvent();
-        public OnChangeEvent onValueChanged => UnityEventBase.Own(ref changed, this);
+        public OnChangeEvent onValueChanged => changed;
         public OnValidateInput onValidateInput { get; set; }
 
         public string text

@@ -32,7 +32,7 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         ButtonClickedEvent clicked = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick => UnityEventBase.Own(ref clicked, this);
+        public ButtonClickedEvent onClick => clicked;
     }
 
     public class Toggle : Selectable
@@ -41,7 +41,7 @@ namespace UnityEngine.UI
 
         bool on;
         ToggleEvent changed = new ToggleEvent();
-        public ToggleEvent onValueChanged => UnityEventBase.Own(ref changed, this);
+        public ToggleEvent onValueChanged => changed;
 
         public bool isOn
         {
@@ -63,7 +63,7 @@ namespace UnityEngine.UI
         float min, max = 1f, current;
         bool whole;
         SliderEvent changed = new SliderEvent();
-        public SliderEvent onValueChanged => UnityEventBase.Own(ref changed, this);
+        public SliderEvent onValueChanged => changed;
 
         public RectTransform fillRect { get; set; }
         public float minValue { get => min; set { min = value; Set(current, true); } }

@@ -10,26 +10,19 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         List<Delegate> calls = new List<Delegate>();
-        object owner;
 
         protected void Add(Delegate call) => calls.Add(call);
         protected void Remove(Delegate call) => calls.RemoveAll(c => c.Equals(call));
         protected Delegate[] Calls => calls.ToArray();
         public void RemoveAllListeners() => calls.Clear();
 
-        // Instantiate shares a cloned component's events with the original's; the clone's first use
-        // gives it its own copy, with the listeners it had then (as a prefab's persistent calls are copied).
-        internal static T Own<T>(ref T e, object by) where T : UnityEventBase
+        // Instantiate gives a cloned component its own copy, with the listeners the original had then
+        // (as a prefab's persistent calls are copied).
+        internal UnityEventBase Copy()
         {
-            if (e.owner == null) e.owner = by;
-            else if (e.owner != by)
-            {
-                var copy = (T)((UnityEventBase)e).MemberwiseClone();
-                copy.calls = new List<Delegate>(e.calls);
-                copy.owner = by;
-                e = copy;
-            }
-            return e;
+            var copy = (UnityEventBase)MemberwiseClone();
+            copy.calls = new List<Delegate>(calls);
+            return copy;
         }
     }
 

@@ -108,7 +108,7 @@ namespace UnityEngine
             {
                 if (!root.activeSelf) continue;
                 if (root.name == name) return root;
-                var t = root.transform.Find(name);
+                var t = name.StartsWith(root.name + "/") ? root.transform.Find(name.Substring(root.name.Length + 1)) : root.transform.Find(name);
                 if (t == null && !name.Contains("/")) t = FindDeep(root.transform, name);
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }

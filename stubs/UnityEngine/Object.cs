@@ -141,6 +141,7 @@ namespace UnityEngine
             {
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
+                case Events.UnityEventBase e: return e.Copy();
                 case string _: return v;
                 case Array a:
                     var arr = (Array)a.Clone();
