@@ -170,7 +170,7 @@ public sealed class Commands
             PrintTree(root, 1);
         var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
         if (texts.Length > 0) output.WriteLine("texts:");
-        foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}");
+        foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}" + (t.color == Color.white ? "" : $" (#{ColorUtility.ToHtmlStringRGB(t.color)})"));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));

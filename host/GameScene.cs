@@ -26,7 +26,8 @@ public static class GameScene
     {
         // The event hub wakes first, before its subscribers.
         new GameObject("GameEventsManager").AddComponent<GameEventsManager>();
-        new GameObject("Ocean").AddComponent<WavesGenerator>();
+        // A light wind from the north (from +z); the boat's weather zone raises it.
+        new GameObject("Ocean").AddComponent<WavesGenerator>().wavesSettings.local = new WavesGenerator.LocalSettings { windDirection = 90f, windSpeed = 2f };
         PlayerPrefab.BuildScene();
         WorldItems.BuildScene();
         QuestScene.BuildScene();

@@ -19,7 +19,8 @@ public static class QuestBoardScene
 
         // On a post in the water 6 m off the boat's port quarter, its front toward the boat; the trigger is
         // the water in front of it (3 to 6 m from the boat), clear of the resources and quest givers.
-        var board = new GameObject("QuestBoard");
+        // On the Player layer, as the boat's trigger is, so the aim and interaction rays pass through it.
+        var board = new GameObject("QuestBoard") { layer = LayerMask.NameToLayer("Player") };
         var at = new Vector3(-5.2f, 1f, -3f);
         board.transform.SetPositionAndRotation(at, Quaternion.LookRotation(new Vector3(at.x, 0f, at.z)));
         var zone = board.AddComponent<BoxCollider>();

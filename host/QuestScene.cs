@@ -19,7 +19,7 @@ public static class QuestScene
         // The givers, standing in the water astern and to port where the aim at them clears the deck; spawned
         // before the manager, so the states it gives them as it starts reach their icons. The captain's
         // chain: Supplies, then Seaworthy; the hermit's Favour waits for Supplies.
-        var givers = new List<QuestPoint> { Giver("Captain", new Vector3(0f, -1f, -4f), infos[0]), Giver("Hermit", new Vector3(-3f, -1f, 0f), infos[2]) };
+        var givers = new List<QuestPoint> { Giver("Captain", new Vector3(-2f, -1f, -3.5f), infos[0]), Giver("Hermit", new Vector3(-3f, -1f, 0f), infos[2]) };
         var manager = new GameObject("QuestManager");
         manager.AddComponent<NetworkIdentity>();
         manager.AddComponent<QuestManager>().questPoints = givers;

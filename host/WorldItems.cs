@@ -25,11 +25,20 @@ public static class WorldItems
             var data = Resources.Load<ItemToolData>("Items/" + name);
             var tool = Model(name, null);
             tool.AddComponent<NetworkIdentity>();
-            data.toolPrefab = tool.AddComponent<ItemTool>();
+            data.toolPrefab = ToolScript(name, tool);
             items.Add(new Item(data));
         }
         Fields.Set(player.AddComponent<SwitchItem>(), "items", items);
     }
+
+    // The tool's own script, from the job it serves.
+    static ItemTool ToolScript(string name, GameObject tool) => name switch
+    {
+        "FishingRod" => FishingScene.Rod(tool),
+        "Sword" => FightScene.Sword(tool),
+        "GrapplingHook" => FightScene.Grapple(tool),
+        _ => tool.AddComponent<ItemTool>(),
+    };
 
     public static void BuildScene()
     {

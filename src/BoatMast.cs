@@ -44,7 +44,7 @@ public class BoatMast : NetworkBehaviour
         // The FakeBoat copy keeps the mast visuals only, without this logic.
         if (GetComponentInParent<FakeBoat>())
         {
-            Destroy(this);
+            enabled = false; Destroy(this); // no Update or FixedUpdate in this frame either
             return;
         }
 

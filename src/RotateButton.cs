@@ -19,7 +19,7 @@ public class RotateButton : MonoBehaviour, IInteractable
         // Removes only this component on a FakeBoat, leaving any LineRenderer in place.
         if (GetComponentInParent<FakeBoat>())
         {
-            Destroy(this);
+            enabled = false; Destroy(this); // no Update in this frame either
             return;
         }
 

@@ -29,8 +29,9 @@ public class LobbyTests
         Assert.True(started);
         Assert.Null(Game.Find("LoadingScreen(Clone)"));
         var boat = UnityEngine.Object.FindFirstObjectByType<BoatManager>().GetBoat();
-        Assert.Equal(2, boat.GetComponentsInChildren<NetworkIdentity>().Length - 1);
-        Assert.Equal(2, UnityEngine.Object.FindFirstObjectByType<FakeBoat>().transform.childCount);
+        int parts = BoatPrefab.Prefab.GetComponentsInChildren<BoatBuild>().Length;
+        Assert.Equal(parts, boat.GetComponentsInChildren<NetworkIdentity>().Length - 1);
+        Assert.Equal(parts, UnityEngine.Object.FindFirstObjectByType<FakeBoat>().transform.childCount);
 
         NetworkClient.localPlayer.GetComponent<Player>().CmdDie();
         Game.Do("frames 2");

@@ -75,8 +75,10 @@ public class QuestBoardTests
         // With the inventory open the player doesn't walk; closed, it does.
         var from = player.transform.position;
         Game.Do("hold w", "seconds 0.3", "release w");
-        Assert.True(Vector3.Distance(from, player.transform.position) < 0.1f);
+        Assert.True(Flat(player.transform.position - from).magnitude < 0.1f);
         Game.Do("press i", "hold w", "seconds 0.3", "release w");
-        Assert.True(Vector3.Distance(from, player.transform.position) > 0.5f);
+        Assert.True(Flat(player.transform.position - from).magnitude > 0.5f);
     }
+
+    static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
 }

@@ -289,7 +289,7 @@ namespace UnityEngine
     }
 
     // Cubic Hermite curve through its keys; held flat before the first key and after the last.
-    public class AnimationCurve
+    [Serializable] public class AnimationCurve
     {
         Keyframe[] m_Keys;
 
