@@ -34,6 +34,8 @@ public static class GameScene
         QuestBoardScene.BuildScene();
         BoatPrefab.BuildScene();
         BuildMenu.BuildScene();
+        FishingScene.BuildScene();
+        FightScene.BuildScene();
 
         // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's
         // feet stay above it, and so does a player revived a metre above its barrel.

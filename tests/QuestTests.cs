@@ -53,8 +53,16 @@ public class QuestTests
         Assert.Equal("\n1 - Bring 4 wood to the captain\n2 - Take 25 coins from the treasure\n3 - Swim to the buoy", Log("Supplies"));
         Assert.Equal("50 Gold\n2 Metal", Game.Find("RewardDescription").GetComponent<TMP_Text>().text);
 
-        foreach (var (target, next) in new[] { ("Wood1", "CollectWood"), ("Wood2", "CollectCoins"), ("Treasure", "ReachBuoy") })
+        // The wood floats off the bow: swim north along the port side, past the deck's edge, to see over it;
+        // then back toward the treasure off the stern.
+        foreach (var (route, target, next) in new[]
         {
+            (new[] { "aim Hermit", "hold d", "seconds 0.8", "release d" }, "Wood1", "CollectWood"),
+            (new string[0], "Wood2", "CollectCoins"),
+            (new[] { "aim Treasure", "hold w", "seconds 0.4", "release w" }, "Treasure", "ReachBuoy"),
+        })
+        {
+            Game.Do(route);
             Game.Do("aim " + target, "frames 1", "press e", "frames 1");
             Assert.Equal(next, Step);
         }
