@@ -168,9 +168,14 @@ public sealed class Commands
         foreach (var root in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.parent == null)
                      .OrderBy(t => t.gameObject.scene != SceneManager.GetActiveScene()))
             PrintTree(root, 1);
-        var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(t => t.enabled && !string.IsNullOrEmpty(t.text)).ToArray();
+        var texts = UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None)
+            .Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && t.GetComponentsInParent<Canvas>().All(c => c.enabled)).ToArray();
         if (texts.Length > 0) output.WriteLine("texts:");
-        foreach (var t in texts) output.WriteLine($"  {t.name}: {t.text}" + (t.color == Color.white ? "" : $" (#{ColorUtility.ToHtmlStringRGB(t.color)})"));
+        foreach (var t in texts)
+        {
+            var colour = ColorUtility.ToHtmlStringRGB(t.color);
+            output.WriteLine($"  {t.name}: {t.text.Replace("\n", " / ")}" + (colour == "FFFFFF" ? "" : $" (#{colour})"));
+        }
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));

@@ -33,6 +33,8 @@ public static class PlayerPrefab
         capsule.radius = 0.4f;
         go.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
         Fields.Set(go.AddComponent<Player>(), "barrelPrefab", barrel);
+        // Swinging on the grappling hook's rope.
+        go.AddComponent<GrapplingSwing>();
 
         // Floats with the water at chest height (1 m above the feet): it weighs 8 kg, less than the
         // stabilisation force holds under water. Jump swims up, Crouch dives.

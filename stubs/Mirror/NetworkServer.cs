@@ -201,6 +201,7 @@ namespace Mirror
             identity.ForEach(b => b.OnStartServer());
             foreach (var conn in connections.Values.ToArray())
                 if (conn.isReady) SendSpawn(conn, identity);
+            Pump(); // the spawn reaches the clients before any RPC that follows it, as the library orders them
         }
 
         static void SendSpawn(NetworkConnectionToClient conn, NetworkIdentity identity)

@@ -1,0 +1,61 @@
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+// Job 16 (fight): the sword's combo and dash, the sharks and their spawner, the grappling hook, the kraken and its zone.
+public class FightTests
+{
+    static Player HostAGame()
+    {
+        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
+        Game.Start(Scenes.MainMenu);
+        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        return NetworkClient.localPlayer.GetComponent<Player>();
+    }
+
+    static Shark[] Sharks() => Object.FindObjectsByType<Shark>(FindObjectsSortMode.None);
+
+    [Fact]
+    public void ASharkHuntsTheDiverAndBitesThenDiesFromAComboAndIsRespawned()
+    {
+        var me = HostAGame();
+        var shark = Sharks().Single();
+        Game.Do("hold w", "seconds 1", "release w", "seconds 2", "hold leftCtrl", "seconds 2", "release leftCtrl");
+        for (int i = 0; i < 20 && me.hp > 85f; i++) Game.Do("seconds 1");
+        Assert.True(me.hp <= 85f);
+
+        Game.Do("scroll 120", "seconds 0.3", "scroll -120", "frames 2");
+        var blade = Game.Find("lam").transform;
+        for (int swing = 0; swing < 3; swing++)
+        {
+            Game.Do("press leftButton");
+            for (int f = 0; f < 40; f++) { shark.transform.position = blade.position; Game.Do("frames 1"); }
+        }
+        Assert.True(shark == null);
+        Assert.Empty(Sharks());
+        Game.Do("seconds 22");
+        Assert.Single(Sharks());
+    }
+
+    [Fact]
+    public void TheSwordDashesTheHookSwingsAndReleasesAndTheBossZoneRingsTheBoatWithAttackingTentacles()
+    {
+        var me = HostAGame();
+        Game.Do("scroll 120", "seconds 0.3", "scroll -120", "frames 2");
+        var start = me.transform.position;
+        Game.Do("press leftShift", "seconds 0.5");
+        Assert.True(Game.Find("Burst").GetComponent<ParticleSystem>().isPlaying);
+
+        Game.Do("seconds 0.3", "scroll -120", "frames 2", "aim Rock", "press leftButton", "seconds 1");
+        var swing = me.GetComponent<GrapplingSwing>();
+        Assert.True(swing.IsHooked && Game.Find("GrapplingHook(Clone)").GetComponent<LineRenderer>().enabled);
+        Game.Do("press leftButton", "frames 2");
+        Assert.False(swing.IsHooked);
+
+        var boat = Object.FindFirstObjectByType<Boat>();
+        boat.transform.position = new Vector3(0f, 0f, 80f);
+        Game.Do("seconds 1");
+        Assert.Equal(5, Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Length);
+    }
+}
