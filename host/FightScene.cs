@@ -15,6 +15,8 @@ public static class FightScene
         tool.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
         tool.AddComponent<SwordSwings>();
         var sword = tool.AddComponent<Sword>();
+        // The bodies weigh 1 kg here: 1.5 per frame carries a dash about a few metres, not off the deck.
+        sword.dashImpulse = 1.5f;
         Fields.Set(sword, "dashVFX", vfx.AddComponent<DashVFX>());
         return sword;
     }
@@ -67,7 +69,8 @@ public static class FightScene
         Fields.Set(sharks, "maxSharks", 2);
         Fields.Set(sharks, "spawnCheckInterval", 60f);
 
-        // A lone kraken 40 m off port, and the boss zone 60 m ahead of the boat, ringing it with four tentacles.
+        // A lone kraken 40 m off port, and the boss zone 60 m ahead of the boat, ringing it with four tentacles
+        // (8 m out, 3 m down).
         var lone = Object.Instantiate(kraken, new Vector3(-40f, -1f, 0f), Quaternion.identity);
         lone.name = "Kraken";
         var zone = Child("KrakenZone", null, new Vector3(0f, 0f, 80f));
@@ -75,6 +78,8 @@ public static class FightScene
         var boss = zone.AddComponent<TriggerZoneKraken>();
         Fields.Set(boss, "krakenPrefab", kraken.GetComponent<Kraken>());
         Fields.Set(boss, "triggerHalfExtents", new Vector2(20f, 20f));
+        // The ring stands 8 m from the boat, inside a tentacle's 10 m attack radius, so the attack cycle reaches the deck.
+        Fields.Set(boss, "spawnRadius", 8f);
     }
 
     static GameObject Child(string name, Transform parent, Vector3 localPosition)

@@ -321,6 +321,8 @@ public class Sword : ItemTool
         CmdPlayDashVFX(player.transform.position, dashDirection * -1);
 
         if (p != null) p.SilenceBraking(dashDuration + 0.15f);
+        PlayerBoatFollower aboard = player.GetComponent<PlayerBoatFollower>();
+        if (aboard != null && aboard.IsOnBoat && aboard.fakePlayer != null) { rb = aboard.fakePlayer.GetComponent<Rigidbody>(); dashDirection = aboard.RotationToBoat(Quaternion.identity, false) * dashDirection; }
         
         StartCoroutine(DashRoutine(rb, dashDirection));
     }

@@ -170,7 +170,7 @@ public class TriggerZoneKraken : NetworkBehaviour
                 {
                     float chance = Random.value;
                     bool doGrab = chance <= grabChance;
-                    attacker.ForceAttack(false);
+                    attacker.ForceAttack(doGrab);
                 }
                 else if (boat != null && Vector3.Distance(attacker.transform.position, boat.transform.position) <= attacker.AttackRadius)
                 {

@@ -45,6 +45,7 @@ public class FightTests
         Game.Do("scroll 120", "seconds 0.3", "scroll -120", "frames 2");
         var start = me.transform.position;
         Game.Do("press leftShift", "seconds 0.5");
+        Assert.True(Vector3.Distance(start, me.transform.position) > 2f);
         Assert.True(Game.Find("Burst").GetComponent<ParticleSystem>().isPlaying);
 
         Game.Do("seconds 0.3", "scroll -120", "frames 2", "aim Rock", "press leftButton", "seconds 1");
@@ -57,5 +58,36 @@ public class FightTests
         boat.transform.position = new Vector3(0f, 0f, 80f);
         Game.Do("seconds 1");
         Assert.Equal(5, Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Length);
+    }
+
+    static string State(Kraken k) => typeof(Kraken).GetField("state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(k).ToString();
+
+    [Fact]
+    public void AKrakenStrikesGrabsAndThrowsAndTheBossZoneTentaclesAttackInTurn()
+    {
+        var me = HostAGame();
+        var boat = Object.FindFirstObjectByType<Boat>();
+        boat.transform.position = new Vector3(0f, 0f, 80f);
+        Game.Do("seconds 1");
+        var ring = Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Where(k => k.name != "Kraken").ToArray();
+        var order = new System.Collections.Generic.List<int>();
+        for (int f = 0; f < 510; f++) { Game.Do("frames 1"); for (int i = 0; i < ring.Length; i++) if (State(ring[i]) == "Anticipating" && (order.Count == 0 || order[^1] != i)) order.Add(i); }
+        Assert.Equal(new[] { 0, 1, 2, 3 }, order.Take(4));
+
+        // The lone kraken: one strike takes 20 hp, then (grab chance 1) it grabs, holds and throws.
+        var body = me.GetComponent<Rigidbody>();
+        var lone = Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Except(ring).Single();
+        var bone = lone.transform.Find("AttackBone");
+        me.GetComponent<PlayerBoatFollower>().ClearBoatParent();
+        Fields.Set(lone, "grabChance", 0f);
+        float hp = me.hp;
+        for (int f = 0; f < 600 && me.hp >= hp; f++) { me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
+        Assert.Equal(hp - 20f, me.hp, 0.5f);
+        Fields.Set(lone, "grabChance", 1f);
+        for (int f = 0; f < 900 && me.enabled; f++) { me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
+        Assert.False(me.enabled);
+        Assert.Equal("Grabbing", State(lone));
+        for (int f = 0; f < 300 && !me.enabled; f++) Game.Do("frames 1");
+        Assert.True(me.enabled && body.linearVelocity.magnitude > 30f);
     }
 }
