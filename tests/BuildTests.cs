@@ -11,12 +11,11 @@ public class BuildTests
     // the part under it, and a cannon paid in metal, which the world doesn't give.
     static Boat HostAGame()
     {
-        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
-        Game.Start(Scenes.MainMenu);
+        Game.StartWithShippedItems();
         Part("Plank", BuildCategory.Grounding, ("Wood", 2));
         Part("Crate", BuildCategory.Decoration, ("Stone", 1)).prefab.GetComponent<BoxCollider>().center = Vector3.down * 0.3f;
         Part("Cannon", BuildCategory.Tools, ("Metal", 2));
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        Game.Do(Game.IntoTheGame);
         return Object.FindFirstObjectByType<Boat>();
     }
 

@@ -8,9 +8,8 @@ public class FightTests
 {
     static Player HostAGame()
     {
-        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
-        Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        Game.StartWithShippedItems();
+        Game.Do(Game.IntoTheGame);
         return NetworkClient.localPlayer.GetComponent<Player>();
     }
 

@@ -36,9 +36,8 @@ public class FishingTests
     [Fact]
     public void TheRodCastsAFishBitesTheSkillCheckScoresAndResetsTheStreakTimesOutAndTheRodReelsIn()
     {
-        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
-        Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        Game.StartWithShippedItems();
+        Game.Do(Game.IntoTheGame);
         Game.Do("scroll 120", "frames 2", "press leftButton", "frames 1");
         Assert.NotNull(Game.Find("Bobber(Clone)"));
         Assert.False(Game.Shown("SkillCheck"));

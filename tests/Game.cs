@@ -28,6 +28,17 @@ public static class Game
         Run(0.1f);
     }
 
+    // Played from the menu: the first save slot hosts and the room is entered; ready, the game starts.
+    public static readonly string[] HostFromTheMenu = { "click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3" };
+    public static readonly string[] IntoTheGame = HostFromTheMenu.Concat(new[] { "click Ready", "seconds 4" }).ToArray();
+
+    /// <summary>A fresh start in the main menu, with the shipped item database (a test may register its own).</summary>
+    public static void StartWithShippedItems()
+    {
+        if (ItemDatabase.Instance.name != "ItemDatabase") UnityEngine.Object.DestroyImmediate(ItemDatabase.Instance);
+        Start(Scenes.MainMenu);
+    }
+
     public static void Do(params string[] lines)
     {
         foreach (var line in lines) commands.Execute(line);

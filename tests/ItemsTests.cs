@@ -8,10 +8,8 @@ public class ItemsTests
 {
     static void HostAGame()
     {
-        // Another test registers an item database of its own; these play with the shipped one.
-        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
-        Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        Game.StartWithShippedItems();
+        Game.Do(Game.IntoTheGame);
     }
 
     static int Held(string item) => Inventory.instance.m_buildItems.FirstOrDefault(i => i.data.name == item)?.count ?? 0;

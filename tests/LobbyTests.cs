@@ -14,7 +14,7 @@ public class LobbyTests
     public void HostReadyPlayLoseAndGoBackToTheLobby()
     {
         Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3");
+        Game.Do(Game.HostFromTheMenu);
         Assert.Equal(Scenes.Room, Scene);
         var roomPlayer = (LobbyRoomPlayer)LobbyRoomManager.singleton.roomSlots[0];
         Assert.Equal(SaveManager.Settings.playerName, roomPlayer.PlayerName);
@@ -70,7 +70,7 @@ public class LobbyTests
     public void TheAuthenticatorRefusesEachBadRequestWithItsCode()
     {
         Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3");
+        Game.Do(Game.HostFromTheMenu);
         var host = SaveManager.Settings.playerName;
         var cases = new (string name, string version, LobbyAuthenticator.AuthCodes code)[]
         {

@@ -10,9 +10,8 @@ public class QuestTests
 {
     static Player HostAGame(bool withBob = false)
     {
-        if (ItemDatabase.Instance.name != "ItemDatabase") Object.DestroyImmediate(ItemDatabase.Instance);
-        Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3");
+        Game.StartWithShippedItems();
+        Game.Do(Game.HostFromTheMenu);
         if (withBob) Game.Do("peer Bob", "frames 2", "ready Bob");
         Game.Do("click Ready", "seconds 4");
         return Object.FindObjectsByType<Player>(FindObjectsSortMode.None).FirstOrDefault(p => !p.isLocalPlayer);

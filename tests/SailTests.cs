@@ -12,7 +12,7 @@ public class SailTests
     public void AboardRaiseTheAnchorTurnTheMastSteerMeetTheStormDropTheAnchorAndGetMovedOffTheShoal()
     {
         Game.Start(Scenes.MainMenu);
-        Game.Do("click HostButton", "click NewSaveButton", "frames 1", "click Host_1", "frames 3", "click Ready", "seconds 4");
+        Game.Do(Game.IntoTheGame);
         var boat = Object.FindFirstObjectByType<Boat>().transform;
         var body = boat.GetComponent<Rigidbody>();
         var anchor = boat.GetComponentInChildren<Anchor>();
