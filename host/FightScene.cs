@@ -69,6 +69,17 @@ public static class FightScene
         Fields.Set(sharks, "maxSharks", 2);
         Fields.Set(sharks, "spawnCheckInterval", 60f);
 
+        // Two fish by the shark spawner, 3 to 6 m down: each circles 10 m around where it starts at 2 m/s, between 2 and 8 m
+        // under the surface, and flees (6 m/s) from a player inside 20 m; they steer clear of the rock and the hull (Default).
+        foreach (var at in new[] { new Vector3(4f, -3f, -18f), new Vector3(-4f, -6f, -24f) })
+        {
+            var fish = Child("Fish", null, at);
+            fish.AddComponent<NetworkIdentity>();
+            var f = fish.AddComponent<Fish>();
+            f.wallLayer = LayerMask.GetMask("Default");
+            f.groundLayer = 0;
+        }
+
         // A lone kraken 40 m off port, and the boss zone 60 m ahead of the boat, ringing it with four tentacles
         // (8 m out, 3 m down).
         var lone = Object.Instantiate(kraken, new Vector3(-40f, -1f, 0f), Quaternion.identity);

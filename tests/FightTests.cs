@@ -35,6 +35,12 @@ public class FightTests
         Assert.Empty(Sharks());
         Game.Do("seconds 22");
         Assert.Single(Sharks());
+
+        // The fish by the spawner have swum off their start, and stay at least 0.5 m under the surface.
+        var waves = Object.FindFirstObjectByType<WavesGenerator>();
+        var fish = Object.FindObjectsByType<Fish>(FindObjectsSortMode.None);
+        Assert.Equal(2, fish.Length);
+        Assert.All(fish, f => Assert.True(Vector3.Distance(f.transform.position, new Vector3(4f, -3f, -18f)) > 3f && Vector3.Distance(f.transform.position, new Vector3(-4f, -6f, -24f)) > 3f && f.transform.position.y <= waves.GetWaterHeight(f.transform.position) - 0.49f));
     }
 
     [Fact]
@@ -88,5 +94,12 @@ public class FightTests
         Assert.Equal("Grabbing", State(lone));
         for (int f = 0; f < 300 && !me.enabled; f++) Game.Do("frames 1");
         Assert.True(me.enabled && body.linearVelocity.magnitude > 30f);
+
+        // With the player far off, the boat brought beside the lone kraken: a boat strike breaks the hull part nearest the tentacle.
+        boat.transform.position = new Vector3(-40f, 0f, 0f);
+        int Parts() => boat.GetComponentsInChildren<BoatBuild>().Count(b => b != null && !b.isDestroyed);
+        int parts = Parts();
+        for (int f = 0; f < 600 && Parts() == parts; f++) { me.transform.position = new Vector3(0f, 20f, 300f); body.linearVelocity = Vector3.zero; lone.ForceAttackBoat(boat); Game.Do("frames 1"); }
+        Assert.Equal(parts - 1, Parts());
     }
 }
