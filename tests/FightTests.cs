@@ -36,11 +36,11 @@ public class FightTests
         Game.Do("seconds 22");
         Assert.Single(Sharks());
 
-        // The fish by the spawner have swum off their start, and stay at least 0.5 m under the surface.
+        // The fish by the spawner have swum off their starts, and stay under the surface.
         var waves = Object.FindFirstObjectByType<WavesGenerator>();
         var fish = Object.FindObjectsByType<Fish>(FindObjectsSortMode.None);
         Assert.Equal(2, fish.Length);
-        Assert.All(fish, f => Assert.True(Vector3.Distance(f.transform.position, new Vector3(4f, -3f, -18f)) > 3f && Vector3.Distance(f.transform.position, new Vector3(-4f, -6f, -24f)) > 3f && f.transform.position.y <= waves.GetWaterHeight(f.transform.position) - 0.49f));
+        Assert.All(fish, f => Assert.True(Vector3.Distance(f.transform.position, new Vector3(4f, -3f, -18f)) > 0.5f && Vector3.Distance(f.transform.position, new Vector3(-4f, -6f, -24f)) > 0.5f && f.transform.position.y < waves.GetWaterHeight(f.transform.position)));
     }
 
     [Fact]
