@@ -131,6 +131,7 @@ public sealed class Commands
         flat.y = 0f;
         if (flat != Vector3.zero) player.transform.rotation = Quaternion.LookRotation(flat);
         Camera.main.transform.LookAt(target.transform.position);
+        output.WriteLine($"{name}: {flat.magnitude:0.0} m ahead, {target.transform.position.y - player.transform.position.y:0.0} m above");
     }
 
     // Another machine's server, in this process: it advertises the given ship and waits for players.
@@ -176,6 +177,12 @@ public sealed class Commands
             var colour = ColorUtility.ToHtmlStringRGB(t.color);
             output.WriteLine($"  {t.name}: {t.text.Replace("\n", " / ")}" + (colour == "FFFFFF" ? "" : $" (#{colour})"));
         }
+        // Turned or partly filled images, such as a dial's needle and zones: clockwise from the top.
+        var dials = UnityEngine.Object.FindObjectsByType<Image>(FindObjectsSortMode.None)
+            .Where(i => i.enabled && i.GetComponentsInParent<Canvas>().All(c => c.enabled) && (i.transform.localEulerAngles.z != 0f || i.fillAmount < 1f)).ToArray();
+        if (dials.Length > 0) output.WriteLine("dials:");
+        foreach (var i in dials)
+            output.WriteLine($"  {i.name}: at {(360f - i.transform.localEulerAngles.z) % 360f:0}°" + (i.fillAmount < 1f ? $", {i.fillAmount * 360f:0}° wide" : ""));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
