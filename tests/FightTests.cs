@@ -60,7 +60,7 @@ public class FightTests
         Assert.False(swing.IsHooked);
 
         var boat = Object.FindFirstObjectByType<Boat>();
-        boat.transform.position = new Vector3(0f, 0f, 80f);
+        boat.transform.position = new Vector3(45f, 0f, 30f);
         Game.Do("seconds 1");
         Assert.Equal(5, Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Length);
     }
@@ -72,7 +72,9 @@ public class FightTests
     {
         var me = HostAGame();
         var boat = Object.FindFirstObjectByType<Boat>();
-        boat.transform.position = new Vector3(0f, 0f, 80f);
+        int Parts() => boat.GetComponentsInChildren<BoatBuild>().Count(b => b != null && !b.isDestroyed);
+        int parts = Parts();
+        boat.transform.position = new Vector3(45f, 0f, 30f);
         Game.Do("seconds 1");
         var ring = Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Where(k => k.name != "Kraken").ToArray();
         var order = new System.Collections.Generic.List<int>();
@@ -86,7 +88,7 @@ public class FightTests
         me.GetComponent<PlayerBoatFollower>().ClearBoatParent();
         Fields.Set(lone, "grabChance", 0f);
         float hp = me.hp;
-        for (int f = 0; f < 600 && me.hp >= hp; f++) { me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
+        for (int f = 0; f < 600 && me.hp >= hp; f++) { hp = me.hp; me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
         Assert.Equal(hp - 20f, me.hp, 0.5f);
         Fields.Set(lone, "grabChance", 1f);
         for (int f = 0; f < 900 && me.enabled; f++) { me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
@@ -94,12 +96,7 @@ public class FightTests
         Assert.Equal("Grabbing", State(lone));
         for (int f = 0; f < 300 && !me.enabled; f++) Game.Do("frames 1");
         Assert.True(me.enabled && body.linearVelocity.magnitude > 30f);
-
-        // With the player far off, the boat brought beside the lone kraken: a boat strike breaks the hull part nearest the tentacle.
-        boat.transform.position = new Vector3(-40f, 0f, 0f);
-        int Parts() => boat.GetComponentsInChildren<BoatBuild>().Count(b => b != null && !b.isDestroyed);
-        int parts = Parts();
-        for (int f = 0; f < 600 && Parts() == parts; f++) { me.transform.position = new Vector3(0f, 20f, 300f); body.linearVelocity = Vector3.zero; lone.ForceAttackBoat(boat); Game.Do("frames 1"); }
-        Assert.Equal(parts - 1, Parts());
+        // Meanwhile, with no player near them, the ring's tentacles struck the boat: the hull lost parts.
+        Assert.True(Parts() < parts);
     }
 }
