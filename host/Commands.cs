@@ -80,6 +80,10 @@ public sealed class Commands
                 if (slot != null) slot.CmdChangeReadyState(true);
                 else output.WriteLine($"no player {arg} in the room");
                 break;
+            case "console":
+                // A line typed into the in-game debug console.
+                IngameDebugConsole.DebugLogConsole.ExecuteCommand(arg);
+                break;
             case "quit":
                 return false;
             default:

@@ -5,6 +5,10 @@ using UnityEngine;
 
 public static class FightScene
 {
+    // The shark and kraken prefabs of the scene last built (the debug console spawns them).
+    public static GameObject SharkPrefab { get; private set; }
+    public static GameObject KrakenPrefab { get; private set; }
+
     // The sword: its blade "lam", the dash burst, and the Animator with the three swings of the combo.
     public static ItemTool Sword(GameObject tool)
     {
@@ -61,6 +65,8 @@ public static class FightScene
             Fields.Set(tentacle, "dampedTransform", bone.AddComponent<UnityEngine.Animations.Rigging.DampedTransform>());
             tentacle.root = kraken;
         }
+        SharkPrefab = shark;
+        KrakenPrefab = kraken;
         // Off the boat's stern, in the open water; a dead shark comes back after 20 s.
         var spawner = Child("SharkSpawner", null, new Vector3(0f, -4f, -15f));
         spawner.AddComponent<NetworkIdentity>();

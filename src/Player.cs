@@ -49,6 +49,7 @@ public class Player : NetworkBehaviour
     private bool brakingSilencedUntilGrounded;
     private float oxygenTimer;
     private Barrel barrel;
+    private Vector3? aboardAt;
 
     void Awake()
     {
@@ -71,8 +72,11 @@ public class Player : NetworkBehaviour
 
     void Update()
     {
-        // Aboard, the fake player walks the boat's still copy and this player stands at the same place on the boat.
-        if (Aboard(out Rigidbody fake)) transform.position = boatFollower.PositionToBoat(fake.position, true);
+        // Aboard, the fake player walks the boat's still copy and this player stands at the same place on the boat;
+        // moved off that place since (a teleport), it has left the boat.
+        if (!Aboard(out Rigidbody fake)) aboardAt = null;
+        else if (aboardAt.HasValue && transform.position != aboardAt.Value) { boatFollower.ClearBoatParent(); aboardAt = null; }
+        else aboardAt = transform.position = boatFollower.PositionToBoat(fake.position, true);
         depth = waves != null ? transform.position.y + headHeight - waves.GetWaterHeight(transform.position) : headHeight;
         IsGrounded = Physics.Raycast(transform.position + Vector3.up * 0.1f, Vector3.down, 0.1f + groundCheckDistance,
             ~LayerMask.GetMask("Player"), QueryTriggerInteraction.Ignore);
