@@ -183,6 +183,10 @@ public sealed class Commands
         if (dials.Length > 0) output.WriteLine("dials:");
         foreach (var i in dials)
             output.WriteLine($"  {i.name}: at {(360f - i.transform.localEulerAngles.z) % 360f:0}°" + (i.fillAmount < 1f ? $", {i.fillAmount * 360f:0}° wide" : ""));
+        // The icons switched on (ready and speaking icons, the voice chat HUD's), after the object they belong to.
+        var icons = UnityEngine.Object.FindObjectsByType<Behaviour>(FindObjectsSortMode.None)
+            .Where(b => (b is RawImage || b is CurvedUIUtility.CurvedImage) && b.enabled && b.GetComponentsInParent<Canvas>().All(c => c.enabled)).ToArray();
+        if (icons.Length > 0) output.WriteLine("icons: " + string.Join(", ", icons.Select(b => b.transform.root.name + "/" + b.name)));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));

@@ -77,7 +77,7 @@ public static class GameScene
         var tag = Ui.Canvas("NameTag");
         tag.transform.SetParent(go.transform, false);
         tag.gameObject.AddComponent<Billboard>();
-        Ui.Object("SpeakingIcon", tag.transform).AddComponent<RawImage>();
+        Ui.Object("SpeakingIcon", tag.transform).AddComponent<RawImage>().enabled = false;
         Fields.Set(barrel, "visual", visual);
         Fields.Set(barrel, "dieFx", dieFx);
         Fields.Set(barrel, "nameTagText", Ui.Text("Name", tag.transform));

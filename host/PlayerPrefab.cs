@@ -163,6 +163,10 @@ public static class PlayerPrefab
         Fields.Set(ui, "questsInfoImage", Ui.Image("QuestsInfoImage", hud.transform).rectTransform);
         Fields.Set(ui, "crackPostMaterial", new Material(Shader.Find("CrackPost")));
         Fields.Set(ui, "oxygenWaterFeature", overlay);
+        // The voice chat icon, off until the local player speaks.
+        var voiceIcon = Ui.Object("VoiceChatIcon", hud.transform).AddComponent<CurvedUIUtility.CurvedImage>();
+        voiceIcon.enabled = false;
+        voiceIcon.gameObject.AddComponent<VoiceChatHud>();
 
         // The pause menu: closed until the Pause action opens it (InputManager).
         var pause = Ui.Canvas("PauseMenu");

@@ -46,6 +46,8 @@ public static class RoomScene
             Ui.Text("Name", tag.transform);
             Fields.Set(player, "readyImage", Ui.Object("ReadyIcon", tag.transform).AddComponent<RawImage>());
             Fields.Set(player, "voiceImage", Ui.Object("VoiceIcon", tag.transform).AddComponent<RawImage>());
+            // Both icons off until the player is ready or speaks.
+            foreach (var icon in tag.GetComponentsInChildren<RawImage>()) icon.enabled = false;
             var body = new GameObject("Body");
             body.transform.SetParent(go.transform, false);
             body.AddComponent<SkinnedMeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Body")), new Material(Shader.Find("Face")) };

@@ -33,6 +33,7 @@ public class VoiceChatHud : MonoBehaviour
             voiceChatController = newLocalPlayer?.GetComponent<VoiceChatController>();
             if (voiceChatController != null) {
                 voiceChatController.onSpeakingChanged += OnSpeakingChanged;
+                OnSpeakingChanged(voiceChatController.IsSpeaking);
             }
         }
     }
