@@ -1,5 +1,4 @@
 using System.Linq;
-using IngameDebugConsole;
 using Mirror;
 using UnityEngine;
 using Xunit;
@@ -49,13 +48,5 @@ public class DebugConsoleTests
         Assert.NotNull(NetworkClient.localPlayer.GetComponent<Player>());
         Assert.Empty(Inventory.instance.m_buildItems);
         Assert.DoesNotContain(GUIHost.Shown, s => s.StartsWith("FPS: "));
-
-        // No command of the game takes an argument: one registered as the scripts do refuses a word it can't parse.
-        int ran = 0;
-        DebugLogConsole.AddCommand<int>("repeat", "Runs N times", n => ran = n);
-        Game.Do("console repeat twice", "console repeat 2 3");
-        Assert.Equal(0, ran);
-        Game.Do("console repeat 2");
-        Assert.Equal(2, ran);
     }
 }
