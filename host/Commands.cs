@@ -59,11 +59,15 @@ public sealed class Commands
                 if (field == null) break;
                 field.text = "";
                 field.SimulateTyping(parts.Length > 1 ? parts[1] : "");
+                field.onEndEdit.Invoke(field.text);
                 break;
             case "slide":
                 var slide = arg.Split(' ', 2);
                 var slider = Find<Slider>(slide[0]);
                 if (slider != null) slider.value = float.Parse(slide[1], CultureInfo.InvariantCulture);
+                break;
+            case "drag":
+                Drag(arg);
                 break;
             case "aim":
                 Aim(arg);
@@ -107,6 +111,7 @@ public sealed class Commands
     void Click(string name)
     {
         var button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name && b.isActiveAndEnabled);
+        if (button == null && !GUIHost.Shown.Any(caption => caption.Split('\n')[0] == name)) button = Captioned(name)?.GetComponent<Button>();
         if (button != null)
         {
             if (button.interactable) button.onClick.Invoke();
@@ -114,6 +119,39 @@ public sealed class Commands
             return;
         }
         GUIHost.Click(name);
+        Frames(1);
+    }
+
+    // An active button by its caption (the first text in it, e.g. a layer row's "Layer 2"), or a child of it
+    // by a path from there ("Layer 2/DeleteButton").
+    static GameObject Captioned(string path)
+    {
+        var parts = path.Split('/');
+        var t = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
+            .FirstOrDefault(b => b.isActiveAndEnabled && b.GetComponentInChildren<TMP_Text>()?.text == parts[0])?.transform;
+        foreach (var part in parts.Skip(1)) t = t?.Find(part);
+        return t?.gameObject;
+    }
+
+    // Drags the active object of that name (or caption, as for click) to the screen point X Y: its drag
+    // handlers get the start where it is, a move to the point, and the end there, a frame apart.
+    void Drag(string arg)
+    {
+        var words = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string name = string.Join(" ", words.Take(words.Length - 2));
+        var target = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).FirstOrDefault(t => t.name == name)?.gameObject ?? Captioned(name);
+        if (words.Length < 3 || target == null)
+        {
+            output.WriteLine(words.Length < 3 ? "drag NAME X Y" : $"no {name} to drag");
+            return;
+        }
+        var data = new UnityEngine.EventSystems.PointerEventData(null) { pressPosition = target.transform.position, position = target.transform.position };
+        foreach (var handler in target.GetComponents<UnityEngine.EventSystems.IBeginDragHandler>()) handler.OnBeginDrag(data);
+        Frames(1);
+        data.position = ParseVector(words[^2] + " " + words[^1]);
+        foreach (var handler in target.GetComponents<UnityEngine.EventSystems.IDragHandler>()) handler.OnDrag(data);
+        Frames(1);
+        foreach (var handler in target.GetComponents<UnityEngine.EventSystems.IEndDragHandler>()) handler.OnEndDrag(data);
         Frames(1);
     }
 

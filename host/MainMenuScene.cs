@@ -73,6 +73,10 @@ public static class MainMenuScene
         Fields.Set(credits, "creditsContent", content);
         menu.backCreditsButton = Ui.Button("BackCreditsButton", menu.creditsPanel.transform, "Back", menu.OnBackClicked);
 
+        // The emblem editor, opened from the main panel.
+        var emblemEditor = EmblemEditorPanel.Build(menu.mainMenuPanel);
+        Ui.Button("EmblemButton", main, "Emblem", () => { menu.OnPanel(emblemEditor); menu.OffPanel(menu.mainMenuPanel); });
+
         // The connection error box.
         menu.connectionError = Ui.Panel("ConnectionError", canvas.transform, false);
         menu.connectionErrorText = Ui.Text("ConnectionErrorText", menu.connectionError.transform).gameObject;

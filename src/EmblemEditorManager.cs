@@ -518,6 +518,7 @@ public class EmblemEditorManager : MonoBehaviour
             rt.sizeDelta = layerData.size;
 
             EmblemLayer layer = new EmblemLayer(layerGO, img);
+            layerGO.AddComponent<EmblemElement>().onElementClicked += () => SelectLayer(layer);
             layers.Add(layer);
             CreateLayerUI(layer);
         }

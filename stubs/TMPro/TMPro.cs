@@ -35,6 +35,10 @@ namespace TMPro
         OnChangeEvent changed = new OnChangeEvent();
         public OnChangeEvent onValueChanged => changed;
         public OnValidateInput onValidateInput { get; set; }
+        public class SubmitEvent : UnityEvent<string> { }
+        // Raised with the text when the player leaves the field (the host's "type" ends with it).
+        SubmitEvent ended = new SubmitEvent();
+        public SubmitEvent onEndEdit => ended;
 
         public string text
         {
