@@ -185,6 +185,8 @@ public sealed class Commands
             output.WriteLine($"  {i.name}: at {(360f - i.transform.localEulerAngles.z) % 360f:0}°" + (i.fillAmount < 1f ? $", {i.fillAmount * 360f:0}° wide" : ""));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
+        var cycle = UnityEngine.Object.FindFirstObjectByType<DayNightCycle>();
+        if (cycle != null) output.WriteLine(WorldScene.State(cycle));
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
     }
 

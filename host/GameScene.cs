@@ -18,6 +18,7 @@ public static class GameScene
             BoatPrefab.SetUp();
             manager.playerPrefab = PlayerPrefab.Build(BuildBarrelPrefab());
             WorldItems.AddToPlayer(manager.playerPrefab);
+            WorldScene.AddToPlayer(manager.playerPrefab);
             Fields.Set(manager, "loadingScreenPrefab", BuildLoadingScreenPrefab());
         }
     }
@@ -36,6 +37,7 @@ public static class GameScene
         BuildMenu.BuildScene();
         FishingScene.BuildScene();
         FightScene.BuildScene();
+        WorldScene.BuildScene();
 
         // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's
         // feet stay above it, and so does a player revived a metre above its barrel.
