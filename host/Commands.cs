@@ -231,6 +231,8 @@ public sealed class Commands
         if (icons.Length > 0) output.WriteLine("icons: " + string.Join(", ", icons.Select(b => b.transform.root.name + "/" + b.name)));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
+        var cycle = UnityEngine.Object.FindFirstObjectByType<DayNightCycle>();
+        if (cycle != null) output.WriteLine(WorldScene.State(cycle));
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
     }
 
