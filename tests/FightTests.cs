@@ -74,6 +74,8 @@ public class FightTests
         var boat = Object.FindFirstObjectByType<Boat>();
         int Parts() => boat.GetComponentsInChildren<BoatBuild>().Count(b => b != null && !b.isDestroyed);
         int parts = Parts();
+        // The ring only strikes here (no grab), so nobody is still held when the player goes to the lone kraken.
+        Fields.Set(Object.FindFirstObjectByType<TriggerZoneKraken>(), "grabChance", 0f);
         boat.transform.position = new Vector3(45f, 0f, 30f);
         Game.Do("seconds 1");
         var ring = Object.FindObjectsByType<Kraken>(FindObjectsSortMode.None).Where(k => k.name != "Kraken").ToArray();
@@ -96,7 +98,8 @@ public class FightTests
         Assert.Equal("Grabbing", State(lone));
         for (int f = 0; f < 300 && !me.enabled; f++) Game.Do("frames 1");
         Assert.True(me.enabled && body.linearVelocity.magnitude > 30f);
-        // Meanwhile, with no player near them, the ring's tentacles struck the boat: the hull lost parts.
+        // With no player near them, the ring's tentacles strike the boat: the hull loses parts.
+        for (int f = 0; f < 600 && Parts() == parts; f++) Game.Do("frames 1");
         Assert.True(Parts() < parts);
     }
 }
