@@ -68,6 +68,12 @@ public sealed class Commands
             case "aim":
                 Aim(arg);
                 break;
+            case "teleport":
+                // The local player is moved there, as the debug console's teleports move it.
+                var xyz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                if (NetworkClient.localPlayer == null) output.WriteLine("no player to teleport");
+                else NetworkClient.localPlayer.GetComponent<NetworkTransformBase>().CmdTeleport(new Vector3(xyz[0], xyz[1], xyz[2]));
+                break;
             case "serve":
                 Serve(arg);
                 break;
@@ -185,6 +191,8 @@ public sealed class Commands
             output.WriteLine($"  {i.name}: at {(360f - i.transform.localEulerAngles.z) % 360f:0}°" + (i.fillAmount < 1f ? $", {i.fillAmount * 360f:0}° wide" : ""));
         var local = NetworkClient.localPlayer != null ? NetworkClient.localPlayer.GetComponent<Player>() : null;
         if (local != null) output.WriteLine($"player: health {local.hp:0}, oxygen {local.oxygene}, depth {local.depth:0.0}, at {local.transform.position}");
+        var sounds = FMOD.Studio.EventInstance.Playing().GroupBy(p => p ?? "(no path)").Select(g => g.Count() > 1 ? $"{g.Key} x{g.Count()}" : g.Key).ToArray();
+        if (sounds.Length > 0) output.WriteLine("sounds playing: " + string.Join(", ", sounds));
         if (GUIHost.Shown.Count > 0) output.WriteLine("on screen: " + string.Join(" | ", GUIHost.Shown).Replace("\n", " / "));
     }
 

@@ -36,6 +36,7 @@ public static class GameScene
         BuildMenu.BuildScene();
         FishingScene.BuildScene();
         FightScene.BuildScene();
+        SurroundingsScene.BuildScene();
 
         // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's
         // feet stay above it, and so does a player revived a metre above its barrel.

@@ -56,7 +56,7 @@ public class AmbienceManager : MonoBehaviour {
 		activeInstance.getPlaybackState(out PLAYBACK_STATE state);
 		// A new sound starts on exit only if none is still playing or fading; otherwise the
 		// running chain continues.
-		if (state != PLAYBACK_STATE.STOPPED)
+		if (activeInstance.isValid() && state != PLAYBACK_STATE.STOPPED)
 			return;
 
 		activeEventRef = GetNextEvent(activeEventRef);
@@ -146,7 +146,7 @@ public class AmbienceManager : MonoBehaviour {
 		yield return new WaitForSeconds(wait);
 		
 // 4) Если игрок вернулся — выходим
-		if (isPlayerInside)
+		if (isPlayerInside || activeInstance.isValid())
 			yield break;
 		
 		activeEventRef = GetNextEvent(activeEventRef);

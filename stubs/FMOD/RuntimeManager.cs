@@ -18,11 +18,15 @@ namespace FMODUnity
     public static class RuntimeManager
     {
         static readonly Dictionary<string, VCA> vcas = new Dictionary<string, VCA>();
+        // The lengths (ms) the banks would give the events, by path; an event not listed has none.
+        public static readonly Dictionary<string, int> EventLengths = new Dictionary<string, int>();
 
         public static FMOD.System CoreSystem => default;
 
-        public static EventInstance CreateInstance(EventReference eventReference) => EventInstance.Create();
-        public static EventDescription GetEventDescription(EventReference eventReference) => new EventDescription(true);
+        public static EventInstance CreateInstance(EventReference eventReference) =>
+            EventInstance.Create(eventReference.Path, eventReference.Path != null ? EventLengths.GetValueOrDefault(eventReference.Path) : 0);
+        public static EventDescription GetEventDescription(EventReference eventReference) =>
+            new EventDescription(true, eventReference.Path != null ? EventLengths.GetValueOrDefault(eventReference.Path) : 0);
 
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default)
         {

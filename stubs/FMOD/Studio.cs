@@ -1,6 +1,7 @@
 // Stand-in for the sound engine's Studio API: event instances keep their state, nothing is heard.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace FMOD.Studio
@@ -8,12 +9,16 @@ namespace FMOD.Studio
     public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
 
-    // Shared state behind the instance handles. STARTING becomes PLAYING, and STOPPING becomes STOPPED, at the end of the frame.
+    // Shared state behind the instance handles. STARTING becomes PLAYING, and STOPPING becomes STOPPED, at the end of the frame;
+    // an event with a length stops at its end.
     sealed class Playback
     {
         static readonly List<Playback> changing = new List<Playback>();
         static Playback() { Engine.AfterFrame += Advance; }
+        internal static readonly List<Playback> all = new List<Playback>();
 
+        public string path;
+        public int length;
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         public bool released;
         public float volume = 1f, startedAt, stoppedAt;
@@ -37,6 +42,9 @@ namespace FMOD.Studio
             foreach (var p in due)
                 if (p.state == PLAYBACK_STATE.STARTING) p.state = PLAYBACK_STATE.PLAYING;
                 else if (p.state == PLAYBACK_STATE.STOPPING) p.Change(PLAYBACK_STATE.STOPPED);
+            all.RemoveAll(p => !p.Valid);
+            foreach (var p in all)
+                if (p.length > 0 && p.state == PLAYBACK_STATE.PLAYING && (Now - p.startedAt) * 1000f >= p.length) p.Change(PLAYBACK_STATE.STOPPED);
         }
     }
 
@@ -44,7 +52,15 @@ namespace FMOD.Studio
     {
         Playback p;
 
-        internal static EventInstance Create() => new EventInstance { p = new Playback() };
+        internal static EventInstance Create(string path, int length)
+        {
+            var p = new Playback { path = path, length = length };
+            Playback.all.Add(p);
+            return new EventInstance { p = p };
+        }
+
+        // Not the engine's: the paths of the events playing now, for the host to show.
+        public static IEnumerable<string> Playing() => Playback.all.Where(p => p.state == PLAYBACK_STATE.PLAYING).Select(p => p.path);
 
         public bool isValid() => p != null && p.Valid;
         public void clearHandle() => p = null;
@@ -90,7 +106,7 @@ namespace FMOD.Studio
 
         public RESULT getDescription(out EventDescription description)
         {
-            description = new EventDescription(isValid());
+            description = new EventDescription(isValid(), isValid() ? p.length : 0);
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
@@ -105,15 +121,16 @@ namespace FMOD.Studio
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(p => p.attributes = attributes);
     }
 
-    // Without banks an event has no known length (0); its instances play until stopped.
+    // Without banks an event has the length given in RuntimeManager.EventLengths, else none (0): its instances play until stopped.
     public struct EventDescription
     {
         readonly bool valid;
-        internal EventDescription(bool valid) { this.valid = valid; }
+        readonly int length;
+        internal EventDescription(bool valid, int length = 0) { this.valid = valid; this.length = length; }
 
         public bool isValid() => valid;
         RESULT Result => valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        public RESULT getLength(out int length) { length = 0; return Result; }
+        public RESULT getLength(out int length) { length = valid ? this.length : 0; return Result; }
         public RESULT loadSampleData() => Result;
         public RESULT unloadSampleData() => Result;
     }
