@@ -20,10 +20,10 @@ public static class SurroundingsScene
         var ambience = new GameObject("AmbienceManager").AddComponent<AmbienceManager>();
         ambience.oceanSoundEvents = new List<EventReference>();
         foreach (var path in OceanEvents) ambience.oceanSoundEvents.Add(new EventReference { Guid = Guid.NewGuid(), Path = path });
-        // The harbour, quiet, whose mouth the moored boat's bow sticks out of (the player stands inside, at the
-        // stern); and the island's lee.
-        Zone("HarbourAmbienceZone", new Vector3(-19f, 0f, 0f), new Vector3(40f, 20f, 40f));
-        Zone("IslandAmbienceZone", new Vector3(30f, 0f, 0f), new Vector3(24f, 20f, 30f));
+        // The harbour, quiet, the moored boat inside it with 1.5 m to spare past the bow; and the water off the
+        // island, from 12 m east.
+        Zone("HarbourAmbienceZone", new Vector3(-18f, 0f, 0f), new Vector3(44f, 20f, 40f));
+        Zone("IslandAmbienceZone", new Vector3(30f, 0f, 0f), new Vector3(36f, 20f, 40f));
 
         // The seagulls' flock: no flockmates come back from the compute shader (nothing runs on a GPU here).
         var gulls = new GameObject("SeagullBoidManager").AddComponent<SeagullBoidManager>();
@@ -89,9 +89,10 @@ public static class SurroundingsScene
         }
     }
 
+    // On the layer that raycasts pass through, as trigger zones are put.
     static void Zone(string name, Vector3 at, Vector3 size)
     {
-        var zone = new GameObject(name);
+        var zone = new GameObject(name) { layer = LayerMask.NameToLayer("Ignore Raycast") };
         zone.transform.position = at;
         var box = zone.AddComponent<BoxCollider>();
         box.size = size;

@@ -20,15 +20,15 @@ public class SurroundingsTests
     {
         Game.Start(Scenes.MainMenu);
         Game.Do(Game.IntoTheGame);
-        // Moored at the harbour mouth, at the stern: quiet. Walked to the bow, out of the harbour: the ocean plays.
+        // Moored in the harbour: quiet. The anchor up, the boat sails east, the player at the bow: out of the harbour,
+        // the ocean plays; into the water off the island, it fades out and stops.
         Assert.False(OceanPlaying());
-        Game.Do("aim Island", "hold w", "seconds 0.3", "release w", "seconds 1");
-        Assert.True(OceanPlaying());
-        // Back to the stern: it fades out and stops; out again, it plays again.
-        Game.Do("hold s", "seconds 0.3", "release s", "seconds 6");
+        Game.Do("aim Boat(Clone)/Anchor(Clone)/AnchorBase", "frames 2", "press e", "seconds 3", "aim Island", "hold w", "seconds 0.4", "release w");
+        for (int i = 0; i < 20 && !OceanPlaying(); i++) Game.Do("seconds 0.5");
+        Assert.True(OceanPlaying() && PlayerAt.x < 6f);
+        for (int i = 0; i < 40 && OceanPlaying(); i++) Game.Do("seconds 0.5");
         Assert.False(OceanPlaying());
-        Game.Do("hold w", "seconds 0.3", "release w", "seconds 1");
-        Assert.True(OceanPlaying());
+        Assert.InRange(PlayerAt.x, 12f, 22f);
 
         // Seagulls over the island's shore, fish around the player.
         Assert.Equal(8, Seagulls);
@@ -36,13 +36,13 @@ public class SurroundingsTests
         Assert.NotEmpty(fish);
         Assert.All(fish, f => Assert.InRange(Vector3.Distance(f.transform.position, PlayerAt), 0f, 35f));
 
-        // Off the bow and far away: the seagulls and those fish are gone, new fish come; back, so do the seagulls.
-        Game.Do("hold w", "seconds 0.5", "release w", "seconds 1", "teleport 0 0 300", "frames 2");
+        // Over the side and far away: the seagulls and those fish are gone, new fish come; back, so do the seagulls.
+        Game.Do("hold a", "seconds 0.8", "release a", "seconds 1.5", "teleport 0 0 300", "seconds 0.2");
         Assert.Equal(0, Seagulls);
         Assert.All(fish, f => Assert.True(f == null));
         Game.Do("seconds 1");
         Assert.NotEmpty(Fish);
-        Game.Do("teleport 0 0 0", "seconds 0.5");
+        Game.Do("teleport 10 0 0", "seconds 0.5");
         Assert.Equal(8, Seagulls);
     }
 

@@ -578,8 +578,9 @@ namespace UnityEngine
                     reach = MathF.Max(reach, 2f * c.contactOffset);
                 }
 
-            // Sweep along x; pairs need a rigidbody on at least one side, as the engine requires.
-            live.Sort((a, b) => a.bounds.min.x.CompareTo(b.bounds.min.x));
+            // Sweep along x; pairs need a rigidbody on at least one side, as the engine requires. The sort is stable, so
+            // colliders elsewhere never change the order in which these pairs are met.
+            live = live.OrderBy(l => l.bounds.min.x).ToList();
             var now = new Dictionary<(Collider, Collider, bool), Contact>();
             for (int i = 0; i < live.Count; i++)
             {
