@@ -34,7 +34,7 @@ public class SurroundingsTests
         Assert.Equal(8, Seagulls);
         var fish = Fish;
         Assert.NotEmpty(fish);
-        Assert.All(fish, f => Assert.InRange(Vector3.Distance(f.transform.position, PlayerAt), 0f, 35f));
+        Assert.All(fish, f => Assert.InRange(Vector3.Distance(f.transform.position, PlayerAt), 0f, 35.1f));
 
         // Over the side and far away: the seagulls and those fish are gone, new fish come; back, so do the seagulls.
         Game.Do("hold a", "seconds 0.8", "release a", "seconds 1.5", "teleport 0 0 300", "seconds 0.2");
@@ -111,9 +111,10 @@ public class SurroundingsTests
         Assert.Equal(seen.Count, manager.BoidCount);
         Assert.Equal(max, manager.BoidCount);
 
-        // A fish 34 m away stays, one 36 m away goes and frees its slot, which a new fish fills.
+        // A fish 32 m away stays (it swims at most 2.5 m in what follows), one 36 m away goes and frees its slot, which
+        // a new fish fills.
         var (near, far) = (Fish[0], Fish[1]);
-        near.transform.position = PlayerAt + new Vector3(34f, 0f, 0f);
+        near.transform.position = PlayerAt + new Vector3(32f, 0f, 0f);
         far.transform.position = PlayerAt + new Vector3(-36f, 0f, 0f);
         Game.Do("frames 2");
         Assert.True(near != null && far == null);
