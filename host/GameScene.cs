@@ -38,6 +38,7 @@ public static class GameScene
         FishingScene.BuildScene();
         FightScene.BuildScene();
         WorldScene.BuildScene();
+        SurroundingsScene.BuildScene();
         DebugConsoleParts.BuildScene();
 
         // The deep water ahead of the boat, from 2.5 m below the surface: whoever dives in dies. A swimmer's

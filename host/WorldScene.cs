@@ -20,7 +20,7 @@ public static class WorldScene
 
     public static void BuildScene()
     {
-        // The global post-processing volume whose colour adjustments the cycle sets.
+        // The global post-processing volume whose colour adjustments the cycle sets (the water adds its fog colour).
         var volume = new GameObject("GlobalVolume").AddComponent<Volume>();
         volume.profile.components.Add(ScriptableObject.CreateInstance<ColorAdjustments>());
 
