@@ -52,12 +52,11 @@ public static class FightScene
             Child("Model", shark.transform, Vector3.zero).AddComponent<Animator>();
             Fields.Set(shark.AddComponent<Shark>(), "maxHp", 60f);
 
-            // A kraken tentacle: its body, the bone that strikes (3 m up, leaning 6 m over what it faces; damped while
-            // resting) and the tip that grabs.
+            // A kraken tentacle: its body, the bone that strikes (3 m up; damped while resting) and the tip that grabs.
             kraken = new GameObject("Kraken");
             kraken.AddComponent<NetworkIdentity>();
             kraken.AddComponent<CapsuleCollider>().height = 6f;
-            var bone = Child("AttackBone", kraken.transform, new Vector3(0f, 3f, 6f));
+            var bone = Child("AttackBone", kraken.transform, new Vector3(0f, 3f, 0f));
             var tip = Child("GrabTip", bone.transform, new Vector3(0f, 0f, 4f));
             var tentacle = kraken.AddComponent<Kraken>();
             Fields.Set(tentacle, "attackBone", bone.transform);
@@ -88,7 +87,7 @@ public static class FightScene
         }
 
         // A lone kraken 40 m off port, and the boss zone on the boat's course before the wind (north-east, past the
-        // island), ringing it with four tentacles (8 m out, 3 m down).
+        // island), ringing it with four tentacles (4 m out, 3 m down).
         var lone = Object.Instantiate(kraken, new Vector3(-40f, -1f, 0f), Quaternion.identity);
         lone.name = "Kraken";
         var zone = Child("KrakenZone", null, new Vector3(45f, 0f, 30f));
@@ -96,8 +95,9 @@ public static class FightScene
         var boss = zone.AddComponent<TriggerZoneKraken>();
         Fields.Set(boss, "krakenPrefab", kraken.GetComponent<Kraken>());
         Fields.Set(boss, "triggerHalfExtents", new Vector2(20f, 20f));
-        // The ring stands 8 m from the boat, inside a tentacle's 10 m attack radius; the bones lean to 2 m from its centre.
-        Fields.Set(boss, "spawnRadius", 8f);
+        // The ring stands 4 m from the boat, clear of its hull: the bones (at the surface) reach the boat (5 m) and a player
+        // on the deck near them (3 m).
+        Fields.Set(boss, "spawnRadius", 4f);
     }
 
     static GameObject Child(string name, Transform parent, Vector3 localPosition)
