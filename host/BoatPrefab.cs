@@ -227,11 +227,5 @@ public static class BoatPrefab
         return go;
     }
 
-    static GameObject Child(string name, GameObject parent, Vector3 at)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        child.transform.localPosition = at;
-        return child;
-    }
+    static GameObject Child(string name, GameObject parent, Vector3 at) => Scenes.Child(name, parent.transform, at);
 }

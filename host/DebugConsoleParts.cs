@@ -27,21 +27,14 @@ public static class DebugConsoleParts
 
         // The spawn where the player starts (the boat's deck), the island's top, and two more islands' places
         // in open water to the west.
-        Fields.Set(debug, "spawnPosition", Place("Spawn", new Vector3(0f, 1.5f, 0f)));
-        Fields.Set(debug, "islandPosition", Place("IslandPosition", new Vector3(30f, 3f, 0f)));
-        Fields.Set(debug, "islandTunnel", Place("TunnelIsland", new Vector3(-60f, 0.5f, 60f)));
-        Fields.Set(debug, "islandParkour", Place("ParkourIsland", new Vector3(-60f, 0.5f, -60f)));
+        Fields.Set(debug, "spawnPosition", Scenes.Child("Spawn", null, new Vector3(0f, 1.5f, 0f)).transform);
+        Fields.Set(debug, "islandPosition", Scenes.Child("IslandPosition", null, new Vector3(30f, 3f, 0f)).transform);
+        Fields.Set(debug, "islandTunnel", Scenes.Child("TunnelIsland", null, new Vector3(-60f, 0.5f, 60f)).transform);
+        Fields.Set(debug, "islandParkour", Scenes.Child("ParkourIsland", null, new Vector3(-60f, 0.5f, -60f)).transform);
 
         // The scene has one kind of boat.
         foreach (var boat in new[] { "littleBoat", "mediumBoat", "bigBoat" }) Fields.Set(debug, boat, BoatPrefab.Prefab);
         Fields.Set(debug, "sharkPrefab", FightScene.SharkPrefab);
         Fields.Set(debug, "krakenPrefab", FightScene.KrakenPrefab);
-    }
-
-    static Transform Place(string name, Vector3 at)
-    {
-        var go = new GameObject(name);
-        go.transform.position = at;
-        return go.transform;
     }
 }

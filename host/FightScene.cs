@@ -2,6 +2,7 @@
 using System.Linq;
 using Mirror;
 using UnityEngine;
+using static Scenes;
 
 public static class FightScene
 {
@@ -98,14 +99,6 @@ public static class FightScene
         // The ring stands 4 m from the boat, clear of its hull: the bones (at the surface) reach the boat (5 m) and a player
         // on the deck near them (3 m).
         Fields.Set(boss, "spawnRadius", 4f);
-    }
-
-    static GameObject Child(string name, Transform parent, Vector3 localPosition)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.localPosition = localPosition;
-        return go;
     }
 }
 

@@ -7,6 +7,7 @@ using FMODUnity;
 using Mirror;
 using ProximityChat;
 using UnityEngine;
+using static Scenes;
 
 public static class PlayerPrefab
 {
@@ -124,14 +125,6 @@ public static class PlayerPrefab
         fake.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
         fake.AddComponent<FakePlayer>();
         return fake;
-    }
-
-    static GameObject Child(string name, Transform parent, Vector3 localPosition)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent, false);
-        child.transform.localPosition = localPosition;
-        return child;
     }
 
     public static void BuildScene()

@@ -6,6 +6,7 @@ using System.Linq;
 using Mirror;
 using TMPro;
 using UnityEngine;
+using static Scenes;
 using UnityEngine.UI;
 
 public static class QuestScene
@@ -130,15 +131,5 @@ public static class QuestScene
         step.dialogueQuestHelp = new List<string> { help };
         Resources.Register("Quests/Steps/" + name, step.gameObject);
         return step;
-    }
-
-    // Placeholder art: a blank mesh and material.
-    static GameObject Model(string name, Transform parent, string art)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = art };
-        go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = art };
-        return go;
     }
 }

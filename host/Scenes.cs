@@ -27,4 +27,23 @@ public static class Scenes
         animation.AddClip(clip, clip.name);
         splash.AddComponent<SplashScreen>();
     }
+
+    /// <summary>An empty object under parent (null: at the scene's root), at that local position.</summary>
+    public static GameObject Child(string name, Transform parent, Vector3 localPosition)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent, false);
+        child.transform.localPosition = localPosition;
+        return child;
+    }
+
+    /// <summary>Placeholder art: an object under parent with a blank mesh and material named art.</summary>
+    public static GameObject Model(string name, Transform parent, string art)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = art };
+        go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = art };
+        return go;
+    }
 }

@@ -23,7 +23,7 @@ public static class WorldItems
         foreach (var name in Tools)
         {
             var data = Resources.Load<ItemToolData>("Items/" + name);
-            var tool = Model(name, null);
+            var tool = Scenes.Model(name, null, name);
             tool.AddComponent<NetworkIdentity>();
             data.toolPrefab = ToolScript(name, tool);
             items.Add(new Item(data));
@@ -71,7 +71,7 @@ public static class WorldItems
         var go = new GameObject(name);
         go.transform.position = at;
         go.AddComponent<NetworkIdentity>();
-        var model = Model("Model", go.transform);
+        var model = Scenes.Model("Model", go.transform, "Model");
         model.AddComponent<BoxCollider>();
         model.AddComponent<Outline>().enabled = false;
         var label = Ui.Object("Label", go.transform, false);
@@ -79,16 +79,6 @@ public static class WorldItems
         label.AddComponent<Canvas>();
         label.AddComponent<InteractionLabel>();
         Ui.Text("LabelText", label.transform);
-        return go;
-    }
-
-    // Placeholder art: a blank mesh and material.
-    static GameObject Model(string name, Transform parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
-        go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
         return go;
     }
 }
