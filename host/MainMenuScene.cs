@@ -16,6 +16,10 @@ public static class MainMenuScene
         new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
+        // The settings panel's objects are made before the canvas they are moved to below, so their scripts start
+        // before the menu's, which hides the panel: the saved settings apply when the menu starts.
+        var holder = new GameObject("SettingsHolder").transform;
+        var settingsPanel = SettingsPanel.Build(holder, out var backSettingsButton);
         var canvas = Ui.Canvas("Canvas");
         canvas.gameObject.AddComponent<CanvasCameraAssigner>();
         var menu = canvas.gameObject.AddComponent<MainMenuManager>();
@@ -61,7 +65,9 @@ public static class MainMenuScene
         menu.contentServeur.AddComponent<VerticalLayoutGroup>();
         menu.prefabServeur = BuildServerRowPrefab();
 
-        menu.settingsPanel = SettingsPanel.Build(canvas.transform, out menu.backSettingsButton);
+        (menu.settingsPanel, menu.backSettingsButton) = (settingsPanel, backSettingsButton);
+        while (holder.childCount > 0) holder.GetChild(0).SetParent(canvas.transform, false);
+        Object.DestroyImmediate(holder.gameObject);
         menu.backSettingsButton.onClick.AddListener(menu.OnBackClicked);
 
         // Credits scroll up and go back to the main panel once past.

@@ -119,13 +119,19 @@ public class MainMenuManager : MonoBehaviour
         AddHoverEvents(connectionErrorButton);
         AddHoverEvents(joinDirectConnect);
 
+        ClearSavesList();
+        // One slot per save file, in name order, made before the host panel is hidden so that the
+        // slot's texts and buttons are found.
+        List<string> saveNames = SaveManager.Instance.GetSaveNames();
+        saveNames.Sort();
+        foreach (string saveName in saveNames) CreateNewSave(saveName);
+
         OffPanel(hostPanel);
         OffPanel(joinPanel);
         OffPanel(settingsPanel);
         OffPanel(creditsPanel);
 
         ClearServerList();
-        ClearSavesList();
 
         // The music instance is owned by this menu and lives until OnDestroy.
         bgmInstance = RuntimeManager.CreateInstance(eventRef);
@@ -169,7 +175,7 @@ public class MainMenuManager : MonoBehaviour
                 Destroy(child.gameObject);
             }
         }
-        // Saves are only created at runtime, so the list and counter start empty; the delete pairs
+        // The list and counter start empty, and Start adds a slot per save on disk; the delete pairs
         // are cleared along with the objects.
         saveDeletePairs.Clear();
         saveCounter = 1;
@@ -180,7 +186,9 @@ public class MainMenuManager : MonoBehaviour
         CreateNewSave();
     }
 
-    private void CreateNewSave()
+    // Without a name a new save is made under the first free number; with one, the slot shows that
+    // existing save.
+    private void CreateNewSave(string saveName = null)
     {
         // Creation is skipped with an error if the prefabs or the container are not set in the
         // Inspector.
@@ -190,11 +198,15 @@ public class MainMenuManager : MonoBehaviour
             return;
         }
 
+        while (saveName == null && SaveManager.Instance.GetSaveNames().Contains($"Save_{saveCounter}")) saveCounter++;
         GameObject saveInstance = Instantiate(prefabSave, contentSaves.transform);
-        saveInstance.name = $"Save_{saveCounter}";
+        saveInstance.name = saveName ?? $"Save_{saveCounter}";
         // The slot's name is its save's ship name and file name.
-        SaveManager.Instance.CreateSave(saveInstance.name);
-        SaveManager.Instance.WriteCurrentSaveToFile();
+        if (saveName == null)
+        {
+            SaveManager.Instance.CreateSave(saveInstance.name);
+            SaveManager.Instance.WriteCurrentSaveToFile();
+        }
 
         // A LayoutElement is ensured so the content layout gives each save a fixed 200 height and
         // the full width.
@@ -229,7 +241,7 @@ public class MainMenuManager : MonoBehaviour
             {
                 if (text.name.Contains("SaveName"))
                 {
-                    text.text = $"Save {saveCounter}";
+                    text.text = saveInstance.name.Replace('_', ' ');
                 }
                 else if (text.name.Contains("PlayTimeLeftTextEmpty"))
                 {

@@ -40,13 +40,20 @@ public class MainMenuTests
         Game.Do("click HostButton", "click NewSaveButton", "click NewSaveButton", "frames 1");
         Assert.Equal(new[] { "Save_1", "Save_2" }, SaveManager.Instance.GetSaveNames().OrderBy(n => n));
 
-        Game.Do("click Delete_2", "frames 1");
-        Assert.Null(Game.Find("Save_2"));
-        Assert.Equal(new[] { "Save_1" }, SaveManager.Instance.GetSaveNames().ToArray());
-        Assert.Null(SaveManager.Instance.ReadSaveFromFile("Save_2"));
+        Game.Do("click Delete_1", "frames 1");
+        Assert.Null(Game.Find("Save_1"));
+        Assert.Equal(new[] { "Save_2" }, SaveManager.Instance.GetSaveNames().ToArray());
+        Assert.Null(SaveManager.Instance.ReadSaveFromFile("Save_1"));
+
+        // The next start lists the save left, and a new slot doesn't take its name.
+        long written = SaveManager.Instance.ReadSaveFromFile("Save_2", false).lastSaveTimestamp;
+        Game.Start(Scenes.MainMenu, true);
+        Game.Do("click HostButton", "click NewSaveButton", "frames 1");
+        Assert.Equal(new[] { "Save_2", "Save_3" }, SaveManager.Instance.GetSaveNames().OrderBy(n => n));
+        Assert.Equal(written, SaveManager.Instance.ReadSaveFromFile("Save_2", false).lastSaveTimestamp);
 
         Game.Do("click Host_1", "frames 3");
-        Assert.Equal("Save_1", SaveManager.CurrentSave.shipName);
+        Assert.Equal("Save_2", SaveManager.CurrentSave.shipName);
         Assert.Equal(Scenes.Room, SceneManager.GetActiveScene().name);
         Assert.True(NetworkServer.active && NetworkClient.isConnected);
     }

@@ -11,11 +11,11 @@ using Xunit;
 public class SettingsTests
 {
     // A fresh start of the menu (a new SaveManager reads Settings.json, the actions are read afresh), settings open.
-    static void Start(bool keepData)
+    static void Start(bool keepData, bool open = true)
     {
         HostInput.Reset();
         Game.Start(Scenes.MainMenu, keepData);
-        Game.Do("click SettingsButton", "frames 1");
+        if (open) Game.Do("click SettingsButton", "frames 1");
     }
 
     static string Text(string name) => Game.Find(name).GetComponent<TMP_Text>().text;
@@ -45,20 +45,20 @@ public class SettingsTests
         Assert.Equal((0.4f, 0.25f, false), ((float)saved["volumeMaster"], (float)saved["volumeMusic"], (bool)saved["pushToTalk"]));
         Assert.Equal(("Default Output", "Default Microphone"), ((string)saved["outputDriver"]["name"], (string)saved["inputDriver"]["name"]));
 
-        // The next start reads them back: the panel shows them and applies what it applies on opening.
+        // The next start reads them back and applies them before the panel opens; the panel shows them.
         Application.targetFrameRate = -1;
         RuntimeManager.GetVCA("vca:/Master").setVolume(1f);
-        Start(true);
+        Start(true, open: false);
+        Assert.Equal((120, 0.4f), (Application.targetFrameRate, Volume("vca:/Master")));
+        Game.Do("click SettingsButton", "frames 1");
         Assert.Equal("Captain", SaveManager.Settings.playerName);
         Assert.Equal("Captain", Text("PlayerNameText"));
         Game.Do("click GraphicsTab");
         Assert.Equal(("120", "1680x1050", "Windowed", "High", "Medium", "x4"), (Text("FrameRateValue"), Text("ResolutionValue"), Text("DisplayModeValue"), Text("TextureQualityValue"), Text("ShadowQualityValue"), Text("AntiAliasingValue")));
         Assert.Equal("CheckboxOff", Game.Find("VSyncCheck").GetComponent<Image>().sprite.name);
-        Assert.Equal(120, Application.targetFrameRate);
         Game.Do("click AudioTab", "frames 1");
         Assert.Equal(("40%", "25%", "Default Output", "Default Microphone"), (Text("MasterVolumeValue"), Text("MusicVolumeValue"), Text("OutputDeviceName"), Text("InputDeviceName")));
         Assert.Equal("CheckboxOff", Game.Find("PushToTalkCheck").GetComponent<Image>().sprite.name);
-        Assert.Equal(0.4f, Volume("vca:/Master"));
     }
 
     // Without a file the defaults hold with a random name; a file of JSON null gives the defaults named "Player".
