@@ -84,7 +84,11 @@ public partial class LobbyRoomManager : NetworkRoomManager
     /// This is called on the server when a networked scene finishes loading.
     /// </summary>
     /// <param name="sceneName">Name of the new scene.</param>
-    public override void OnRoomServerSceneChanged(string sceneName) { }
+    public override void OnRoomServerSceneChanged(string sceneName)
+    {
+        // Back in the room, the next game gets its start event again.
+        if (sceneName == RoomScene) HasGameStarted = false;
+    }
 
     /// <summary>
     /// Called on the server when a new RoomPlayer is created.

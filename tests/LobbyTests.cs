@@ -42,11 +42,18 @@ public class LobbyTests
         Assert.Same(roomPlayer.netIdentity, NetworkClient.localPlayer);
         Assert.False(roomPlayer.readyToBegin);
 
+        // The second game gets its start event too.
+        started = false;
         Game.Do("click Ready", "seconds 3");
+        Assert.True(started);
         NetworkClient.localPlayer.GetComponent<Player>().CmdDie();
         Game.Do("frames 2", "click QuitGameButton", "frames 2");
         Assert.Equal(Scenes.MainMenu, Scene);
         Assert.False(NetworkServer.active || NetworkClient.active);
+
+        // Hosting again, the room has one player: the last server's went with it.
+        Game.Do(Game.HostFromTheMenu);
+        Assert.Single(UnityEngine.Object.FindObjectsByType<LobbyRoomPlayer>(FindObjectsSortMode.None));
     }
 
     [Fact]
@@ -57,7 +64,7 @@ public class LobbyTests
         Assert.True(Game.Shown("ConnectionError"));
         Assert.Contains("refused", Game.Find("ConnectionErrorText").GetComponent<TMPro.TMP_Text>().text);
 
-        Game.Do("click ConnectionErrorOk", "serve BlackPearl", "click JoinButton", "frames 2");
+        Game.Do("click ConnectionErrorOk", "serve BlackPearl", "click JoinButton", "frames 3");
         Assert.Equal("BlackPearl", Game.Find("ServerName").GetComponent<TMPro.TMP_Text>().text);
         Assert.Equal("0/4", Game.Find("PlayerCount").GetComponent<TMPro.TMP_Text>().text);
         Game.Do("click JoinServerButton", "frames 4");

@@ -1,6 +1,7 @@
 // Stand-in for the networking library's LAN discovery: a request reaches the servers of this process that
 // advertise; request and response are written and read by the project's own writers and readers.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using UnityEngine;
@@ -71,9 +72,17 @@ namespace Mirror.Discovery
             if (lastResponse == null) return;
             var response = lastResponse;
             lastResponse = null;
-            client.ReceiveResponse(response, new IPEndPoint(IPAddress.Loopback, serverBroadcastListenPort));
+            client.StartCoroutine(Answer(client, response));
         }
         byte[] lastResponse;
+
+        // Over a network the answer comes frames later: it reaches the client on the next frame.
+        IEnumerator Answer(NetworkDiscoveryBase<Request, Response> client, byte[] response)
+        {
+            int sent = Time.frameCount;
+            while (Time.frameCount == sent) yield return null;
+            client.ReceiveResponse(response, new IPEndPoint(IPAddress.Loopback, serverBroadcastListenPort));
+        }
 
         void ReceiveResponse(byte[] data, IPEndPoint from)
         {

@@ -100,8 +100,9 @@ namespace Mirror
         public static void Shutdown()
         {
             foreach (var conn in connections.Values.ToArray()) RemoveConnection(conn);
+            // What the server spawned goes with it, as the library destroys it on stopping.
             foreach (var identity in spawned.Values.ToArray())
-                if (identity != null) { Stop(identity); identity.netId = 0; }
+                if (identity != null) { Stop(identity); identity.netId = 0; UnityEngine.Object.Destroy(identity.gameObject); }
             spawned.Clear();
             handlers.Clear();
             inbox.Clear();
