@@ -68,9 +68,10 @@ public static class BoatPrefab
             Box(name, at, size, false).AddComponent<Terrain>().terrainData = new TerrainData();
     }
 
+    // A trigger box is a zone: on the layer that raycasts pass through.
     static GameObject Box(string name, Vector3 at, Vector3 size, bool trigger)
     {
-        var go = new GameObject(name);
+        var go = new GameObject(name) { layer = LayerMask.NameToLayer(trigger ? "Ignore Raycast" : "Default") };
         go.transform.position = at;
         var box = go.AddComponent<BoxCollider>();
         box.size = size;
@@ -100,7 +101,8 @@ public static class BoatPrefab
         controller.steerForce = 1f;
         controller.brakeForce = 1f;
         controller.turningCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.05f, 1f));
-        controller.speedCurve = AnimationCurve.Linear(0f, 0f, 5f, 1f);
+        // The calm wind (0.1) gives 0.4 of the sail's speed, the storm's (5) all of it, in straight lines.
+        controller.speedCurve = new AnimationCurve(new Keyframe(0f, 0f, 4f, 4f), new Keyframe(0.1f, 0.4f, 4f, 0.6f / 4.9f), new Keyframe(5f, 1f, 0.6f / 4.9f, 0f));
         // Floats with its floors' centres 0.16 m under the surface (g / strength).
         var buoyancy = boat.AddComponent<BuoyancyFourPoint>();
         buoyancy.buoyancyStrength = 60f;
@@ -135,7 +137,7 @@ public static class BoatPrefab
         var tiller = part.AddComponent<Tiller>();
         Collider(part, new Vector3(0f, -0.05f, 0f), new Vector3(0.2f, 0.9f, 0.2f));
         Fields.Set(tiller, "tiller", Model(Child("Wheel", part, new Vector3(0f, 0.3f, 0f))));
-        Label(part, 0.8f);
+        Scenes.Label(part, 0.8f);
         // The rudder hangs behind the stern, under water.
         var rudder = Child("Rudder", part, new Vector3(0f, -1.3f, -0.6f)).AddComponent<Rudder>();
         Fields.Set(rudder, "rudder", Model(Child("RudderBlade", rudder.gameObject, Vector3.zero)));
@@ -163,7 +165,7 @@ public static class BoatPrefab
             var rotate = button.AddComponent<RotateButton>();
             Fields.Set(rotate, "ropeLinkPoint", clew);
             Fields.Set(mast, side.ToLower(), rotate);
-            Label(button, 0.4f);
+            Scenes.Label(button, 0.4f);
         }
         Connector(part, Vector3.down * 0.5f);
     }
@@ -179,7 +181,7 @@ public static class BoatPrefab
         Collider(winch, Vector3.zero, new Vector3(0.4f, 0.3f, 0.3f));
         Model(winch);
         Fields.Set(anchor, "anchorBase", winch.AddComponent<AnchorBase>());
-        Label(winch, 0.6f);
+        Scenes.Label(winch, 0.6f);
         Fields.Set(anchor, "anchor", Model(Child("AnchorModel", part, new Vector3(0.6f, -0.7f, 0f))));
         Fields.Set(anchor, "spawnPosition", Child("AnchorSpawn", part, new Vector3(0.8f, -1.2f, 0f)).transform);
 
@@ -206,16 +208,6 @@ public static class BoatPrefab
         var box = go.AddComponent<BoxCollider>();
         box.center = center;
         box.size = size;
-    }
-
-    // What is shown while the object is aimed at (see WorldItems): its label above it.
-    static void Label(GameObject target, float height)
-    {
-        var label = Ui.Object("Label", target.transform, false);
-        label.transform.localPosition = Vector3.up * height;
-        label.AddComponent<Canvas>();
-        label.AddComponent<InteractionLabel>();
-        Ui.Text("LabelText", label.transform);
     }
 
     // Placeholder art: a blank mesh and material, outlined while aimed at.

@@ -40,7 +40,7 @@ public static class BuildMenu
 
         var delete = GameScene.Networked("DeleteBuild").AddComponent<DeleteBuild>();
         Fields.Set(delete, "ghostMaterialDelete", new Material(Shader.Find("Ghost")) { name = "DeleteGhost" });
-        Fields.Set(delete, "ignoreLayers", (LayerMask)LayerMask.GetMask("Player"));
+        Fields.Set(delete, "ignoreLayers", (LayerMask)LayerMask.GetMask("Player", "Ignore Raycast"));
         Fields.Set(delete, "eventReference", new EventReference { Path = "event:/Build/Delete" });
     }
 

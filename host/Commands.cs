@@ -73,10 +73,11 @@ public sealed class Commands
                 Aim(arg);
                 break;
             case "teleport":
-                // The local player is moved there, as the debug console's teleports move it.
+                // The local player is moved there, as the debug console's teleports move it; a dead one (its barrel) isn't.
                 var xyz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-                if (NetworkClient.localPlayer == null) output.WriteLine("no player to teleport");
-                else NetworkClient.localPlayer.GetComponent<NetworkTransformBase>().CmdTeleport(new Vector3(xyz[0], xyz[1], xyz[2]));
+                var mover = NetworkClient.localPlayer?.GetComponent<NetworkTransformBase>();
+                if (mover == null) output.WriteLine("no player to teleport");
+                else mover.CmdTeleport(new Vector3(xyz[0], xyz[1], xyz[2]));
                 break;
             case "serve":
                 Serve(arg);

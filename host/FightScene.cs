@@ -20,8 +20,9 @@ public static class FightScene
         tool.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
         tool.AddComponent<SwordSwings>();
         var sword = tool.AddComponent<Sword>();
-        // The bodies weigh 1 kg here: 1.5 per frame carries a dash about a few metres, not off the deck.
-        sword.dashImpulse = 1.5f;
+        // The bodies weigh 1 kg here: 0.35 per frame carries a dash over a metre, not off the deck (from the spawn,
+        // its edge ahead is 1.5 m away).
+        sword.dashImpulse = 0.35f;
         Fields.Set(sword, "dashVFX", vfx.AddComponent<DashVFX>());
         return sword;
     }

@@ -27,8 +27,8 @@ public static class GameScene
     {
         // The event hub wakes first, before its subscribers.
         new GameObject("GameEventsManager").AddComponent<GameEventsManager>();
-        // A light wind from the north (from +z); the boat's weather zone raises it.
-        new GameObject("Ocean").AddComponent<WavesGenerator>().wavesSettings.local = new WavesGenerator.LocalSettings { windDirection = 90f, windSpeed = 2f };
+        // A light wind from the north (from +z), the calm (0.1) that the boat's weather zone raises and goes back to.
+        new GameObject("Ocean").AddComponent<WavesGenerator>().wavesSettings.local = new WavesGenerator.LocalSettings { windDirection = 90f, windSpeed = 0.1f };
         PlayerPrefab.BuildScene();
         WorldItems.BuildScene();
         QuestScene.BuildScene();
@@ -74,8 +74,11 @@ public static class GameScene
         go.AddComponent<VoiceChatController>();
         var barrel = go.AddComponent<Barrel>();
         go.AddComponent<SphereCollider>().center = new Vector3(0f, 0.5f, 0f);
+        // Outlined and labelled while aimed at, as the other interactables are.
         var visual = new GameObject("Visual");
         visual.transform.SetParent(go.transform, false);
+        visual.AddComponent<Outline>().enabled = false;
+        Scenes.Label(go, 1.5f);
         var dieFx = new GameObject("DieFx");
         new GameObject("Splash").AddComponent<ParticleSystem>().transform.SetParent(dieFx.transform, false);
         var tag = Ui.Canvas("NameTag");

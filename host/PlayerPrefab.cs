@@ -97,9 +97,11 @@ public static class PlayerPrefab
         follow.target = go.transform;
         follow.offset = new Vector3(0f, 1000f, 0f);
 
-        // The camera and the hidden head for the local player only, the own voice for the others only.
+        // The camera, the hidden head and the swimming keys for the local player only, the own voice for the
+        // others only.
         go.AddComponent<ToggleNetworkedBehaviours>();
         Toggled(go, camera);
+        Toggled(go, buoyancy);
         Toggled(go, scaler);
         Toggled(go, go.GetComponent<StudioVoiceEmitter>(), false);
         return go;

@@ -32,7 +32,13 @@ public static class QuestScene
         area.isTrigger = true;
         area.size = new Vector3(6f, 4f, 3f);
         buoy.AddComponent<Place>().namePlace = "Buoy";
-        Model("Model", buoy.transform, "Buoy");
+        // The buoy itself rides this machine's waves, its bottom 0.25 m under the surface (g / strength).
+        var floater = Model("Model", buoy.transform, "Buoy");
+        floater.AddComponent<BoxCollider>();
+        floater.AddComponent<Rigidbody>().mass = 20f;
+        var floating = floater.AddComponent<BuoyancyFourPointLocal>();
+        floating.buoyancyStrength = 40f;
+        floating.showFloatPoints = false;
 
         // The quest log in the HUD's quest pop-up (Q slides it in), its badge on the HUD's quest icon.
         var hud = GameObject.Find("PlayerHUD").transform;
@@ -80,11 +86,7 @@ public static class QuestScene
         Ui.Text("NameText", namePanel.transform);
         var linePanel = Ui.Panel("DialoguePanel", canvas.transform).GetComponent<Image>();
         Ui.Text("DialogueText", linePanel.transform);
-        var label = Ui.Object("Label", go.transform, false);
-        label.transform.localPosition = Vector3.up;
-        label.AddComponent<Canvas>();
-        label.AddComponent<InteractionLabel>();
-        Ui.Text("LabelText", label.transform);
+        Label(go, 1f);
 
         var point = go.AddComponent<QuestPoint>();
         Fields.Set(point, "questInfoForPoint", quest);

@@ -37,6 +37,16 @@ public static class Scenes
         return child;
     }
 
+    /// <summary>What is shown while the object is aimed at: its label, that height above it.</summary>
+    public static void Label(GameObject target, float height)
+    {
+        var label = Ui.Object("Label", target.transform, false);
+        label.transform.localPosition = Vector3.up * height;
+        label.AddComponent<Canvas>();
+        label.AddComponent<InteractionLabel>();
+        Ui.Text("LabelText", label.transform);
+    }
+
     /// <summary>Placeholder art: an object under parent with a blank mesh and material named art.</summary>
     public static GameObject Model(string name, Transform parent, string art)
     {

@@ -13,7 +13,8 @@ public static class WorldItems
     public static void AddToPlayer(GameObject player)
     {
         var input = player.AddComponent<InputManager>();
-        Fields.Set(input, "raycastIgnoreLayer", (LayerMask)LayerMask.GetMask("Player"));
+        // The ray passes through players and trigger zones.
+        Fields.Set(input, "raycastIgnoreLayer", (LayerMask)LayerMask.GetMask("Player", "Ignore Raycast"));
         // Only the local player's hands answer this machine's keys.
         PlayerPrefab.Toggled(player, input);
         // The hand SwitchItem holds tools in, until the player's skeleton has one.
@@ -51,7 +52,8 @@ public static class WorldItems
         Resource("Wood1", "Wood", 2, new Vector3(1f, 0.5f, 2.5f), 3, 3);
         Resource("Wood2", "Wood", 2, new Vector3(-1f, 0.5f, 2.5f), 3, 3);
         Resource("Stone1", "Stone", 1, new Vector3(1f, 0.5f, -2.5f), 5, 5);
-        var treasure = Interactable("Treasure", new Vector3(-1f, 0.5f, -2.5f)).AddComponent<Treasure>();
+        // The treasure off the bow to port, out of the lines from the deck to the characters (all to port).
+        var treasure = Interactable("Treasure", new Vector3(-2.5f, 0.5f, 2.5f)).AddComponent<Treasure>();
         treasure.goldGained = 25;
         Fields.Set(treasure, "minRespawnTimeSeconds", 10);
         Fields.Set(treasure, "maxRespawnTimeSeconds", 10);
@@ -74,11 +76,7 @@ public static class WorldItems
         var model = Scenes.Model("Model", go.transform, "Model");
         model.AddComponent<BoxCollider>();
         model.AddComponent<Outline>().enabled = false;
-        var label = Ui.Object("Label", go.transform, false);
-        label.transform.localPosition = Vector3.up;
-        label.AddComponent<Canvas>();
-        label.AddComponent<InteractionLabel>();
-        Ui.Text("LabelText", label.transform);
+        Scenes.Label(go, 1f);
         return go;
     }
 }

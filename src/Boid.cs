@@ -3,12 +3,15 @@ using UnityEngine;
 /// <summary>
 /// One fish of a flock. Its BoidManager writes the flockmate values into the public fields and calls
 /// UpdateBoid every frame; the fish then aligns with, closes on and keeps apart from its flockmates,
-/// steers around obstacles and is pulled toward its target, at a speed between minSpeed and maxSpeed.
+/// steers around obstacles and is pulled toward its target, at a speed between minSpeed and maxSpeed,
+/// and keeps under the water surface.
 /// </summary>
 public class Boid : MonoBehaviour
 {
     [Tooltip("Weight of the pull toward the target (the local player), next to the flocking weights.")]
     [SerializeField] private float targetWeight = 1f;
+    [Tooltip("How far under the water surface the fish keeps at least.")]
+    [SerializeField] private float minDepth = 0.5f;
 
     [HideInInspector] public Vector3 position;
     [HideInInspector] public Vector3 forward;
@@ -22,6 +25,7 @@ public class Boid : MonoBehaviour
     private BoidSettings settings;
     private Transform target;
     private Vector3 velocity;
+    private WavesGenerator water;
 
     /// <summary>The settings given to Initialize; null until then.</summary>
     public BoidSettings Settings => settings;
@@ -38,6 +42,7 @@ public class Boid : MonoBehaviour
     {
         this.settings = settings;
         this.target = target;
+        water = FindFirstObjectByType<WavesGenerator>();
         cachedTransform = transform;
         position = cachedTransform.position;
         forward = cachedTransform.forward;
@@ -78,7 +83,17 @@ public class Boid : MonoBehaviour
         speed = Mathf.Clamp(speed, settings.minSpeed, settings.maxSpeed);
         velocity = dir * speed;
 
-        cachedTransform.position += velocity * Time.deltaTime;
+        // A fish that would rise closer than minDepth to the surface swims level there instead.
+        Vector3 next = cachedTransform.position + velocity * Time.deltaTime;
+        float ceiling = water != null ? water.GetWaterHeight(next) - minDepth : float.PositiveInfinity;
+        if (next.y > ceiling)
+        {
+            next.y = ceiling;
+            velocity.y = Mathf.Min(velocity.y, 0f);
+            if (velocity != Vector3.zero) dir = velocity.normalized;
+        }
+
+        cachedTransform.position = next;
         cachedTransform.forward = dir;
         position = cachedTransform.position;
         forward = dir;

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// An attachment point of a boat part. Connectors of two parts that meet are linked; a linked point
-/// is taken, so its colliders are turned off and only free points can be aimed at when building.
+/// is taken, so it goes to the layer that raycasts pass through and only free points can be aimed at
+/// when building. Its colliders stay on, so a part standing on another is seen to overlap it (DeleteBuild).
 /// Its colliders never count toward the boat's mass (Boat.ComputeMassFromVolume).
 /// </summary>
 public class Connector : MonoBehaviour
@@ -56,7 +57,6 @@ public class Connector : MonoBehaviour
             }
         }
 
-        foreach (var col in GetComponents<Collider>())
-            col.enabled = links.Count == 0;
+        gameObject.layer = LayerMask.NameToLayer(links.Count == 0 ? "Default" : "Ignore Raycast");
     }
 }

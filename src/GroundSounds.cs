@@ -71,12 +71,12 @@ public class GroundSounds : MonoBehaviour
         if (stepTimer < stepTimeout || !player.IsGrounded)
             return;
 
-        // Only horizontal x speed counts, so walking purely along z is silent.
-        if (!boatFollow.IsOnBoat && Mathf.Abs(rb.linearVelocity.x) < 1f)
+        // Only the horizontal speed counts, so falling or rising in place is silent.
+        if (!boatFollow.IsOnBoat && Vector3.ProjectOnPlane(rb.linearVelocity, Vector3.up).magnitude < 1f)
             return;
 
         // Stop the playback if the player doesn't move
-        if (boatFollow.IsOnBoat && Mathf.Abs(boatFollow.fakePlayer.GetComponent<Rigidbody>().linearVelocity.x) < 1f)
+        if (boatFollow.IsOnBoat && Vector3.ProjectOnPlane(boatFollow.fakePlayer.GetComponent<Rigidbody>().linearVelocity, Vector3.up).magnitude < 1f)
             return;
 
         stepTimer = 0f;

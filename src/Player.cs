@@ -30,6 +30,12 @@ public class Player : NetworkBehaviour
     [SerializeField] private float braking = 20f;
     [SerializeField] private float groundCheckDistance = 0.2f;
 
+    [Header("Looking")]
+    [Tooltip("Degrees turned for each pixel the mouse moves.")]
+    [SerializeField] private float lookSensitivity = 0.1f;
+    [Tooltip("How far the camera tilts up or down, in degrees.")]
+    [SerializeField] private float maxPitch = 80f;
+
     [Header("Death")]
     [SerializeField] private GameObject barrelPrefab;
 
@@ -44,7 +50,9 @@ public class Player : NetworkBehaviour
     private Rigidbody rb;
     private PlayerBoatFollower boatFollower;
     private WavesGenerator waves;
-    private InputAction moveAction;
+    private InputAction moveAction, lookAction;
+    private Transform view;
+    private PauseMenu pauseMenu;
     private float brakingSilencedUntil;
     private bool brakingSilencedUntilGrounded;
     private float oxygenTimer;
@@ -61,7 +69,16 @@ public class Player : NetworkBehaviour
     {
         waves = FindFirstObjectByType<WavesGenerator>();
         moveAction = InputSystem.actions.FindAction("Move");
+        lookAction = InputSystem.actions.FindAction("Look");
+        view = GetComponentInChildren<Camera>(true)?.transform;
+        pauseMenu = FindFirstObjectByType<PauseMenu>(FindObjectsInactive.Include);
+        // Another machine's player is moved and floated by that machine (its swimming is local, see
+        // ToggleNetworkedBehaviours): here its body only follows.
+        if (!isLocalPlayer) rb.isKinematic = true;
     }
+
+    // The pause menu's object being active is what paused means (see PauseMenu).
+    private bool Paused => pauseMenu != null && pauseMenu.gameObject.activeSelf;
 
     public override void OnStartLocalPlayer()
     {
@@ -82,11 +99,23 @@ public class Player : NetworkBehaviour
             ~LayerMask.GetMask("Player"), QueryTriggerInteraction.Ignore);
         if (IsGrounded) brakingSilencedUntilGrounded = false;
         if (isServer) Breathe();
+        if (isLocalPlayer && !inMenu && !Paused) Look();
     }
 
     void FixedUpdate()
     {
-        if (isLocalPlayer && !inMenu && !isInteracting) Walk();
+        if (isLocalPlayer && !inMenu && !isInteracting && !Paused) Walk();
+    }
+
+    // The Look action turns the player left and right and tilts its camera, within maxPitch: a look down
+    // (y below 0) tilts it up. Without a look the camera keeps its tilt.
+    private void Look()
+    {
+        Vector2 look = lookAction != null ? lookAction.ReadValue<Vector2>() * lookSensitivity : Vector2.zero;
+        if (look == Vector2.zero || view == null) return;
+        transform.Rotate(0f, look.x, 0f, Space.World);
+        float pitch = Mathf.DeltaAngle(0f, view.localEulerAngles.x) + look.y;
+        view.localRotation = Quaternion.Euler(Mathf.Clamp(pitch, -maxPitch, maxPitch), 0f, 0f);
     }
 
     // Moves toward the walking velocity the Move action asks for, relative to where the player faces.

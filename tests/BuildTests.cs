@@ -48,6 +48,11 @@ public class BuildTests
     public void ThePlayerSeesCostsPlacesWhatItCanPayAndDeletesPartsButNotAGroundingHoldingOne()
     {
         var boat = HostAGame();
+        // The floor under the tiller can't go.
+        int parts = boat.GetComponentsInChildren<BoatBuild>().Length;
+        Game.Do("press x", "aim Boat(Clone)/Tiller(Clone)/Rudder", "frames 1", "press leftButton", "seconds 1.1", "press x");
+        Assert.Equal(parts, boat.GetComponentsInChildren<BoatBuild>().Length);
+
         Game.Do("aim Wood1", "frames 2", "press e", "aim Stone1", "frames 2", "press e", "press b");
         Assert.True(Game.Shown("BuildMenu"));
         Assert.Equal(("2", Color.white), (Costs("Plank")[0].text, Costs("Plank")[0].color));

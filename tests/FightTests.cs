@@ -49,8 +49,10 @@ public class FightTests
         var me = HostAGame();
         Game.Do("scroll 120", "seconds 0.3", "scroll -120", "frames 2");
         var start = me.transform.position;
+        // The dash carries the player over a metre, not off the deck.
         Game.Do("press leftShift", "seconds 0.5");
-        Assert.True(Vector3.Distance(start, me.transform.position) > 2f);
+        Assert.InRange(Vector3.Distance(start, me.transform.position), 1f, 1.5f);
+        Assert.True(me.GetComponent<PlayerBoatFollower>().IsOnBoat);
         Assert.True(Game.Find("Burst").GetComponent<ParticleSystem>().isPlaying);
 
         Game.Do("seconds 0.3", "scroll -120", "frames 2", "aim Rock", "press leftButton", "seconds 1");

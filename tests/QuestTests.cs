@@ -53,7 +53,7 @@ public class QuestTests
         Assert.Equal("50 Gold\n2 Metal", Game.Find("RewardDescription").GetComponent<TMP_Text>().text);
 
         // The wood floats off the bow: swim north along the port side, past the deck's edge, to see over it;
-        // then back toward the treasure off the stern.
+        // then on to the treasure beyond them.
         foreach (var (route, target, next) in new[]
         {
             (new[] { "aim Hermit", "hold d", "seconds 0.8", "release d" }, "Wood1", "CollectWood"),

@@ -50,13 +50,14 @@ public class SailTests
         Assert.False(player.isInteracting);
         Assert.InRange(boat.eulerAngles.y, 120f, 170f);
 
-        // South-east, into the storm: the wind rises from 2.
+        // South-east, into the storm: the wind rises from its calm 0.1.
         Game.Do("seconds 10");
         Assert.True(ocean.wavesSettings.local.windSpeed > 2.5f);
 
         // The anchor dropped: the boat brakes to a stop.
         Game.Do("aim Boat(Clone)/Anchor(Clone)/AnchorBase", "frames 2", "press e", "seconds 3");
-        Assert.True(anchor.hasBeenLaunch && Stopped() && body.linearVelocity.magnitude < 0.2f);
+        // (It still rides the storm's waves up and down.)
+        Assert.True(anchor.hasBeenLaunch && Stopped() && Vector3.ProjectOnPlane(body.linearVelocity, Vector3.up).magnitude < 0.2f);
 
         // Still on the shoal by the island's cliff: the boat is moved clear of the land, anchored, the player aboard.
         boat.position = new Vector3(22.4f, -0.16f, 0f);

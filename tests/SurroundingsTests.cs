@@ -23,6 +23,10 @@ public class SurroundingsTests
         // Moored in the harbour: quiet. The anchor up, the boat sails east, the player at the bow: out of the harbour,
         // the ocean plays; into the water off the island, it fades out and stops.
         Assert.False(OceanPlaying());
+        // Fish come about the player on the deck, under the water surface.
+        Game.Do("seconds 8");
+        var waves = Object.FindFirstObjectByType<WavesGenerator>();
+        Assert.All(Fish, f => Assert.True(f.transform.position.y < waves.GetWaterHeight(f.transform.position)));
         Game.Do("aim Boat(Clone)/Anchor(Clone)/AnchorBase", "frames 2", "press e", "seconds 3", "aim Island", "hold w", "seconds 0.4", "release w");
         for (int i = 0; i < 20 && !OceanPlaying(); i++) Game.Do("seconds 0.5");
         Assert.True(OceanPlaying() && PlayerAt.x < 6f);
