@@ -94,10 +94,16 @@ public class CompassBar : NetworkBehaviour
 
     void OnEnable()
     {
-        // Subscribes only if the lobby manager already exists at enable time; nothing here
-        // unsubscribes.
+        // Subscribes only if the lobby manager already exists at enable time; OnDisable
+        // unsubscribes, so a compass of an earlier game gets no later game's start.
         if (LobbyRoomManager.singleton != null)
             LobbyRoomManager.singleton.onGameStartEvent += OnGameStart;
+    }
+
+    void OnDisable()
+    {
+        if (LobbyRoomManager.singleton != null)
+            LobbyRoomManager.singleton.onGameStartEvent -= OnGameStart;
     }
 
     void OnGameStart()

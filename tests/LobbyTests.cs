@@ -42,10 +42,11 @@ public class LobbyTests
         Assert.Same(roomPlayer.netIdentity, NetworkClient.localPlayer);
         Assert.False(roomPlayer.readyToBegin);
 
-        // The second game gets its start event too.
+        // The second game gets its start event too, once: one boat marker on the compass.
         started = false;
         Game.Do("click Ready", "seconds 3");
         Assert.True(started);
+        Assert.Single(UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.None), t => t.text == "Marker");
         NetworkClient.localPlayer.GetComponent<Player>().CmdDie();
         Game.Do("frames 2", "click QuitGameButton", "frames 2");
         Assert.Equal(Scenes.MainMenu, Scene);
