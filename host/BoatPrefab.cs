@@ -60,22 +60,20 @@ public static class BoatPrefab
         Fields.Set(locked, "timerBetweenCheck", 20f);
 
         // The storm to the south-east: the wind rises while a player is in it.
-        var meteo = Box("MeteoArea", new Vector3(20f, 0f, -30f), new Vector3(40f, 20f, 44f), true).AddComponent<MeteoArea>();
+        var meteo = Scenes.Zone("MeteoArea", new Vector3(20f, 0f, -30f), new Vector3(40f, 20f, 44f)).AddComponent<MeteoArea>();
         Fields.Set(meteo, "wavesGenerator", UnityEngine.Object.FindFirstObjectByType<WavesGenerator>());
         // The ground: the sea bed the anchor rests on; ahead, an island's cliff with a shoal before it.
         foreach (var (name, at, size) in new[] { ("Seabed", new Vector3(0f, -35f, 0f), new Vector3(2000f, 10f, 2000f)),
                      ("Island", new Vector3(30f, 0f, 0f), new Vector3(10f, 6f, 16f)), ("Shoal", new Vector3(21f, -3f, 0f), new Vector3(8f, 2f, 16f)) })
-            Box(name, at, size, false).AddComponent<Terrain>().terrainData = new TerrainData();
+            Box(name, at, size).AddComponent<Terrain>().terrainData = new TerrainData();
     }
 
-    // A trigger box is a zone: on the layer that raycasts pass through.
-    static GameObject Box(string name, Vector3 at, Vector3 size, bool trigger)
+    static GameObject Box(string name, Vector3 at, Vector3 size)
     {
-        var go = new GameObject(name) { layer = LayerMask.NameToLayer(trigger ? "Ignore Raycast" : "Default") };
+        var go = new GameObject(name);
         go.transform.position = at;
         var box = go.AddComponent<BoxCollider>();
         box.size = size;
-        box.isTrigger = trigger;
         return go;
     }
 

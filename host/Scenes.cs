@@ -37,6 +37,17 @@ public static class Scenes
         return child;
     }
 
+    /// <summary>A trigger zone: a box on the layer that raycasts pass through, so aiming sees past it.</summary>
+    public static GameObject Zone(string name, Vector3 at, Vector3 size)
+    {
+        var zone = new GameObject(name) { layer = LayerMask.NameToLayer("Ignore Raycast") };
+        zone.transform.position = at;
+        var box = zone.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = true;
+        return zone;
+    }
+
     /// <summary>What is shown while the object is aimed at: its label, that height above it.</summary>
     public static void Label(GameObject target, float height)
     {

@@ -22,8 +22,8 @@ public static class SurroundingsScene
         foreach (var path in OceanEvents) ambience.oceanSoundEvents.Add(new EventReference { Guid = Guid.NewGuid(), Path = path });
         // The harbour, quiet, the moored boat inside it with 1.5 m to spare past the bow; and the water off the
         // island, from 12 m east.
-        Zone("HarbourAmbienceZone", new Vector3(-18f, 0f, 0f), new Vector3(44f, 20f, 40f));
-        Zone("IslandAmbienceZone", new Vector3(30f, 0f, 0f), new Vector3(36f, 20f, 40f));
+        Scenes.Zone("HarbourAmbienceZone", new Vector3(-18f, 0f, 0f), new Vector3(44f, 20f, 40f)).AddComponent<AmbienceZone>();
+        Scenes.Zone("IslandAmbienceZone", new Vector3(30f, 0f, 0f), new Vector3(36f, 20f, 40f)).AddComponent<AmbienceZone>();
 
         // The seagulls' flock: no flockmates come back from the compute shader (nothing runs on a GPU here).
         var gulls = new GameObject("SeagullBoidManager").AddComponent<SeagullBoidManager>();
@@ -86,17 +86,6 @@ public static class SurroundingsScene
             Fields.Set(reflection, "waterMaterial1", localWater);
             go.SetActive(true);
         }
-    }
-
-    // On the layer that raycasts pass through, as trigger zones are put.
-    static void Zone(string name, Vector3 at, Vector3 size)
-    {
-        var zone = new GameObject(name) { layer = LayerMask.NameToLayer("Ignore Raycast") };
-        zone.transform.position = at;
-        var box = zone.AddComponent<BoxCollider>();
-        box.size = size;
-        box.isTrigger = true;
-        zone.AddComponent<AmbienceZone>();
     }
 
     static BoidSettings Settings(float minSpeed, float maxSpeed, float steer, float perception, float avoidance, int obstacles)

@@ -198,15 +198,17 @@ public class MainMenuManager : MonoBehaviour
             return;
         }
 
-        while (saveName == null && SaveManager.Instance.GetSaveNames().Contains($"Save_{saveCounter}")) saveCounter++;
-        GameObject saveInstance = Instantiate(prefabSave, contentSaves.transform);
-        saveInstance.name = saveName ?? $"Save_{saveCounter}";
         // The slot's name is its save's ship name and file name.
         if (saveName == null)
         {
-            SaveManager.Instance.CreateSave(saveInstance.name);
+            List<string> taken = SaveManager.Instance.GetSaveNames();
+            while (taken.Contains($"Save_{saveCounter}")) saveCounter++;
+            saveName = $"Save_{saveCounter}";
+            SaveManager.Instance.CreateSave(saveName);
             SaveManager.Instance.WriteCurrentSaveToFile();
         }
+        GameObject saveInstance = Instantiate(prefabSave, contentSaves.transform);
+        saveInstance.name = saveName;
 
         // A LayoutElement is ensured so the content layout gives each save a fixed 200 height and
         // the full width.

@@ -23,10 +23,9 @@ namespace FMODUnity
 
         public static FMOD.System CoreSystem => default;
 
-        public static EventInstance CreateInstance(EventReference eventReference) =>
-            EventInstance.Create(eventReference.Path, eventReference.Path != null ? EventLengths.GetValueOrDefault(eventReference.Path) : 0);
-        public static EventDescription GetEventDescription(EventReference eventReference) =>
-            new EventDescription(true, eventReference.Path != null ? EventLengths.GetValueOrDefault(eventReference.Path) : 0);
+        public static EventInstance CreateInstance(EventReference eventReference) => EventInstance.Create(eventReference.Path, Length(eventReference));
+        public static EventDescription GetEventDescription(EventReference eventReference) => new EventDescription(true, Length(eventReference));
+        static int Length(EventReference eventReference) => eventReference.Path != null ? EventLengths.GetValueOrDefault(eventReference.Path) : 0;
 
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default)
         {

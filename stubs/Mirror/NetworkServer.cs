@@ -102,7 +102,7 @@ namespace Mirror
             foreach (var conn in connections.Values.ToArray()) RemoveConnection(conn);
             // What the server spawned goes with it, as the library destroys it on stopping.
             foreach (var identity in spawned.Values.ToArray())
-                if (identity != null) { Stop(identity); identity.netId = 0; UnityEngine.Object.Destroy(identity.gameObject); }
+                if (identity != null) Destroy(identity.gameObject);
             spawned.Clear();
             handlers.Clear();
             inbox.Clear();
