@@ -107,14 +107,14 @@ public class Player : NetworkBehaviour
         if (isLocalPlayer && !inMenu && !isInteracting && !Paused) Walk();
     }
 
-    // The Look action turns the player left and right and tilts its camera, within maxPitch: a look down
-    // (y below 0) tilts it up. Without a look the camera keeps its tilt.
+    // The Look action turns the player left and right and tilts its camera, within maxPitch: a look up
+    // (y above 0) tilts it up. Without a look the camera keeps its tilt.
     private void Look()
     {
         Vector2 look = lookAction != null ? lookAction.ReadValue<Vector2>() * lookSensitivity : Vector2.zero;
         if (look == Vector2.zero || view == null) return;
         transform.Rotate(0f, look.x, 0f, Space.World);
-        float pitch = Mathf.DeltaAngle(0f, view.localEulerAngles.x) + look.y;
+        float pitch = Mathf.DeltaAngle(0f, view.localEulerAngles.x) - look.y;
         view.localRotation = Quaternion.Euler(Mathf.Clamp(pitch, -maxPitch, maxPitch), 0f, 0f);
     }
 

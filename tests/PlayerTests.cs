@@ -26,13 +26,13 @@ public class PlayerTests
         foreach (var shark in Object.FindObjectsByType<Shark>(FindObjectsSortMode.None)) Object.Destroy(shark.gameObject);
         Assert.Same(me.transform, Camera.main.transform.parent);
         Assert.True(Cursor.lockState == CursorLockMode.Locked && !Cursor.visible);
-        // The mouse turns the player and tilts its camera (a look down tilts it up), within limits.
+        // The mouse turns the player and tilts its camera (a look up tilts it up), within limits.
         Game.Do("mouse 900 0", "frames 1");
         Assert.Equal(90f, me.transform.eulerAngles.y, 1f);
-        Game.Do("mouse -900 -3000", "frames 1");
+        Game.Do("mouse -900 3000", "frames 1");
         Assert.Equal(0f, Mathf.DeltaAngle(0f, me.transform.eulerAngles.y), 1f);
         Assert.Equal(10f, Vector3.Angle(Vector3.up, Camera.main.transform.forward), 1f);
-        Game.Do("mouse 0 800", "frames 1");
+        Game.Do("mouse 0 -800", "frames 1");
 
         // Off the deck into the water, then down: bubbles and oxygen going; back up, it refills.
         Game.Do("hold w", "seconds 1", "release w", "seconds 2", "hold leftCtrl", "seconds 2", "release leftCtrl");
