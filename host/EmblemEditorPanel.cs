@@ -127,7 +127,7 @@ public static class EmblemEditorPanel
                 texture.SetPixel(x, y, inside ? Color.white : Color.clear);
             }
         texture.Apply();
-        return Named(texture, name);
+        return Ui.Blank(name, texture);
     }
 
     // A blank white 32 pixel square.
@@ -136,13 +136,6 @@ public static class EmblemEditorPanel
         var texture = new Texture2D(32, 32);
         texture.SetPixels(Array.ConvertAll(new Color[32 * 32], c => Color.white));
         texture.Apply();
-        return Named(texture, name);
-    }
-
-    static Sprite Named(Texture2D texture, string name)
-    {
-        var sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-        sprite.name = name;
-        return sprite;
+        return Ui.Blank(name, texture);
     }
 }

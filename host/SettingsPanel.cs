@@ -106,8 +106,8 @@ public static class SettingsPanel
         var button = Ui.Button(name + "Checkbox", row.transform);
         Fields.Set(box, "toggleButton", button);
         Fields.Set(box, "stateImage", Ui.Image(name + "Check", button.transform));
-        Fields.Set(box, "onSprite", Blank("CheckboxOn"));
-        Fields.Set(box, "offSprite", Blank("CheckboxOff"));
+        Fields.Set(box, "onSprite", Ui.Blank("CheckboxOn"));
+        Fields.Set(box, "offSprite", Ui.Blank("CheckboxOff"));
         return box;
     }
 
@@ -150,15 +150,7 @@ public static class SettingsPanel
         }).ToList();
         var texture = new Texture2D(4, 4);
         foreach (var f in typeof(ControlRebindingManager).GetFields().Where(f => f.FieldType == typeof(Sprite)))
-            f.SetValue(manager, Blank(f.Name, texture));
+            f.SetValue(manager, Ui.Blank(f.Name, texture));
         Ui.Button("ResetBindings", page, "Reset to defaults", manager.ResetToDefaults);
-    }
-
-    // A placeholder sprite named after what it stands for.
-    static Sprite Blank(string name, Texture2D texture = null)
-    {
-        var sprite = Sprite.Create(texture ?? new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
-        sprite.name = name;
-        return sprite;
     }
 }

@@ -72,4 +72,14 @@ public static class Ui
         toggle.isOn = on;
         return toggle;
     }
+
+    /// <summary>A placeholder sprite named after what it stands for: the whole texture (a blank 4 pixel one
+    /// if none is given).</summary>
+    public static Sprite Blank(string name, Texture2D texture = null)
+    {
+        texture ??= new Texture2D(4, 4);
+        var sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+        sprite.name = name;
+        return sprite;
+    }
 }
