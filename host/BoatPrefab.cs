@@ -104,6 +104,8 @@ public static class BoatPrefab
         // Floats with its floors' centres 0.16 m under the surface (g / strength).
         var buoyancy = boat.AddComponent<BuoyancyFourPoint>();
         buoyancy.buoyancyStrength = 60f;
+        // Its damping of each step's spin (yaw too) is light, so the rudder still turns it.
+        buoyancy.rotationDamping = 0f;
         buoyancy.showFloatPoints = false;
         boat.AddComponent<Boat>().solidFraction = 0.25f;
         // Swimmers of other machines push it; its parts' boxes can be baked into fewer.

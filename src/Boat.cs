@@ -121,6 +121,7 @@ public class Boat : NetworkBehaviour
         // Counted before spawning, because each spawned copy becomes an extra child and the loop
         // must only visit the original parts.
         var initialPartsCount = transform.childCount;
+        var spawnedCount = 0;
 
         // Parcourir chaque part actuelle
         for (var i = 0; i < initialPartsCount; i++)
@@ -134,11 +135,12 @@ public class Boat : NetworkBehaviour
                 continue; //skip if NetworkIdentity
 
             buildingManager.CmdBuildServer(buildingManager.buildDatas.IndexOf(build.buildData), child.transform.position, child.transform.rotation);
+            spawnedCount++;
         }
 
-        // Each original yields one networked copy, so the child count doubles; if any spawn fails
-        // or a part is skipped, this wait never ends.
-        yield return new WaitUntil(() => transform.childCount == initialPartsCount * 2);
+        // Each part asked for yields one networked copy, and skipped children none; if any spawn
+        // fails, this wait never ends.
+        yield return new WaitUntil(() => transform.childCount == initialPartsCount + spawnedCount);
 
         Debug.Log("Finished building");
         boatInitRebuildFinished = true;
@@ -296,7 +298,6 @@ public class Boat : NetworkBehaviour
     /// </summary>
     public void ComputeMassFromVolume()
     {
-        rb.mass = 0f;
         var colliders = GetComponentsInChildren<Collider>();
 
         var totalMass = 0f;
@@ -320,7 +321,8 @@ public class Boat : NetworkBehaviour
             centerOfMassWorld += transform.InverseTransformPoint(col.bounds.center) * mass;
         }
 
-        // With no qualifying collider, totalMass is 0 and this divides by zero.
+        // With no qualifying collider there is nothing to weigh: the mass and its centre stay as they were.
+        if (totalMass <= 0f) return;
         rb.centerOfMass = centerOfMassWorld / totalMass;
         rb.mass = totalMass;
     }

@@ -140,8 +140,9 @@ public class BoatController : NetworkBehaviour
             {
                 rb.AddForce(forceDirection * velocityMagnitude * 1000);
             }
-            SidewaysForce();
         }
+        // The keel acts once a step, however many masts there are.
+        if (masts.Length > 0) SidewaysForce();
     }
 
     /// <summary>

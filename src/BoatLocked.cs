@@ -60,10 +60,9 @@ public class BoatLocked : NetworkBehaviour
                 Debug.Log("Boat Locked");
                 StartCoroutine(TryRespawn(boat));
             }
-            // Subtracting instead of zeroing keeps the overshoot. If the boat is not stuck when
-            // the period ends, the timer keeps growing and the check runs on the first stuck frame
-            // after that.
-            timer -= timerBetweenCheck;
+            // If the boat is not stuck when the period ends, the timer keeps growing and the check
+            // runs on the first stuck frame after that; the next check is a full period later.
+            timer = 0f;
         }
     }
 

@@ -79,9 +79,9 @@ public class BoatMast : NetworkBehaviour
         Vector3 localEuler = sailMesh.transform.localEulerAngles;
         if (delta != 0)
         {
-            // The clamp below works on the local copy; the server stores the value as the client
-            // sent it, unclamped, until its own FixedUpdate clamps it.
-            CmdSetCurrentRotation(currentRotation + delta);
+            // The server adds the step to its own value, unclamped until its own FixedUpdate clamps
+            // it, so a client's turn doesn't wait for its last step to sync back.
+            CmdAddCurrentRotation(delta);
         }
         currentRotation = Mathf.Clamp(currentRotation, -boatController.sailMaxRotationAngle, boatController.sailMaxRotationAngle);
         // Only the yaw changes; the angle is measured from initialYRotation.
@@ -90,9 +90,9 @@ public class BoatMast : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    private void CmdSetCurrentRotation(float angle)
+    private void CmdAddCurrentRotation(float delta)
     {
-        currentRotation = angle;
+        currentRotation += delta;
     }
 
     private void UpdateFlag()

@@ -201,6 +201,7 @@ public class BuoyancyFourPoint : MonoBehaviour
         if (waterSource == null || waterSource.physicsReadback == null) { return; }
 
         ApplyBuoyancyForces();
+        ApplyRotationalForces();
 
         if (isFlipped && flipRecoveryForce > 0f)
         {
@@ -253,7 +254,8 @@ public class BuoyancyFourPoint : MonoBehaviour
     void ApplyRotationalForces()
     {
         // Calculate the torque needed to align with water surface
-        Quaternion targetRotation = Quaternion.FromToRotation(Vector3.up, targetNormal);
+        // The hull's up tilted onto the normal, so the target keeps the heading.
+        Quaternion targetRotation = Quaternion.FromToRotation(transform.up, targetNormal) * transform.rotation;
         Quaternion currentRotation = transform.rotation;
 
         Quaternion deltaRotation = targetRotation * Quaternion.Inverse(currentRotation);
@@ -317,7 +319,7 @@ public class BuoyancyFourPoint : MonoBehaviour
         }
         else
         {
-            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, floatPointsBottom[1]);
+            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, transform.TransformPoint(floatPointsBottom[1]));
         }
     }
 

@@ -218,7 +218,8 @@ public class BuoyancyFourPointLocal : MonoBehaviour
     void ApplyRotationalForces()
     {
         // Calculate the torque needed to align with water surface
-        Quaternion targetRotation = Quaternion.FromToRotation(Vector3.up, targetNormal);
+        // The hull's up tilted onto the normal, so the target keeps the heading.
+        Quaternion targetRotation = Quaternion.FromToRotation(transform.up, targetNormal) * transform.rotation;
         Quaternion currentRotation = transform.rotation;
 
         Quaternion deltaRotation = targetRotation * Quaternion.Inverse(currentRotation);
@@ -229,7 +230,7 @@ public class BuoyancyFourPointLocal : MonoBehaviour
 
         if (angle != 0 && !float.IsNaN(axis.x))
         {
-            // The torque keeps its y part, so yaw is also turned toward the target rotation.
+            // The target keeps the heading, so the torque only tilts the hull.
             Vector3 torque = axis * angle * Mathf.Deg2Rad * rotationSpeed * rigidBody.mass;
             rigidBody.AddTorque(torque, ForceMode.Force);
         }
@@ -271,7 +272,7 @@ public class BuoyancyFourPointLocal : MonoBehaviour
         }
         else
         {
-            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, floatPointsBottom[1]);
+            rigidBody.AddForceAtPosition(Vector3.up * flipRecoveryForce * rigidBody.mass * 0.5f, transform.TransformPoint(floatPointsBottom[1]));
         }
     }
 

@@ -65,9 +65,10 @@ public class ColliderMerger : MonoBehaviour
         // Cleared first so a repeated bake does not count colliders twice.
         colliders.Clear();
 
-        // Collect only BoxCollider components in children
+        // Collect only BoxCollider components in children, not the boxes of an earlier bake
         foreach (var bc in GetComponentsInChildren<BoxCollider>())
         {
+            if (mergedContainer != null && bc.transform.IsChildOf(mergedContainer.transform)) continue;
             colliders.Add(bc);
         }
     }
@@ -192,7 +193,12 @@ public class ColliderMerger : MonoBehaviour
         // Grows a by the threshold on every side, so boxes with a gap of up to 0.1 still merge;
         // the result encapsulates both, filling that gap.
         Bounds grow = new Bounds(a.center, a.size + Vector3.one * snapThreshold * 2);
-        return grow.Intersects(b);
+        // Only boxes that span the same on two axes make one box; an L or a corner would fill
+        // space no source covered.
+        int sameAxes = 0;
+        for (int axis = 0; axis < 3; axis++)
+            if (Mathf.Approximately(a.min[axis], b.min[axis]) && Mathf.Approximately(a.max[axis], b.max[axis])) sameAxes++;
+        return grow.Intersects(b) && sameAxes >= 2;
     }
     bool IsBoundsValid(Bounds b)
     {

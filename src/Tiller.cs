@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Turns while a player within 5 units holds it, springs back to centre otherwise, and sends each
-/// changed angle to the server.
+/// angle the holder changes to the server.
 /// </summary>
 public class Tiller : NetworkBehaviour, IInteractable
 {
@@ -148,7 +148,8 @@ public class Tiller : NetworkBehaviour, IInteractable
                 currentRotation += magnitude;
         }
 
-        if(currentRotation != prevRot)
+        // Only the holder sends its angle; the others spring back their own copy until it syncs.
+        if(interact && currentRotation != prevRot)
             CmdSetCurrentRotation(currentRotation);
 
         Quaternion eulerRotation = Quaternion.Euler(new Vector3(-currentRotation, -90.0f, 0.0f));

@@ -122,4 +122,41 @@ public class BuildTests
         other.buildData.category = BuildCategory.Tools;
         Assert.True(rule.CheckCanDestroy(other));
     }
+
+    [Fact]
+    public void ABakeMergesBoxesOnlyIntoBoxesAndLeavesAnEarlierBakeOutAndABakedBoatStillLoads()
+    {
+        Game.Start(Scenes.MainMenu);
+        // Two floors side by side make one box; a post on one of them would make an L, and stays apart.
+        var boat = new GameObject("Boat", typeof(ColliderMerger));
+        GameObject Box(Vector3 at, Vector3 size)
+        {
+            var go = new GameObject("Box", typeof(BoxCollider));
+            go.GetComponent<BoxCollider>().size = size;
+            go.transform.SetParent(boat.transform, false);
+            go.transform.localPosition = at;
+            return go;
+        }
+        Box(Vector3.zero, Vector3.one);
+        Box(Vector3.right, Vector3.one);
+        var post = Box(Vector3.up, new Vector3(0.2f, 1f, 0.2f));
+        Bounds[] Baked() => boat.transform.Find("MergedContainers").GetComponentsInChildren<BoxCollider>().Select(b => b.bounds).ToArray();
+        boat.GetComponent<ColliderMerger>().BakeMergedCollider();
+        Assert.Equal(2, Baked().Length);
+        Assert.DoesNotContain(Baked(), b => b.Contains(new Vector3(1f, 1f, 0f)));
+        // The post taken away, a second bake doesn't bring its box back from the first.
+        Object.DestroyImmediate(post);
+        boat.GetComponent<ColliderMerger>().BakeMergedCollider();
+        Game.Do("frames 1");
+        Assert.DoesNotContain(Baked(), b => b.Contains(Vector3.up));
+
+        // The boat prefab baked (its MergedContainers isn't a part): the game's rebuild still ends.
+        using (Engine.Assets()) BoatPrefab.Prefab.GetComponent<ColliderMerger>().BakeMergedCollider();
+        try
+        {
+            Game.Do(Game.IntoTheGame);
+            Assert.Null(Game.Find("LoadingScreen(Clone)"));
+        }
+        finally { Object.DestroyImmediate(BoatPrefab.Prefab.transform.Find("MergedContainers").gameObject); }
+    }
 }

@@ -24,12 +24,16 @@ public class SailTests
         Assert.True(player.GetComponent<PlayerBoatFollower>().IsOnBoat && anchor.hasBeenLaunch && Stopped());
         Assert.True(Vector3.Angle(boat.up, Vector3.up) < 5f);
         Assert.InRange(ocean.GetWaterHeight(boat.position) - boat.position.y, 0.06f, 0.26f);
+        // The buoy, turned, floats on with its heading.
+        var buoy = Game.Find("Buoy").transform.Find("Model");
+        buoy.rotation = Quaternion.Euler(0f, 90f, 0f);
 
         // The winch: the anchor comes back up (no longer a body), is stowed, and the boat sails east, the player on it.
         Game.Do("aim Boat(Clone)/Anchor(Clone)/AnchorBase", "frames 2", "press e", "frames 1");
         Assert.True(anchor.hasBeenLaunch && anchor.currentAnchor.GetComponent<Rigidbody>() == null);
         Game.Do("seconds 3");
         Assert.False(anchor.hasBeenLaunch || Stopped() || anchor.currentAnchor != null);
+        Assert.Equal(90f, buoy.eulerAngles.y, 1f);
         Assert.True(boat.Find("Anchor(Clone)/AnchorModel").gameObject.activeSelf);
         var (from, offset) = (boat.position, player.transform.position - boat.position);
         Game.Do("seconds 3");
@@ -83,9 +87,12 @@ public class SailTests
         using (Engine.Assets()) BoatPrefab.SetUp();
         var boat = new GameObject("Boat", typeof(Rigidbody), typeof(Boat)).GetComponent<Boat>();
         boat.solidFraction = 0.25f;
+        // With no part there is nothing to weigh: the body keeps its mass and centre.
+        Fields.Set(boat, "rb", boat.GetComponent<Rigidbody>());
+        boat.ComputeMassFromVolume();
+        Assert.Equal((1f, Vector3.zero), (boat.GetComponent<Rigidbody>().mass, boat.GetComponent<Rigidbody>().centerOfMass));
         Object.Instantiate(BoatPrefab.BuildDatas.Single(d => d.buildName == "Floor").prefab, boat.transform);
         Object.Instantiate(BoatPrefab.BuildDatas.Single(d => d.buildName == "Anchor").prefab, boat.transform).transform.localPosition = new Vector3(0f, 1f, 2f);
-        Fields.Set(boat, "rb", boat.GetComponent<Rigidbody>());
         boat.ComputeMassFromVolume();
         var body = boat.GetComponent<Rigidbody>();
         Assert.Equal(0.25f * (500f + 0.036f * 7800f), body.mass, 2);
