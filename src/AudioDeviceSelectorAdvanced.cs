@@ -66,9 +66,11 @@ public class AudioDeviceSelectorAdvanced : MonoBehaviour
         // F5 pour rafraichir la liste
         else if (Keyboard.current.f5Key.wasPressedThisFrame)
         {
-            // Refreshing keeps currentDeviceIndex and redraws nothing, so the index can point past
-            // a shorter list.
+            // The saved device is looked up again in the new list ("Default" when it is gone) and
+            // shown.
             RefreshDeviceList();
+            LoadSavedDevice();
+            UpdateDisplay();
         }
     }
 
@@ -221,7 +223,8 @@ public class AudioDeviceSelectorAdvanced : MonoBehaviour
             return;
         }
 
-        // When the saved guid is not found, the index stays at 0.
+        // When the saved guid is not found, the first driver ("Default") is used.
+        currentDeviceIndex = 0;
         Debug.LogWarning("Failed to load saved device.");
         return;
     }

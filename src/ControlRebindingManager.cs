@@ -426,12 +426,12 @@ public class ControlRebindingManager : MonoBehaviour
         // again.
         action.Disable();
 
-        // Escape and gamepad Start cancel the operation, so neither can be bound through this
-        // screen. After the first matching control, the operation waits 0.1 seconds for a better
-        // candidate before completing.
+        // Escape cancels the operation (the library keeps one canceling control) and gamepad Start
+        // is left out, so neither can be bound through this screen. After the first matching
+        // control, the operation waits 0.1 seconds for a better candidate before completing.
         rebindingOperation = action.PerformInteractiveRebinding(bindingIndex)
             .WithCancelingThrough("<Keyboard>/escape")
-            .WithCancelingThrough("<Gamepad>/start")
+            .WithControlsExcluding("<Gamepad>/start")
             .OnMatchWaitForAnother(0.1f)
             .OnComplete(operation => RebindComplete(action))
             .OnCancel(operation => RebindCanceled(action))
@@ -478,7 +478,7 @@ public class ControlRebindingManager : MonoBehaviour
     private void UpdateButtonDisplay(ControlBinding binding)
     {
         var action = inputActions.FindActionMap("Player").FindAction(binding.actionName);
-        if (action == null || binding.bindingIndex == -1) 
+        if (action == null || binding.bindingIndex == -1 || binding.prefab == null) 
         {
             return;
         }

@@ -49,7 +49,9 @@ public class CurvedGridLayoutCorrector : MonoBehaviour
 
     private void OnEnable()
     {
-        StartCoroutine(InitAfterLayout());
+        // Coroutines don't resume outside play mode, so there LateUpdate applies the curve at once.
+        if (Application.isPlaying)
+            StartCoroutine(InitAfterLayout());
     }
 
     /// <summary>

@@ -86,6 +86,8 @@ public class EmblemEditorManager : MonoBehaviour
         // can repeat.
         GameObject newLayerGO = new GameObject("Layer_" + layers.Count);
         newLayerGO.transform.SetParent(emblemPreview, false);
+        // On the UI layer, the one the PNG capture camera renders.
+        newLayerGO.layer = LayerMask.NameToLayer("UI");
 
         Image img = newLayerGO.AddComponent<Image>();
         img.color = currentColor;
@@ -493,6 +495,7 @@ public class EmblemEditorManager : MonoBehaviour
         {
             GameObject layerGO = new GameObject("Layer");
             layerGO.transform.SetParent(emblemPreview, false);
+            layerGO.layer = LayerMask.NameToLayer("UI");
 
             Image img = layerGO.AddComponent<Image>();
             Color parsedColor;

@@ -94,8 +94,8 @@ public class LayerDragHandler : MonoBehaviour,
         int closestIndex = -1;
         float closestDistance = float.MaxValue;
 
-        // The nearest sibling's centre wins, and its index includes the dragged row's own slot (it
-        // is last), so indices are as seen with the row at the end.
+        // The nearest sibling's centre wins; the dragged row (last meanwhile) takes that row's slot,
+        // so a row that stood after it gives its index in the whole list, one more.
         for (int i = 0; i < parent.childCount; i++)
         {
             Transform child = parent.GetChild(i);
@@ -112,6 +112,6 @@ public class LayerDragHandler : MonoBehaviour,
             }
         }
 
-        return closestIndex;
+        return closestIndex >= originalSiblingIndex ? closestIndex + 1 : closestIndex;
     }
 }

@@ -155,7 +155,8 @@ public class MainMenuManager : MonoBehaviour
         }
         // Unsubscribes from the same transport hooked in Awake so a later scene's client errors do
         // not reach this destroyed object.
-        Transport.active.OnClientError -= OnNetworkError;
+        if (Transport.active)
+            Transport.active.OnClientError -= OnNetworkError;
     }
 
     public void ClearServerList()
@@ -707,7 +708,12 @@ public class MainMenuManager : MonoBehaviour
         // connection attempt.
         manager.GetComponent<LobbyDiscovery>().StopDiscovery();
 
-        Uri uri = new Uri($"kcp://{joinInput.text}:27540");
+        // An address with a port of its own or with characters no host has is shown as an error.
+        if (!Uri.TryCreate($"kcp://{joinInput.text}:27540", UriKind.Absolute, out Uri uri))
+        {
+            OnNetworkError(TransportError.DnsResolve, $"Invalid address: {joinInput.text}");
+            return;
+        }
 
         Debug.Log($"Connecting to {uri}");
 

@@ -140,7 +140,9 @@ public class SaveManager : MonoBehaviour
             return;
         }
 
-        settings = JsonConvert.DeserializeObject<SettingsEntry>(File.ReadAllText(settingsPath));
+        // A malformed or truncated file is read as JSON null is.
+        try { settings = JsonConvert.DeserializeObject<SettingsEntry>(File.ReadAllText(settingsPath)); }
+        catch (JsonException) { settings = null; }
         // A file holding JSON null gives plain defaults, including the name "Player" rather than a
         // random one.
         if (settings == null)
@@ -214,7 +216,7 @@ public class SaveManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            Debug.LogError($"Failed to write save '{currentSave.shipName}': {e.Message}");
+            Debug.LogError($"Failed to write save '{currentSave?.shipName}': {e.Message}");
         }
     }
 
@@ -229,7 +231,9 @@ public class SaveManager : MonoBehaviour
 
         // The file name is used only to find the file. Later writes go to "<shipName>.json" from
         // the file's contents.
-        SaveEntry save = JsonConvert.DeserializeObject<SaveEntry>(File.ReadAllText(fullPath));
+        SaveEntry save;
+        try { save = JsonConvert.DeserializeObject<SaveEntry>(File.ReadAllText(fullPath)); }
+        catch (JsonException) { save = null; }
         if (save == null)
         {
             Debug.LogError($"Failed to read from save '{fileName}'.");

@@ -69,6 +69,10 @@ public class EmblemTests
         // The loaded layers are edited as before: the back one is moved, and comes to the front while dragged.
         Game.Do("drag Layer " + Off(preview, 100f, 100f));
         Assert.Equal("Triangle #338000FF at (100.00, 100.00) x(3.00, 3.00, 1.00) 300° (100.00, 100.00)", Layers()[1]);
+        // The first row (the triangle) dropped on the last one takes its slot, in the list and in the emblem.
+        Game.Do("drag Layer 1 " + Off(Editor.layersContainer.GetChild(1), 0f, 0f));
+        Assert.Equal(new[] { "Layer 2", "Layer 1" }, Labels());
+        Assert.StartsWith("Triangle", Layers()[1]);
     }
 
     [Fact]

@@ -61,11 +61,13 @@ public class SettingsTests
         Assert.Equal("CheckboxOff", Game.Find("PushToTalkCheck").GetComponent<Image>().sprite.name);
     }
 
-    // Without a file the defaults hold with a random name; a file of JSON null gives the defaults named "Player".
+    // Without a file the defaults hold with a random name; a file of JSON null, or a truncated one, gives the defaults
+    // named "Player".
     // The name field takes at most 16 letters, digits, spaces or commas.
     [Theory]
     [InlineData(null)]
     [InlineData("null")]
+    [InlineData("{\"fps\": 12")]
     public void AMissingOrNullSettingsFileGivesTheDefaultsAndTheNameFieldKeepsItsLimit(string contents)
     {
         Game.Start(Scenes.MainMenu);
@@ -112,5 +114,27 @@ public class SettingsTests
         Assert.Equal("<Keyboard>/space", Jump().bindings[0].effectivePath);
         Assert.Equal(manager.spaceKeySprite, Icon());
         Assert.Equal("", (string)File()["bindingsJson"]);
+
+        // Escape cancels a rebind, as the prompt says: the prompt closes and the key stays.
+        Game.Do("click Rebind_Jump", "frames 1", "press escape", "seconds 0.2");
+        Assert.False(Game.Shown("RebindPrompt"));
+        Assert.Equal("<Keyboard>/space", Jump().bindings[0].effectivePath);
+    }
+
+    // F5 lists the devices plugged in now and shows the chosen one, or "Default" when it is gone.
+    [Fact]
+    public void TheSoundDevicesAreListedAgainOnF5()
+    {
+        System.Environment.SetEnvironmentVariable("AUDIO_OUTPUT_DEVICES", "Speakers;Dock");
+        try
+        {
+            Start(false);
+            Game.Do("click AudioTab", "frames 1", "click OutputDeviceRight", "click OutputDeviceRight", "press f5");
+            Assert.Equal("Dock", Text("OutputDeviceName"));
+            System.Environment.SetEnvironmentVariable("AUDIO_OUTPUT_DEVICES", "Speakers");
+            Game.Do("press f5");
+            Assert.Equal("Default", Text("OutputDeviceName"));
+        }
+        finally { System.Environment.SetEnvironmentVariable("AUDIO_OUTPUT_DEVICES", null); }
     }
 }

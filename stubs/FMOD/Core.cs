@@ -14,13 +14,12 @@ namespace FMOD
     public struct ATTRIBUTES_3D { public VECTOR position, velocity, forward, up; }
 
     // The one core system. Settings: AUDIO_OUTPUT_DEVICES and AUDIO_INPUT_DEVICES, device names separated by ';',
-    // read on first use; the first device of each list is the default one.
+    // read on each use (a device can be plugged in or out); the first device of each list is the default one.
     public struct System
     {
-        static string[] outputs, inputs;
         static int driver;
-        static string[] Outputs => outputs ??= Read("AUDIO_OUTPUT_DEVICES", "Default Output");
-        static string[] Inputs => inputs ??= Read("AUDIO_INPUT_DEVICES", "Default Microphone");
+        static string[] Outputs => Read("AUDIO_OUTPUT_DEVICES", "Default Output");
+        static string[] Inputs => Read("AUDIO_INPUT_DEVICES", "Default Microphone");
 
         static string[] Read(string variable, string fallback) =>
             (Environment.GetEnvironmentVariable(variable) ?? fallback).Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();

@@ -12,7 +12,9 @@ namespace UnityEngine.InputSystem
         public sealed class RebindingOperation : IDisposable
         {
             readonly int bindingIndex;
-            readonly List<string> cancelPaths = new List<string>();
+            // One canceling control, as the library keeps: a second WithCancelingThrough replaces the first.
+            string cancelPath;
+            readonly List<string> excludedPaths = new List<string>();
             float wait, matchedAt;
             Action<RebindingOperation> onComplete, onCancel;
 
@@ -21,7 +23,8 @@ namespace UnityEngine.InputSystem
             public InputAction action { get; }
             public InputControl selectedControl { get; private set; }
 
-            public RebindingOperation WithCancelingThrough(string binding) { cancelPaths.Add(binding); return this; }
+            public RebindingOperation WithCancelingThrough(string binding) { cancelPath = binding; return this; }
+            public RebindingOperation WithControlsExcluding(string path) { excludedPaths.Add(path); return this; }
             public RebindingOperation OnMatchWaitForAnother(float seconds) { wait = seconds; return this; }
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
             public RebindingOperation OnCancel(Action<RebindingOperation> callback) { onCancel = callback; return this; }
@@ -42,13 +45,14 @@ namespace UnityEngine.InputSystem
 
             public void Dispose() => InputRuntime.rebinds.Remove(this);
 
-            // Each frame after Start: a canceling control cancels; otherwise the first button pressed is kept and,
+            // Each frame after Start: the canceling control cancels; otherwise the first button pressed, not excluded, is kept and,
             // once the wait is over, becomes the binding's override path.
             internal void Update()
             {
                 foreach (var button in InputRuntime.Buttons().Where(b => b.wasPressedThisFrame).ToList())
                 {
-                    if (cancelPaths.Any(p => InputRuntime.Find(p) == button)) { Cancel(); return; }
+                    if (cancelPath != null && InputRuntime.Find(cancelPath) == button) { Cancel(); return; }
+                    if (excludedPaths.Any(p => InputRuntime.Find(p) == button)) continue;
                     if (selectedControl == null) { selectedControl = button; matchedAt = Time.realtimeSinceStartup; }
                 }
                 if (selectedControl == null || Time.realtimeSinceStartup < matchedAt + wait) return;
