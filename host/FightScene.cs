@@ -20,9 +20,9 @@ public static class FightScene
         tool.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
         tool.AddComponent<SwordSwings>();
         var sword = tool.AddComponent<Sword>();
-        // The bodies weigh 1 kg here: 0.35 per frame carries a dash over a metre, not off the deck (from the spawn,
-        // its edge ahead is 1.5 m away).
-        sword.dashImpulse = 0.35f;
+        // The bodies weigh 1 kg here: 0.42 a physics step carries a dash over a metre, not off the deck (from the
+        // spawn, its edge ahead is 1.5 m away).
+        sword.dashImpulse = 0.42f;
         Fields.Set(sword, "dashVFX", vfx.AddComponent<DashVFX>());
         return sword;
     }

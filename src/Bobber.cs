@@ -354,6 +354,17 @@ public class Bobber : NetworkBehaviour
         hookedIdentity = null;
         hookedTransform = null;
         _hookedPlayer = false;
+        // Every client was hooked too (RpcHook), so every client lets go.
+        RpcUnhook();
+    }
+
+    [ClientRpc]
+    void RpcUnhook()
+    {
+        hookedIdentity = null;
+        hookedTransform = null;
+        _hookedPlayer = false;
+        myRb.isKinematic = false;
     }
 
     [TargetRpc]

@@ -97,6 +97,8 @@ public class Collectable : NetworkBehaviour, IInteractable
         // With a 3 s roll, the model comes back on the first frame after 3 s have passed.
         if (timeBeforeRespawn > respawnTimeSeconds)
         {
+            // The server's state, set here once; the clients only show the model again.
+            isRespawn = true;
             RespawnTreasure();
         }
     }
@@ -104,7 +106,6 @@ public class Collectable : NetworkBehaviour, IInteractable
     [ClientRpc]
     public void RespawnTreasure()
     {
-        isRespawn = true;
         if (model != null)
         {
             model.gameObject.SetActive(true);

@@ -40,8 +40,15 @@ public class FishingRod : ItemTool
         line = GetComponent<LineRenderer>();
         line.positionCount = lineSegments;
         currentSag = lineSag;
-        // A failed skill-check timer removes the bobber and resets the rod.
-        SkillCheckManager.Instance.OnSkillCheckTimerFailed += CmdDestroyBobber;
+        // A failed skill-check timer removes the owner's bobber and resets the rod, until the rod goes.
+        if (isOwned)
+            SkillCheckManager.Instance.OnSkillCheckTimerFailed += CmdDestroyBobber;
+    }
+
+    void OnDestroy()
+    {
+        if (SkillCheckManager.Instance != null)
+            SkillCheckManager.Instance.OnSkillCheckTimerFailed -= CmdDestroyBobber;
     }
     
     public override void OnStartAuthority()
@@ -115,6 +122,8 @@ public class FishingRod : ItemTool
     [Command]
     private void CmdThrow(Vector3 throwDirection)
     {
+        // A second throw sent before the first one's broadcast came back keeps the bobber out.
+        if (currentBobber != null) return;
         Debug.Log($"[SERVER] throwDirection reçu: {throwDirection}");
         Debug.Log($"[SERVER] throwForce: {throwForce}");
 

@@ -33,6 +33,8 @@ public class SkillCheckUI : MonoBehaviour
 
     public static SkillCheckUI Instance { get; private set; }
     private Coroutine _feedbackCoroutine;
+    // Where the feedback text rests, taken before its first rise.
+    private Vector3? _feedbackRestPosition;
 
     void Awake()
     {
@@ -71,7 +73,7 @@ public class SkillCheckUI : MonoBehaviour
         ProgressionManager.Instance.OnLevelChanged    += UpdateLevel;
 
         if (feedbackText) feedbackText.gameObject.SetActive(false);
-        ResetUI();
+        RefreshAll();
     }
 
     public void UpdateTimer(float normalizedValue)
@@ -125,7 +127,8 @@ public class SkillCheckUI : MonoBehaviour
         feedbackText.gameObject.SetActive(true);
 
         float elapsed = 0f;
-        Vector3 startPos = feedbackText.rectTransform.anchoredPosition3D;
+        // A feedback cut short leaves the text raised, so each one rises from the rest position.
+        Vector3 startPos = _feedbackRestPosition ??= feedbackText.rectTransform.anchoredPosition3D;
         while (elapsed < feedbackDuration)
         {
             elapsed += Time.deltaTime;

@@ -146,6 +146,8 @@ public class SwitchItem : NetworkBehaviour
         }
         ItemToolData toolData = (ItemToolData)item;
 
+        // A tool spawned before the client knew of it (a switch sent before the reply) goes.
+        if (toolInstance != null) NetworkServer.Destroy(toolInstance.gameObject);
         toolInstance = Instantiate(toolData.toolPrefab, transform);
         toolInstance.SetNetworkParent(transform, false);
         NetworkServer.Spawn(toolInstance.gameObject, sender);

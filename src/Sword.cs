@@ -318,7 +318,7 @@ public class Sword : ItemTool
         
         if (dashVFX != null)
             dashVFX.PlayDashVFX(player.transform.position, dashDirection);
-        CmdPlayDashVFX(player.transform.position, dashDirection * -1);
+        CmdPlayDashVFX(player.transform.position, dashDirection);
 
         if (p != null) p.SilenceBraking(dashDuration + 0.15f);
         PlayerBoatFollower aboard = player.GetComponent<PlayerBoatFollower>();
@@ -352,7 +352,8 @@ public class Sword : ItemTool
             float progress = Mathf.Sin((elapsed / dashDuration) * Mathf.PI);
 
             rb.AddForce(dashDirection * dashImpulse * progress, ForceMode.Impulse);
-            yield return null;
+            // One impulse a physics step, so the dash is as long at any frame rate.
+            yield return new WaitForFixedUpdate();
         }
     }
     

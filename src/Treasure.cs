@@ -78,7 +78,8 @@ public class Treasure : NetworkBehaviour, IInteractable
         startRespawn();
     }
 
-    [Command(requiresAuthority = false)]
+    // Runs on the server from Interact, where a command wouldn't run without a client.
+    [Server]
     private void startRespawn()
     {
         isRespawn = false;
@@ -99,6 +100,8 @@ public class Treasure : NetworkBehaviour, IInteractable
         timeBeforeRespawn += Time.deltaTime;
         if (timeBeforeRespawn > respawnTimeSeconds)
         {
+            // The server's state, set here once; the clients only show the treasure again.
+            isRespawn = true;
             RespawnTreasure();
         }
     }
@@ -106,7 +109,6 @@ public class Treasure : NetworkBehaviour, IInteractable
     [ClientRpc]
     public void RespawnTreasure()
     {
-        isRespawn = true;
         gameObject.GetComponentInChildren<BoxCollider>().enabled = true;
     
         foreach (var rend in GetComponentsInChildren<Renderer>())

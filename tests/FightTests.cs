@@ -49,8 +49,9 @@ public class FightTests
         var me = HostAGame();
         Game.Do("scroll 120", "seconds 0.3", "scroll -120", "frames 2");
         var start = me.transform.position;
-        // The dash carries the player over a metre, not off the deck.
-        Game.Do("press leftShift", "seconds 0.5");
+        // The dash carries the player over a metre, not off the deck, at 30 frames a second as at 60.
+        Game.Do("press leftShift");
+        Engine.Run(0.5f, 1f / 30f);
         Assert.InRange(Vector3.Distance(start, me.transform.position), 1f, 1.5f);
         Assert.True(me.GetComponent<PlayerBoatFollower>().IsOnBoat);
         Assert.True(Game.Find("Burst").GetComponent<ParticleSystem>().isPlaying);

@@ -44,6 +44,8 @@ public class FishingTests
         WaitForTheBite();
         Assert.True(Game.Find("Bobber(Clone)").GetComponentInChildren<Canvas>().enabled);
         Assert.Equal(("0%", "Score\n0", ""), (Text("SkillCheckPercent"), Text("SkillCheckScore"), Text("SkillCheckStreak")));
+        var feedback = (RectTransform)Game.Find("SkillCheckFeedback").transform;
+        var rest = feedback.anchoredPosition;
 
         PressSpace(true);
         PressSpace(true);
@@ -60,6 +62,9 @@ public class FishingTests
         Game.Do("frames 1");
         Assert.False(Game.Shown("SkillCheck"));
         Assert.Equal("Trop lent!", Text("SkillCheckFeedback"));
+        // Each feedback rose from where the text rests, however soon the next one came.
+        Game.Do("seconds 1");
+        Assert.Equal(rest, feedback.anchoredPosition);
         Assert.Null(Game.Find("Bobber(Clone)"));
 
         Game.Do("press leftButton", "seconds 2");
