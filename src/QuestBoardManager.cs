@@ -260,7 +260,11 @@ public class QuestBoardManager : MonoBehaviour
         if (inspectionPanel != null) inspectionPanel.SetActive(false);
 
         if (blurCanvasGroup != null)
+        {
+            // A fade-in still running would end after this fade-out and leave the blur on.
+            StopAllCoroutines();
             StartCoroutine(FadeCanvasGroup(blurCanvasGroup, blurCanvasGroup.alpha, 0f, 0.2f));
+        }
 
         if (playerScript != null) playerScript.inMenu = false;
         Cursor.lockState = CursorLockMode.Locked;

@@ -115,14 +115,18 @@ public class QuestManager : NetworkBehaviour
                 }
                 else
                 {
+                    // Checked once, and only when none of the active quests is the point's own.
+                    bool isActive = false;
                     foreach (Quest q in currentQuests)
                     {
-                        // Called once per active quest that differs, so with two active quests a
-                        // point can be checked twice and end up in canStartQuest twice.
-                        if (q.info != questPoint.getQuestInfo())
+                        if (q.info == questPoint.getQuestInfo())
                         {
-                            RequierementNotMetQuest(questPoint.getQuestInfo());
+                            isActive = true;
                         }
+                    }
+                    if (!isActive)
+                    {
+                        RequierementNotMetQuest(questPoint.getQuestInfo());
                     }
                 }
             }
@@ -154,8 +158,8 @@ public class QuestManager : NetworkBehaviour
     private bool CheckRequirementsMet(Quest quest)
     {
         bool meetsRequirements = true;
-        // No prerequisites leaves the result true; with several, only the last one's match decides
-        // the result, since the flag resets each loop.
+        // No prerequisites leaves the result true; with several, the first unfinished one decides
+        // the result.
         foreach (QuestInfo prerequisiteQuestInfo in quest.info.questPrerequisites)
         {
             meetsRequirements = false;
@@ -172,6 +176,10 @@ public class QuestManager : NetworkBehaviour
                 {
                     meetsRequirements = true;
                 }
+            }
+            if (!meetsRequirements)
+            {
+                return false;
             }
         }
         return meetsRequirements;

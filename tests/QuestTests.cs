@@ -122,7 +122,20 @@ public class QuestTests
         events.FinishQuest(Info("Supplies"));
         events.FinishQuest(Info("Supplies"));
         Assert.Equal((50, 2, 4), (Gold, Held("Metal"), Held("Wood")));
+        // Every prerequisite counts, not only the last: before the unfinished Seaworthy, Supplies lets no one start Favour.
+        var needs = Info("Favour").questPrerequisites;
+        needs.Insert(0, Info("Seaworthy"));
+        events.RequierementNotMetQuest(Info("Favour"));
+        needs.RemoveAt(0);
+        Assert.Equal(QuestState.REQUIREMENTS_NOT_MET, State("Hermit"));
         events.RequierementNotMetQuest(Info("Favour"));
         Assert.Equal(QuestState.CAN_START, State("Hermit"));
+
+        // The recheck after a hand-in leaves a quest under way as it is, beside another one.
+        events.RequierementNotMetQuest(Info("Seaworthy"));
+        events.StartQuest(Info("Favour"));
+        events.StartQuest(Info("Seaworthy"));
+        events.ChangeQuestToNextQuest();
+        Assert.Equal(QuestState.IN_PROGRESS, State("Hermit"));
     }
 }
