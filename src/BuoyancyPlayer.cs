@@ -300,7 +300,8 @@ public class BuoyancyPlayer : MonoBehaviour
 
     private void ApplyRotationalForces()
     {
-        Quaternion targetRotation = Quaternion.FromToRotation(Vector3.up, targetNormal);
+        // The body's up tilted onto the normal, so the target keeps the heading.
+        Quaternion targetRotation = Quaternion.FromToRotation(transform.up, targetNormal) * transform.rotation;
         Quaternion currentRotation = transform.rotation;
         Quaternion rotationDiff = targetRotation * Quaternion.Inverse(currentRotation);
 

@@ -145,10 +145,10 @@ public class CompassBar : NetworkBehaviour
     [ClientRpc]
     void RpcCreateBoatMarkers()
     {
-        // Assumes a Boat exists on every client when this RPC arrives; otherwise this throws
-        // before a marker is added.
-        var boatTransform = FindFirstObjectByType<Boat>().transform;
-        boatID = AddDynamicMarker(boatTransform, boatLabel, icon: boatIcon, color: boatColor, iconScale: boatIconScale);
+        // A boat not spawned yet on this client leaves the marker without a target, which
+        // LateUpdate attaches once the boat is there.
+        var boat = FindFirstObjectByType<Boat>();
+        boatID = AddDynamicMarker(boat != null ? boat.transform : null, boatLabel, icon: boatIcon, color: boatColor, iconScale: boatIconScale);
     }
     
 

@@ -66,7 +66,8 @@ public class DebugInputs : NetworkBehaviour
 
     private void Update()
     {
-        if (player == null)
+        // None until the local player has spawned.
+        if (player == null && NetworkClient.localPlayer != null)
         {
             player = NetworkClient.localPlayer.gameObject.GetComponent<Player>();
         }

@@ -19,7 +19,7 @@ public class PlayerKiller : NetworkBehaviour
         Player player = collision.gameObject.GetComponentInParent<Player>();
 
         //is the one causing the collision
-        if (player && player == NetworkClient.localPlayer.gameObject.GetComponent<Player>())
+        if (player && player.isLocalPlayer)
         {
             player.CmdDie();
         }

@@ -176,6 +176,7 @@ public class PlayerUI : MonoBehaviour
     private InputAction _actionQuestFollow;
     private InputAction _actionQuest;
     private InputAction _actionInventory;
+    private System.Action<InputAction.CallbackContext> _onInventoryPerformed, _onQuestPerformed;
     private InputAction _actionLifeLose;
     private InputAction _actionOxygenLose;
     private InputAction _actionLifeGain;
@@ -259,10 +260,10 @@ public class PlayerUI : MonoBehaviour
         // Inventory and quest inventory react to performed events, while the quest popup is polled
         // in Update instead.
         if (_actionInventory != null)
-            _actionInventory.performed += _ => ToggleInventory();
+            _actionInventory.performed += _onInventoryPerformed = _ => ToggleInventory();
 
         if (_actionQuest != null)
-            _actionQuest.performed += _ => ToggleQuestInv();
+            _actionQuest.performed += _onQuestPerformed = _ => ToggleQuestInv();
 
         _lastScreenSize = new Vector2(Screen.width, Screen.height);
 
@@ -279,6 +280,9 @@ public class PlayerUI : MonoBehaviour
     /// </summary>
     void OnDestroy()
     {
+        // The actions outlive the HUD: its handlers go with it.
+        if (_actionInventory != null) _actionInventory.performed -= _onInventoryPerformed;
+        if (_actionQuest != null) _actionQuest.performed -= _onQuestPerformed;
         // Remet command les values a cause que play UI est un singleton
         OxygenWaterFeature.Instance?.SetO2(100f);
         // NOUVEAU : reset crack material
@@ -517,11 +521,12 @@ public class PlayerUI : MonoBehaviour
         {
             ShowHealth();
             _healthHideTimer = hideDelay;
-            // Any change restarts this, including the rise from a regen tick once it reaches
-            // player.hp. At the defaults, life therefore comes back roughly 5 HP per regenDelay
-            // rather than per tick.
-            _lifeRegenTimer = regenDelay;
-            _regenLifeTickTimer = 0f;
+            // Only a drop restarts the delay, so life regen keeps ticking as it rises: 5 HP a tick.
+            if (currentLife < _prevLife)
+            {
+                _lifeRegenTimer = regenDelay;
+                _regenLifeTickTimer = 0f;
+            }
 
             // A drop holds the red bar for redBarDelay before it follows; a rise moves it with no
             // wait.

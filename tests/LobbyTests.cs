@@ -47,6 +47,11 @@ public class LobbyTests
         Game.Do("click Ready", "seconds 3");
         Assert.True(started);
         Assert.Single(UnityEngine.Object.FindObjectsByType<TMPro.TMP_Text>(FindObjectsSortMode.None), t => t.text == "Marker");
+        // Tab opens the inventory once: the first game's HUD took its handlers with it.
+        int opened = 0;
+        GameEventsManager.instance.miscEvents.onGameButtonAction += a => opened += a == GameEventsManager.ActionOn.InventaireUI ? 1 : 0;
+        Game.Do("press tab", "frames 1");
+        Assert.Equal(1, opened);
         NetworkClient.localPlayer.GetComponent<Player>().CmdDie();
         Game.Do("frames 2", "click QuitGameButton", "frames 2");
         Assert.Equal(Scenes.MainMenu, Scene);

@@ -42,13 +42,13 @@ public class PlayerTests
         Game.Do("seconds 4");
         Assert.Equal(100, me.oxygene);
 
-        // The debug keys hurt; the HUD bar shows it, and health comes back.
+        // The debug keys hurt; the HUD bar shows it, and health comes back, 5 a tick once the delay is over.
         var fill = (RectTransform)Game.Find("HealthFill").transform;
         Game.Do("press f1", "press f2", "seconds 0.5");
         Assert.Equal((90f, 90), (me.hp, me.oxygene));
         Assert.InRange(fill.sizeDelta.x, 340f, 370f);
         Game.Do("seconds 4");
-        Assert.Equal((95f, 100), (me.hp, me.oxygene));
+        Assert.Equal((100f, 100), (me.hp, me.oxygene));
 
         // Ahead of the boat and down into the deep water: dead, a barrel with the name; one of two dead is no game over.
         int deaths = 0;
