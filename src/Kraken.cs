@@ -240,6 +240,9 @@ public class Kraken : SeaCreature
 
     protected override void OnCreatureEnd()
     {
+        // Ending mid-grab releases the held player's machine too, as leaving the grab does.
+        if (state == TState.Grabbing)
+            ChangeState(TState.Idle);
         // Gravity is restored on the server-side body in case the creature ends mid-grab.
         if (player != null)
         {
@@ -267,7 +270,9 @@ public class Kraken : SeaCreature
             }
             else if (isChasing && dist <= chaseRadius)
             {
-                player = nearest.transform;
+                // The held player stays the target until the grab ends.
+                if (state != TState.Grabbing)
+                    player = nearest.transform;
             }
             else if (isChasing && dist > chaseRadius)
             {
@@ -290,10 +295,11 @@ public class Kraken : SeaCreature
 
     private void LosePlayer()
     {
+        // The state changes first, while the player is still known, so a grab releases them.
+        ChangeState(TState.Idle);
         isChasing        = false;
         player           = null;
         firstAttackReady = false;
-        ChangeState(TState.Idle);
     }
 
     protected override void UpdateBehavior()
@@ -778,6 +784,9 @@ public class Kraken : SeaCreature
         // back to 1.
         if (wasAttacking && nowReturning && attackBone != null)
             attackBone.localRotation = attackBoneRestRotation;
+        // A forced grab is for its own attack only.
+        if (wasAttacking && nowReturning)
+            wantsToGrab = false;
 
         state      = next;
         stateTimer = 0f;

@@ -59,6 +59,12 @@ public class SeagullBoidManager : MonoBehaviour
     {
         boidList.Remove(b);
     }
+    void OnDestroy()
+    {
+        // The GPU buffer isn't collected with the manager.
+        boidBuffer?.Release();
+    }
+
     void Update()
     {
         // Destroyed boids compare equal to null under Unity and are pruned before indexing.

@@ -356,6 +356,7 @@ public class Shark : SeaCreature
                 // Aborting because the player surfaced only costs half a cooldown, so the shark
                 // can return sooner than after a bite.
                 attackTimer = timeBetweenAttacks * 0.5f;
+                if (anim != null) anim.SetBool("IsAttacking", false);
                 retreatTarget = transform.position - transform.forward * retreatDistance;
                 retreatTarget = ClampToWater(retreatTarget, -2f, -8f);
                 retreatTimer = 0f;
@@ -445,8 +446,9 @@ public class Shark : SeaCreature
         if (Vector3.Distance(transform.position, retreatTarget) < 3f ||
             retreatTimer >= retreatCooldown)
         {
-            // Set false so returning to Patrol keeps the current orbit angle.
-            firstPatrol = false;
+            // Set false so returning to Patrol keeps the current orbit angle; back to Roam, the next
+            // detection re-bearings the orbit, as in DoPatrol.
+            firstPatrol = !(isChasing && player != null);
             currentState = (isChasing && player != null) ? State.Patrol : State.Roam;
             patrolTimer = 0f;
         }

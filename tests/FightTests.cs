@@ -101,6 +101,11 @@ public class FightTests
         Assert.Equal("Grabbing", State(lone));
         for (int f = 0; f < 300 && !me.enabled; f++) Game.Do("frames 1");
         Assert.True(me.enabled && body.linearVelocity.magnitude > 30f);
+        // Grabbed again and then out of its chase (its radius shrunk): it lets go, and the player moves again.
+        for (int f = 0; f < 900 && me.enabled; f++) { me.transform.position = bone.position; body.linearVelocity = Vector3.zero; Game.Do("frames 1"); }
+        Fields.Set(lone, "chaseRadius", 0.01f);
+        Game.Do("frames 2");
+        Assert.True(me.enabled && body.useGravity && State(lone) == "Idle");
         // With no player near them, the ring's tentacles strike the boat: the hull loses parts.
         for (int f = 0; f < 600 && Parts() == parts; f++) Game.Do("frames 1");
         Assert.True(Parts() < parts);
