@@ -148,9 +148,8 @@ public class DayNightCycle : MonoBehaviour {
 		moonCycleTime += Time.deltaTime;
 
 		var MoonCycleSec = moonCycleDurationMinutes * 60f;
-		// moonCycleStartPhase is added on top of moonCycleTime, which Awake already seeded from
-		// that phase, so the start phase counts twice here.
-		currentMoonPhase = (moonCycleStartPhase + moonCycleTime / MoonCycleSec) % 1f;
+		// moonCycleTime already holds the start phase (Awake seeds it from moonCycleStartPhase).
+		currentMoonPhase = (moonCycleTime / MoonCycleSec) % 1f;
 
 		skybox.SetFloat("_Hour", currentHour);
 
@@ -429,11 +428,10 @@ public class DayNightCycle : MonoBehaviour {
 			return 1f - Mathf.InverseLerp(duskStart, duskEnd, currentHour);
 		}
 
-		// Only reached when duskEnd is before nightFullHour; the dusk range already ends at 0, so
-		// this ramp starts at 1 and jumps up.
+		// Only reached when duskEnd is before nightFullHour; the dusk range already ended at 0,
+		// where the blend stays.
 		if (currentHour >= duskEnd && currentHour < nightFullHour) {
-			// от 1 до 0
-			return 1f - Mathf.InverseLerp(duskEnd, nightFullHour, currentHour);
+			return 0f;
 		}
 		return 0f;
 	}

@@ -48,6 +48,7 @@ public static class JFAProcessor
         shader.Dispatch(finalKernel, threadGroupsX, threadGroupsY, 1);
 
         pingRT.Release();
+        Object.Destroy(pingRT);
         return pongRT; // ← résultat propre, pas de lecture inutile
     }
 

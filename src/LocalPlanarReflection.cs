@@ -155,9 +155,9 @@ public class LocalPlanarReflection : MonoBehaviour
         else
         {
             reflectionCamera.GetUniversalAdditionalCameraData().SetRenderer(2);
-            // These per-frame clear modes override the one chosen at setup, so reflectSkybox only
-            // matters before the first render.
-            reflectionCamera.clearFlags = CameraClearFlags.Skybox;
+            // Above water the clear mode and colour chosen at setup come back.
+            reflectionCamera.clearFlags = reflectSkybox ? CameraClearFlags.Skybox : CameraClearFlags.SolidColor;
+            reflectionCamera.backgroundColor = clearColor;
         }
 
         UpdateUnderwaterPostProcess(mainCameraIsUnderwater);
@@ -196,8 +196,9 @@ public class LocalPlanarReflection : MonoBehaviour
         Vector3 cameraPosition = sourceCamera.transform.position;
         Vector3 mirrorNormal = cameraPosition.y > waterHeight ? Vector3.up : Vector3.down;
 
+        // Mirrored about the water's height.
         Vector3 newPosition = cameraPosition;
-        newPosition.y = -cameraPosition.y;
+        newPosition.y = 2f * waterHeight - cameraPosition.y;
         reflectionCamera.transform.position = newPosition;
 
         Vector3 eulerAngles = sourceCamera.transform.eulerAngles;

@@ -151,7 +151,9 @@ public class PlanarReflection : MonoBehaviour
         {
             //Remove render object from underwater camera to avoid double camera layers
             reflectionCamera.GetUniversalAdditionalCameraData().SetRenderer(2);
-            reflectionCamera.clearFlags = CameraClearFlags.Skybox;
+            // Above water the clear mode and colour chosen at setup come back.
+            reflectionCamera.clearFlags = reflectSkybox ? CameraClearFlags.Skybox : CameraClearFlags.SolidColor;
+            reflectionCamera.backgroundColor = clearColor;
         }
 
         // The order matters: the renderer and clear settings must be set before the camera is

@@ -78,6 +78,8 @@ public class PlaneCreate : MonoBehaviour
         Transform existingPlane = base.transform.Find(name);
         if (existingPlane != null)
         {
+            // Its mesh, made here, doesn't go with the object.
+            UnityEngine.Object.Destroy(existingPlane.GetComponent<MeshFilter>().mesh);
             UnityEngine.Object.Destroy(existingPlane.gameObject);
         }
         
@@ -109,6 +111,8 @@ public class PlaneCreate : MonoBehaviour
         Transform existingPlane = base.transform.Find(name);
         if (existingPlane != null)
         {
+            // Its mesh, made here, doesn't go with the object.
+            UnityEngine.Object.Destroy(existingPlane.GetComponent<MeshFilter>().mesh);
             UnityEngine.Object.Destroy(existingPlane.gameObject);
         }
         
@@ -331,9 +335,8 @@ public class PlaneCreate : MonoBehaviour
         }
         else
         {
-            // Negative coordinates use Ceil with an offset. For example, with a step of 2, x =
-            // -0.5 gives Ceil(-2.5 / 2) * 2 = -2.
-            coords.x = Mathf.Ceil((coords.x - snapScale + 1f) / snapScale) * snapScale;
+            // Negative coordinates floor too, to the step below: with a step of 2, x = -0.5 gives -2.
+            coords.x = Mathf.Floor(coords.x / snapScale) * snapScale;
         }
 
         if (coords.z >= 0f)
@@ -342,7 +345,7 @@ public class PlaneCreate : MonoBehaviour
         }
         else
         {
-            coords.z = Mathf.Ceil((coords.z - snapScale + 1f) / snapScale) * snapScale;
+            coords.z = Mathf.Floor(coords.z / snapScale) * snapScale;
         }
 
         coords.y = 0f;

@@ -6,8 +6,8 @@ public class WeatherManager : MonoBehaviour
 
     void Start()
     {
-        // A scale of (0.25, 0) is kept as given, since only an exact (0, 0) is replaced by (1, 1),
-        // so the vertical scale reaches the shader as zero.
+        // An oval a quarter as wide as it is tall; neither scale may be zero, which the shader
+        // divides by.
         wind.AddInfluencer(
             pos: new Vector2(0f, 0f),
             radius: 2000f,
@@ -15,7 +15,7 @@ public class WeatherManager : MonoBehaviour
             angle: 0f,
             type: WindJFAProcessor.WindType.Cyclone,
             rotationBias: 0.75f,
-            scale: new Vector2(0.25f, 0f)   // oval test
+            scale: new Vector2(0.25f, 1f)   // oval test
         );
     }
 }

@@ -132,5 +132,9 @@ public class SurroundingsTests
         Assert.Equal((8, 8), (Seagulls, gulls.BoidCount));
         Game.Do("teleport -190 0 0", "seconds 0.3");
         Assert.Equal((0, 0), (Seagulls, gulls.BoidCount));
+        // The walls' centre is snapped down to the step (about 0.165) at or before the viewer, west of the origin too.
+        var (walls, eye) = (Game.Find("Walls").transform.position, Camera.main.transform.position);
+        Assert.InRange(eye.x - walls.x, 0f, 0.17f);
+        Assert.InRange(eye.z - walls.z, 0f, 0.17f);
     }
 }

@@ -60,6 +60,7 @@ public class WorldTests
         Assert.Equal(0.5f, At(8f), 3);
         Assert.Equal(1f, At(12f), 3);
         Assert.Equal(1f - 2f / 5.5f, At(18f), 3);
+        Assert.Equal(0f, At(21.75f), 3);
         Assert.Equal(0f, At(23f), 3);
     }
 }
