@@ -23,8 +23,9 @@ public class CollectMoneyQuestStep : QuestStep
 
     private void CoinCollected(int money, string _treasureName)
     {
-        // A blank treasureName (the inspector saves it empty, not null) accepts coins from any source. The whole amount is added, so the
-        // total can pass the target, for example 90 + 25 gives 115 out of 100.
+        // A blank treasureName (the inspector saves it empty, not null) accepts coins from any
+        // source. The whole amount is added, so the total can pass the target, for example 90 + 25
+        // gives 115 out of 100.
         if (string.IsNullOrEmpty(treasureName) || treasureName == _treasureName)
         {
             if (moneyCollected < moneysToComplete)

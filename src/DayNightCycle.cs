@@ -428,11 +428,8 @@ public class DayNightCycle : MonoBehaviour {
 			return 1f - Mathf.InverseLerp(duskStart, duskEnd, currentHour);
 		}
 
-		// Only reached when duskEnd is before nightFullHour; the dusk range already ended at 0,
-		// where the blend stays.
-		if (currentHour >= duskEnd && currentHour < nightFullHour) {
-			return 0f;
-		}
+		// From duskEnd to nightFullHour (when duskEnd comes first) the blend stays at the 0 the dusk
+		// range ended at.
 		return 0f;
 	}
 

@@ -781,12 +781,13 @@ public class Kraken : SeaCreature
                             next == TState.Idle;
 
         // The bone snaps back to rest when an attack ends. Returning still lerps the damped weight
-        // back to 1.
-        if (wasAttacking && nowReturning && attackBone != null)
-            attackBone.localRotation = attackBoneRestRotation;
-        // A forced grab is for its own attack only.
+        // back to 1. A forced grab is for its own attack only.
         if (wasAttacking && nowReturning)
+        {
+            if (attackBone != null)
+                attackBone.localRotation = attackBoneRestRotation;
             wantsToGrab = false;
+        }
 
         state      = next;
         stateTimer = 0f;

@@ -329,24 +329,9 @@ public class PlaneCreate : MonoBehaviour
 }
     private Vector3 Snap(Vector3 coords, float snapScale)
     {
-        if (coords.x >= 0f)
-        {
-            coords.x = Mathf.Floor(coords.x / snapScale) * snapScale;
-        }
-        else
-        {
-            // Negative coordinates floor too, to the step below: with a step of 2, x = -0.5 gives -2.
-            coords.x = Mathf.Floor(coords.x / snapScale) * snapScale;
-        }
-
-        if (coords.z >= 0f)
-        {
-            coords.z = Mathf.Floor(coords.z / snapScale) * snapScale;
-        }
-        else
-        {
-            coords.z = Mathf.Floor(coords.z / snapScale) * snapScale;
-        }
+        // Floors to the step at or below, negative coordinates too: with a step of 2, x = -0.5 gives -2.
+        coords.x = Mathf.Floor(coords.x / snapScale) * snapScale;
+        coords.z = Mathf.Floor(coords.z / snapScale) * snapScale;
 
         coords.y = 0f;
         return coords;
