@@ -342,9 +342,9 @@ public class Shark : SeaCreature
 
     void DoAttack()
     {
-        if (player == null) { currentState = State.Roam; return; }
-
         Animator anim = GetComponentInChildren<Animator>();
+        if (player == null) { if (anim != null) anim.SetBool("IsAttacking", false); currentState = State.Roam; return; }
+
         if (anim != null) anim.SetBool("IsAttacking", true);
 
         // Arrête l'attaque si le joueur monte en surface
