@@ -53,7 +53,7 @@ public class BoatBuild : MonoBehaviour
                 // sharing the material are not affected.
                 foreach (var material in renderer.materials)
                 {
-                    material.SetFloat("_Dissolve", (float)lerpValue);
+                    material.SetFloat("_Dissolve", lerpValue);
                 }
             }
 
@@ -92,7 +92,7 @@ public class BoatBuild : MonoBehaviour
             {
                 foreach (var material in renderer.materials)
                 {
-                    material.SetFloat("_Dissolve", (float)lerpValue);
+                    material.SetFloat("_Dissolve", lerpValue);
                 }
             }
 

@@ -8,7 +8,7 @@ public class BoatTrigger : MonoBehaviour
     void OnTriggerEnter(Collider other)
     {
         // If i am not the porent stop.
-        if (!(bool)GetComponentInParent<Boat>()) return;
+        if (!GetComponentInParent<Boat>()) return;
 
         // check if have my follower
         var follower = other.GetComponent<PlayerBoatFollower>();
@@ -23,7 +23,7 @@ public class BoatTrigger : MonoBehaviour
     void OnTriggerExit(Collider other)
     {
         // If i am not the porent stop.
-        if (!(bool)GetComponentInParent<FakeBoat>()) return;
+        if (!GetComponentInParent<FakeBoat>()) return;
 
         Debug.Log("Exit boat!");
         var player = other.gameObject.GetComponent<FakePlayer>();
