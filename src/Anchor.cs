@@ -215,11 +215,11 @@ public class Anchor : NetworkBehaviour //anchor in the boat
 			Vector3 start = line.GetPosition(i);
 			// This is the segment vector, not a point. Its length bounds the raycast to this
 			// segment only.
-			Vector3 end = line.GetPosition(i + 1) - start;
-			float length = end.magnitude;
+			Vector3 segment = line.GetPosition(i + 1) - start;
+			float length = segment.magnitude;
 			RaycastHit hit;
 
-			if (Physics.Raycast(start, end.normalized, out hit, length))
+			if (Physics.Raycast(start, segment.normalized, out hit, length))
 			{
                 if (hit.collider.gameObject.GetComponent<Terrain>())
 				{

@@ -264,31 +264,31 @@ public class Boat : NetworkBehaviour
         foreach (Transform child in transform)
             children.Add(child.gameObject);
 
-        List<GameObject> tmp;
+        List<GameObject> parts;
 
         // Below Water
-        tmp = GetFourpoints(children, true);
+        parts = GetFourpoints(children, true);
         // With no parts on one side, both arrays keep their old values.
-        if (tmp.Count == 0) return;
+        if (parts.Count == 0) return;
 
-        Vector3[] arrayTmp = new Vector3[4];
+        Vector3[] floatPoints = new Vector3[4];
         for (var i = 0; i < 4; i++)
-            if (i < tmp.Count)
-                arrayTmp[i] = transform.InverseTransformPoint(tmp[i].transform.position);
+            if (i < parts.Count)
+                floatPoints[i] = transform.InverseTransformPoint(parts[i].transform.position);
             else
-                arrayTmp[i] = transform.InverseTransformPoint(tmp[tmp.Count - 1].transform.position);
-        buoyancyFourPoint.floatPointsBottom = arrayTmp;
+                floatPoints[i] = transform.InverseTransformPoint(parts[parts.Count - 1].transform.position);
+        buoyancyFourPoint.floatPointsBottom = floatPoints;
 
         // Above Water
-        tmp = GetFourpoints(children, false);
-        if (tmp.Count == 0) return;
-        arrayTmp = new Vector3[4];
+        parts = GetFourpoints(children, false);
+        if (parts.Count == 0) return;
+        floatPoints = new Vector3[4];
         for (var i = 0; i < 4; i++)
-            if (i < tmp.Count)
-                arrayTmp[i] = transform.InverseTransformPoint(tmp[i].transform.position);
+            if (i < parts.Count)
+                floatPoints[i] = transform.InverseTransformPoint(parts[i].transform.position);
             else
-                arrayTmp[i] = transform.InverseTransformPoint(tmp[tmp.Count - 1].transform.position);
-        buoyancyFourPoint.floatPointsTop = arrayTmp;
+                floatPoints[i] = transform.InverseTransformPoint(parts[parts.Count - 1].transform.position);
+        buoyancyFourPoint.floatPointsTop = floatPoints;
     }
 
     /// <summary>
@@ -301,7 +301,7 @@ public class Boat : NetworkBehaviour
         var colliders = GetComponentsInChildren<Collider>();
 
         var totalMass = 0f;
-        var centerOfMassWorld = Vector3.zero;
+        var centerOfMassLocal = Vector3.zero;
 
         foreach (var col in colliders)
         {
@@ -318,12 +318,12 @@ public class Boat : NetworkBehaviour
             var mass = volume * density * solidFraction;
 
             totalMass += mass;
-            centerOfMassWorld += transform.InverseTransformPoint(col.bounds.center) * mass;
+            centerOfMassLocal += transform.InverseTransformPoint(col.bounds.center) * mass;
         }
 
         // With no qualifying collider there is nothing to weigh: the mass and its centre stay as they were.
         if (totalMass <= 0f) return;
-        rb.centerOfMass = centerOfMassWorld / totalMass;
+        rb.centerOfMass = centerOfMassLocal / totalMass;
         rb.mass = totalMass;
     }
 

@@ -100,13 +100,13 @@ public class BoatController : NetworkBehaviour
             // Adding 180 turns the wind's direction into the direction it blows toward. The sail's
             // forward axis is offset by 90 degrees from its Y rotation.
             var windDir = wavesGenerator.wavesSettings.local.windDirection + 180;
-            var a = Mathf.DeltaAngle(mast.sailMesh.transform.eulerAngles.y - 90, windDir);
-            a = Mathf.Abs(a);
+            var angle = Mathf.DeltaAngle(mast.sailMesh.transform.eulerAngles.y - 90, windDir);
+            angle = Mathf.Abs(angle);
             
             Vector3 forceDirection;
             var velocityMagnitude = 0f;
 
-            if (a <= sailFrontWindThreshold)
+            if (angle <= sailFrontWindThreshold)
             {
                 // vent de face
                 forceDirection = Vector3.zero;
@@ -114,16 +114,16 @@ public class BoatController : NetworkBehaviour
             else
             {
                 // proportion restante du triangle
-                var t = (a - sailFrontWindThreshold) / (180f - sailFrontWindThreshold);
+                var t = (angle - sailFrontWindThreshold) / (180f - sailFrontWindThreshold);
                 // exposant < 1 compresse davantage les valeurs élevées
                 velocityMagnitude = 2f * Mathf.Pow(t, 0.4f);
                 
                 // limite la vitesse quand le bateau est presque enclavée le vent arrière
-                if (a >= 180f - sailDangerThreshold)
+                if (angle >= 180f - sailDangerThreshold)
                 {
                     // In the last sailDangerThreshold degrees before straight downwind, up to 0.5
-                    // is subtracted. At a = 180 the magnitude is 2 - 0.5 = 1.5.
-                    var reduce = (a - (180f - sailDangerThreshold)) / sailDangerThreshold;
+                    // is subtracted. At angle = 180 the magnitude is 2 - 0.5 = 1.5.
+                    var reduce = (angle - (180f - sailDangerThreshold)) / sailDangerThreshold;
                     velocityMagnitude -= 0.5f * reduce;
                 }
 
@@ -223,17 +223,17 @@ public class BoatController : NetworkBehaviour
             // scene search every check.
             if (NetworkServer.connections.Count != players.Length)
                 players = FindObjectsByType<Player>(FindObjectsSortMode.None);
-            var distTmp = float.MaxValue;
-            foreach (var others in players)
+            var minDist = float.MaxValue;
+            foreach (var player in players)
             {
-                if (others == null) continue;
-                var dist = Vector3.Distance(others.transform.position, transform.position);
-                if (dist < distTmp) distTmp = dist;
+                if (player == null) continue;
+                var dist = Vector3.Distance(player.transform.position, transform.position);
+                if (dist < minDist) minDist = dist;
             }
 
             // When the nearest player is more than 50 units away, the first anchor is dropped so
             // the unattended boat stops.
-            if (distTmp > distToStop)
+            if (minDist > distToStop)
             {
                 //launch anchor
                 anchors[0].CmdLaunch();

@@ -50,12 +50,12 @@ public class BoatManager : NetworkBehaviour
 
         Debug.Log("Create " + _boatPrefab.name);
 
-        GameObject gameObject = Instantiate(_boatPrefab, this.transform.position, this.transform.rotation);
-        NetworkServer.Spawn(gameObject);
+        GameObject boatObject = Instantiate(_boatPrefab, this.transform.position, this.transform.rotation);
+        NetworkServer.Spawn(boatObject);
         // boatID is set after Spawn so the SyncVar refers to an identity that is already
         // networked.
-        boatID = gameObject.GetComponent<NetworkIdentity>();
-        gameObject.GetComponent<Boat>().SetupBuild();
+        boatID = boatObject.GetComponent<NetworkIdentity>();
+        boatObject.GetComponent<Boat>().SetupBuild();
     }
 
     public Boat GetBoat()

@@ -242,9 +242,9 @@ public class ColliderMerger : MonoBehaviour
             return new Bounds(Vector3.zero, Vector3.zero);
         }
 
-        Bounds local_b = new Bounds();
-        local_b.SetMinMax(min, max);
-        return local_b;
+        Bounds localBounds = new Bounds();
+        localBounds.SetMinMax(min, max);
+        return localBounds;
     }
 
     Vector3[] GetBoundsCorners(Bounds b)

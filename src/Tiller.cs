@@ -73,20 +73,20 @@ public class Tiller : NetworkBehaviour, IInteractable
 
         // Only direct children of the boat are checked; front gets the one furthest along this
         // tiller's local +z, back the one furthest along -z.
-        foreach (Transform value in boatController.transform)
+        foreach (Transform child in boatController.transform)
         {
-            var positionalValue = transform.InverseTransformPoint(value.position);
+            var localPosition = transform.InverseTransformPoint(child.position);
 
-            if (positionalValue.z > biggestValue)
+            if (localPosition.z > biggestValue)
             {
-                biggestValue = positionalValue.z;
-                front = value.gameObject;
+                biggestValue = localPosition.z;
+                front = child.gameObject;
             }
 
-            if (positionalValue.z < smallestValue)
+            if (localPosition.z < smallestValue)
             {
-                smallestValue = positionalValue.z;
-                back = value.gameObject;
+                smallestValue = localPosition.z;
+                back = child.gameObject;
             }
         }
     }
