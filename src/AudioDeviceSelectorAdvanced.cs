@@ -215,10 +215,10 @@ public class AudioDeviceSelectorAdvanced : MonoBehaviour
         }
 
         // Matches by guid, not by position, since driver ids can shift between runs.
-        var index = availableDevices.FirstOrDefault(x => x.guid == savedDriver.guid);
-        if (index != null)
+        var savedDevice = availableDevices.FirstOrDefault(x => x.guid == savedDriver.guid);
+        if (savedDevice != null)
         {
-            currentDeviceIndex = availableDevices.IndexOf(index);
+            currentDeviceIndex = availableDevices.IndexOf(savedDevice);
             Debug.Log("Loaded device by Guid: " + availableDevices[currentDeviceIndex].name);
             return;
         }

@@ -75,9 +75,9 @@ public class SaveManager : MonoBehaviour
         {
             if (instance == null)
             {
-                GameObject obj = new("SaveManager");
-                instance = obj.AddComponent<SaveManager>();
-                DontDestroyOnLoad(obj);
+                GameObject managerObject = new("SaveManager");
+                instance = managerObject.AddComponent<SaveManager>();
+                DontDestroyOnLoad(managerObject);
 
                 // The random name is set before the file is read, so a saved settings file
                 // replaces it. Without a file the random name stays. The int Range excludes the
