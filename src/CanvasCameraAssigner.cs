@@ -19,8 +19,8 @@ public class CanvasCameraAssigner : MonoBehaviour
         // exists; the loop never ends otherwise.
         while (cam == null)
         {
-            var obj = GameObject.Find("Main Camera");
-            cam = obj?.GetComponent<Camera>();
+            var cameraObject = GameObject.Find("Main Camera");
+            cam = cameraObject?.GetComponent<Camera>();
             yield return new WaitForSeconds(0.2f);
         }
 

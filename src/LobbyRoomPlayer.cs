@@ -138,10 +138,10 @@ public class LobbyRoomPlayer : NetworkRoomPlayer
         }
         SkinnedMeshRenderer skin = GetComponentInChildren<SkinnedMeshRenderer>();
         if (skin == null) return;
-        Material newTankMat = skin.materials[1];
+        Material skinMat = skin.materials[1];
 
-        if (newTankMat != null)
-            newTankMat.SetColor("_Emissive_Color", newData.color);
+        if (skinMat != null)
+            skinMat.SetColor("_Emissive_Color", newData.color);
     }
 
     private void OnSpeakingChanged(bool newSpeak)
