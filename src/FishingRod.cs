@@ -140,9 +140,9 @@ public class FishingRod : ItemTool
     }
     
     [ClientRpc]
-    private void RpcThrow(uint netId, Vector3 throwDirection, uint ownerNetId)
+    private void RpcThrow(uint bobberNetId, Vector3 throwDirection, uint ownerNetId)
     {
-        if (NetworkClient.spawned.TryGetValue(netId, out NetworkIdentity identity))
+        if (NetworkClient.spawned.TryGetValue(bobberNetId, out NetworkIdentity identity))
         {
             currentBobber = identity.gameObject;
             // Set inside the RPC so every client, including ones without authority, switches to

@@ -52,7 +52,7 @@ public class Inventory : NetworkBehaviour
         m_loots.OnChange -= OnInventoryChanged;
         OnInventoryUpdate?.Invoke();
     }
-    private void OnInventoryChanged(SyncList<Item>.Operation operation, int arg2, Item item)
+    private void OnInventoryChanged(SyncList<Item>.Operation operation, int index, Item item)
     {
         Debug.Log("Received Change");
         OnInventoryUpdate?.Invoke();

@@ -52,11 +52,11 @@ public class ItemTool : NetworkBehaviour
             return;
         }
 
-        NetworkIdentity netId = newParent.gameObject.GetComponent<NetworkIdentity>();
-        if (netId != null)
+        NetworkIdentity parentIdentity = newParent.gameObject.GetComponent<NetworkIdentity>();
+        if (parentIdentity != null)
         {
             transform.SetParent(newParent, keepWorldPos);
-            parentNetId = netId.netId;
+            parentNetId = parentIdentity.netId;
         }
     }
 
