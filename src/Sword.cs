@@ -339,8 +339,7 @@ public class Sword : ItemTool
         Vector3 forward = new Vector3(camTransform.forward.x, 0f, camTransform.forward.z).normalized;
         Vector3 right   = new Vector3(camTransform.right.x,   0f, camTransform.right.z).normalized;
 
-        Vector3 moveDir = (forward * inputY + right * inputX).normalized;
-        return moveDir;
+        return (forward * inputY + right * inputX).normalized;
     }
 
     System.Collections.IEnumerator DashRoutine(Rigidbody rb, Vector3 dashDirection)
