@@ -11,7 +11,7 @@ public class PlayerUI : MonoBehaviour
     [SerializeField] private Player player;
 
     // ─────────────────────────────────────────────────────────────────────────
-    // ÉTAPE 2 — Vie (HealthBarBack avec barres rouge + verte)
+    // Vie (HealthBarBack avec barres rouge + verte)
     // ─────────────────────────────────────────────────────────────────────────
     [Header("Vie — HealthBarBack + image fill")]
     [SerializeField] private RectTransform healthBarRoot;
@@ -21,12 +21,12 @@ public class PlayerUI : MonoBehaviour
     /// </summary>
     [SerializeField] private RectTransform healthFill;
 
-    [Header("Barre rouge (suit avec délai)")]  // step 2 partie 2
+    [Header("Barre rouge (suit avec délai)")]
     [SerializeField] private RectTransform healthFillRed;
     [Tooltip("Délai en secondes avant que la rouge commence à suivre")]
-    [SerializeField] private float redBarDelay = 0.4f;           // step 2 partie 2
+    [SerializeField] private float redBarDelay = 0.4f;
     [Tooltip("Vitesse à laquelle la rouge rattrape la verte")]
-    [SerializeField] private float redBarSpeed = 3f;             // step 2 partie 2
+    [SerializeField] private float redBarSpeed = 3f;
 
     // ─────────────────────────────────────────────────────────────────────────
     // Popup quête
@@ -36,7 +36,7 @@ public class PlayerUI : MonoBehaviour
     [SerializeField] private RectTransform questsInfoImage;
 
     // ─────────────────────────────────────────────────────────────────────────
-    // ÉTAPE 4 — Inventaire quête (QuestInv, caché à droite)
+    // Inventaire quête (QuestInv, caché à droite)
     // ─────────────────────────────────────────────────────────────────────────
     [Header("Inventaire quête — QuestInv (hors écran quand caché)")]
     [SerializeField] private RectTransform questInv;
@@ -46,7 +46,7 @@ public class PlayerUI : MonoBehaviour
     [SerializeField] private float questInvHideOffsetX = 3000f;
 
     // ─────────────────────────────────────────────────────────────────────────
-    // ÉTAPE 5 — Inventaire joueur (InventoryPanelLayout, plus plein écran)
+    // Inventaire joueur (InventoryPanelLayout, plus plein écran)
     // ─────────────────────────────────────────────────────────────────────────
     [Header("Inventaire — InventoryBack (on/off)")]
     [SerializeField] private RectTransform inventoryRoot;
@@ -717,7 +717,7 @@ public class PlayerUI : MonoBehaviour
     }
 
     // ─────────────────────────────────────────────────────────────────────────
-    // ÉTAPE 5 — Inventaire joueur (plus de slide, juste on/off)
+    // Inventaire joueur (plus de slide, juste on/off)
     // ─────────────────────────────────────────────────────────────────────────
 
     public void ShowInventory()
@@ -798,7 +798,7 @@ public class PlayerUI : MonoBehaviour
     }
 
     // ─────────────────────────────────────────────────────────────────────────
-    // ÉTAPE 7 — Build Menu (on/off)
+    // Build Menu (on/off)
     // ─────────────────────────────────────────────────────────────────────────
 
     public void ToggleBuildMenu()
