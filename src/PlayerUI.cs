@@ -596,7 +596,7 @@ public class PlayerUI : MonoBehaviour
             }
         }
 
-        float o2Normalized = Mathf.Clamp01((float)currentO2 / maxO2);
+        float o2Normalized = Mathf.Clamp01(currentO2 / maxO2);
         float targetO2;
         // Outside the water-overlay state the target is 100; once active, it tracks oxygen as a
         // percentage.
@@ -615,8 +615,8 @@ public class PlayerUI : MonoBehaviour
         _currentO2Visual = Mathf.MoveTowards(_currentO2Visual, targetO2, fadeSpeed * Time.deltaTime);
         OxygenWaterFeature.Instance?.SetO2(_currentO2Visual);
 
-        _healthFillTarget = Mathf.Clamp01((float)currentLife / maxLife);
-        _oxygenFillTarget = Mathf.Clamp01((float)currentO2 / maxO2);
+        _healthFillTarget = Mathf.Clamp01(currentLife / maxLife);
+        _oxygenFillTarget = Mathf.Clamp01(currentO2 / maxO2);
         // Stored last for next frame's change detection.
         _prevLife = currentLife;
         _prevO2 = currentO2;
