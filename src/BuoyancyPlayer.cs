@@ -120,8 +120,8 @@ public class BuoyancyPlayer : MonoBehaviour
 
         // World-space bounds, so the volume depends on the rotation and scale at Start; e.g. 1 x 2
         // x 0.5 gives 1 cubic unit, 500 kg of wood at solidFraction 1.
-        Vector3 localSize = cachedCollider.bounds.size;
-        float volume = localSize.x * localSize.y * localSize.z;
+        Vector3 boundsSize = cachedCollider.bounds.size;
+        float volume = boundsSize.x * boundsSize.y * boundsSize.z;
 
         // Every MaterialType needs an entry in MaterialDensities or this lookup throws.
         float density = MaterialDensities[material];
@@ -334,10 +334,10 @@ public class BuoyancyPlayer : MonoBehaviour
     private void ApplyFlipRecovery()
     {
         // apply a torque that turns the player back upright
-        Vector3 forward = transform.up;
+        Vector3 bodyUp = transform.up;
         Vector3 up = Vector3.up;
 
-        Vector3 crossProduct = Vector3.Cross(forward, up);
+        Vector3 crossProduct = Vector3.Cross(bodyUp, up);
         rigidBody.AddTorque(crossProduct * flipRecoveryForce * rigidBody.mass, ForceMode.Force);
 
         // add an upward force on one side
