@@ -425,24 +425,24 @@ public class BuoyancyPlayer : MonoBehaviour
 
     void DrawGizmoPlane(Vector3 position, Vector3 normal, float size)
     {
-        Vector3 col1;
+        Vector3 planeDirection;
 
         // Pick a vector lying in the plane, avoiding a cross product with a parallel vector
         if (normal.normalized != Vector3.forward)
         {
-            col1 = Vector3.Cross(normal, Vector3.forward).normalized * size;
+            planeDirection = Vector3.Cross(normal, Vector3.forward).normalized * size;
         }
         else
         {
-            col1 = Vector3.Cross(normal, Vector3.up).normalized * size;
+            planeDirection = Vector3.Cross(normal, Vector3.up).normalized * size;
         }
 
         // Rotate it a quarter turn around the normal to get the second direction
-        Quaternion quaternion = Quaternion.AngleAxis(90.0f, normal);
-        Vector3 upperCornerOne = position + col1;
-        Vector3 upperCornerTwo = position + quaternion * col1;
-        Vector3 bottomCornerOne = position - col1;
-        Vector3 bottomCornerTwo = position - quaternion * col1;
+        Quaternion quarterTurn = Quaternion.AngleAxis(90.0f, normal);
+        Vector3 upperCornerOne = position + planeDirection;
+        Vector3 upperCornerTwo = position + quarterTurn * planeDirection;
+        Vector3 bottomCornerOne = position - planeDirection;
+        Vector3 bottomCornerTwo = position - quarterTurn * planeDirection;
 
         Gizmos.DrawLine(upperCornerOne, upperCornerTwo);
         Gizmos.DrawLine(upperCornerTwo, bottomCornerOne);
