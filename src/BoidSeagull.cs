@@ -163,7 +163,7 @@ public class BoidSeagull : MonoBehaviour
         {
             float t = (float)i / resolution;
             Vector3 splinePoint = spline.EvaluatePosition(t);
-            float distSqr = (pos - (Vector3)splinePoint).sqrMagnitude;
+            float distSqr = (pos - splinePoint).sqrMagnitude;
 
             // Strict less-than keeps the earliest sample on ties.
             if (distSqr < closestDistSqr)
