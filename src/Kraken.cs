@@ -719,13 +719,13 @@ public class Kraken : SeaCreature
 
         idleCurrentPosition += idleDirection * idleMovementSpeed * dt;
 
-        Vector3 offset3 = idleCurrentPosition - idleBasePosition;
-        Vector3 clampedHorizontal = Vector3.ClampMagnitude(new Vector3(offset3.x, 0f, offset3.z), idleMovementRadius);
+        Vector3 offsetFromBase = idleCurrentPosition - idleBasePosition;
+        Vector3 clampedHorizontal = Vector3.ClampMagnitude(new Vector3(offsetFromBase.x, 0f, offsetFromBase.z), idleMovementRadius);
         float minY = idleMinDepth - idleBasePosition.y;
         // The body is kept 0.3 units below the water surface and no deeper than idleMinDepth.
         // These limits are world heights, turned into offsets from the base here.
         float maxY = (waterSurfaceY - 0.3f) - idleBasePosition.y;
-        float clampedVertical = Mathf.Clamp(offset3.y, minY, maxY);
+        float clampedVertical = Mathf.Clamp(offsetFromBase.y, minY, maxY);
 
         idleCurrentPosition = idleBasePosition + clampedHorizontal + Vector3.up * clampedVertical;
 
