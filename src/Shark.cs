@@ -456,10 +456,10 @@ public class Shark : SeaCreature
 
     void CheckStuck()
     {
-        float framesespeed = roamSpeed * Time.deltaTime;
+        float frameRoamDistance = roamSpeed * Time.deltaTime;
         // Stuck means moving less than 30% of the distance roamSpeed would cover this frame,
         // whatever the current state's speed.
-        if (Vector3.Distance(transform.position, lastPos) < stuckThreshold * framesespeed)
+        if (Vector3.Distance(transform.position, lastPos) < stuckThreshold * frameRoamDistance)
         {
             stuckTimer += Time.deltaTime;
             if (stuckTimer >= stuckTimeout)
