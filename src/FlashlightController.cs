@@ -62,9 +62,9 @@ public class FlashlightController : MonoBehaviour
         // Without a day-night cycle (Start warned of it) the light keeps its state.
         if (timeCycle == null) return;
         // True between 18h and 7h exclusive of 0h exactly, i.e. when the light should be on.
-        bool canSeeClearly = timeCycle.currentHour > 18f && timeCycle.currentHour < 24f || timeCycle.currentHour > 00f && timeCycle.currentHour < 07f;
+        bool isDark = timeCycle.currentHour > 18f && timeCycle.currentHour < 24f || timeCycle.currentHour > 00f && timeCycle.currentHour < 07f;
 
-        if (canSeeClearly)
+        if (isDark)
         {
             targetIntensity = flashlightIntensity;
         }

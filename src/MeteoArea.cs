@@ -3,7 +3,7 @@ using UnityEngine;
 public class MeteoArea : MonoBehaviour
 {
     [SerializeField] private WavesGenerator wavesGenerator;
-    private float tempValue;
+    private float targetWindSpeed;
 
     private bool waveChange;
     float startWindSpeed = 0.1f;
@@ -23,14 +23,14 @@ public class MeteoArea : MonoBehaviour
             timer += Time.deltaTime;
             // Progress over 5 seconds, e.g. 2.5 s gives 0.5; Lerp clamps anything past 1.
             float t = timer / 5f;
-            wavesGenerator.wavesSettings.local.windSpeed = Mathf.Lerp(startWindSpeed, tempValue, t);
+            wavesGenerator.wavesSettings.local.windSpeed = Mathf.Lerp(startWindSpeed, targetWindSpeed, t);
             Debug.Log($"Timer: {timer}, Progress: {t}");
 
             
             // Snaps exactly to the target and stops the ramp.
             if (timer >= 5)
             {
-                wavesGenerator.wavesSettings.local.windSpeed = tempValue;
+                wavesGenerator.wavesSettings.local.windSpeed = targetWindSpeed;
                 waveChange = false;
             }
         }
@@ -41,7 +41,7 @@ public class MeteoArea : MonoBehaviour
         if (other.gameObject.CompareTag("Player"))
         {
             Debug.Log("Enter");
-            tempValue = 5;
+            targetWindSpeed = 5;
 
             waveChange = true;
 
@@ -58,7 +58,7 @@ public class MeteoArea : MonoBehaviour
         if (other.gameObject.CompareTag("Player"))
         {
             Debug.Log("Exit");
-            tempValue = 0.1f;
+            targetWindSpeed = 0.1f;
 
             waveChange = true;
             startWindSpeed = wavesGenerator.wavesSettings.local.windSpeed;
