@@ -305,26 +305,26 @@ public class PlaneCreate : MonoBehaviour
 
     if (planeNorth != null)
     {
-        Vector3 northNorthOffset = this.SnapOffset(this.offsetNorth, this.scale * 2f);
-        planeNorth.transform.localPosition = new Vector3(0, cubeHeight / 2f, fullSpan / 2f) + northNorthOffset;
+        Vector3 snappedNorthOffset = this.SnapOffset(this.offsetNorth, this.scale * 2f);
+        planeNorth.transform.localPosition = new Vector3(0, cubeHeight / 2f, fullSpan / 2f) + snappedNorthOffset;
     }
 
     if (planeSouth != null)
     {
-        Vector3 southNorthOffset = this.SnapOffset(this.offsetSouth, this.scale * 2f);
-        planeSouth.transform.localPosition = new Vector3(0, cubeHeight / 2f, -fullSpan / 2f) + southNorthOffset;
+        Vector3 snappedSouthOffset = this.SnapOffset(this.offsetSouth, this.scale * 2f);
+        planeSouth.transform.localPosition = new Vector3(0, cubeHeight / 2f, -fullSpan / 2f) + snappedSouthOffset;
     }
 
     if (planeEast != null)
     {
-        Vector3 eastNorthOffset = this.SnapOffset(this.offsetEast, this.scale * 2f);
-        planeEast.transform.localPosition = new Vector3(fullSpan / 2f, cubeHeight / 2f, 0) + eastNorthOffset;
+        Vector3 snappedEastOffset = this.SnapOffset(this.offsetEast, this.scale * 2f);
+        planeEast.transform.localPosition = new Vector3(fullSpan / 2f, cubeHeight / 2f, 0) + snappedEastOffset;
     }
 
     if (planeWest != null)
     {
-        Vector3 westNorthOffset = this.SnapOffset(this.offsetWest, this.scale * 2f);
-        planeWest.transform.localPosition = new Vector3(-fullSpan / 2f, cubeHeight / 2f, 0) + westNorthOffset;
+        Vector3 snappedWestOffset = this.SnapOffset(this.offsetWest, this.scale * 2f);
+        planeWest.transform.localPosition = new Vector3(-fullSpan / 2f, cubeHeight / 2f, 0) + snappedWestOffset;
     }
 }
     private Vector3 Snap(Vector3 coords, float snapScale)
