@@ -37,13 +37,11 @@ public class PlaneCreate : MonoBehaviour
 
     private void CreatePlanes()
     {
-        int clipCount = this.clipLevels;
         // With level -1 and activeLevels equal to clipLevels, the exponent is 0, so scale =
         // lengthScale / GridSize(). With the defaults this is 10 / 121 ≈ 0.0826.
-        this.scale = this.ClipLevelScale(-1, clipCount);
+        this.scale = this.ClipLevelScale(-1, this.clipLevels);
         // 4 * vertexDensity + 1; for example a density of 30 gives 121.
         int gridSize = this.GridSize();
-        float b = (float)gridSize * this.scale;
 
         {
             // Each wall spans gridSize * 2 columns; its position is overwritten each frame in
