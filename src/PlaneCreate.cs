@@ -299,7 +299,7 @@ public class PlaneCreate : MonoBehaviour
 
     int gridSize = this.GridSize();
     // The total width of the grid; the walls sit half of this from the center.
-    float fullSpan = (float)(gridSize * 2) * this.scale;
+    float fullSpan = gridSize * 2 * this.scale;
 
     if (planeNorth != null)
     {
@@ -366,6 +366,6 @@ public class PlaneCreate : MonoBehaviour
     {
         // Each level doubles the scale through 2 to the power of (clipLevels - activeLevels +
         // level + 1).
-        return this.lengthScale / this.GridSize() * Mathf.Pow(2f, (float)(this.clipLevels - activeLevels + level + 1));
+        return this.lengthScale / this.GridSize() * Mathf.Pow(2f, this.clipLevels - activeLevels + level + 1);
     }
 }
