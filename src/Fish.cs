@@ -254,8 +254,8 @@ public class Fish : SeaCreature
 
         // Probe forward-and-down against walls and ground; on a hit, tilt up by 0.3 before
         // normalising.
-        Vector3 testPosition = direction + Vector3.down * 0.5f;
-        if (Physics.Raycast(transform.position, testPosition.normalized, 2f, wallLayer | groundLayer))
+        Vector3 probeDirection = direction + Vector3.down * 0.5f;
+        if (Physics.Raycast(transform.position, probeDirection.normalized, 2f, wallLayer | groundLayer))
         {
             direction = (direction + Vector3.up * 0.3f).normalized;
         }
